@@ -1,0 +1,71 @@
+namespace GARDANIX.Web.Controllers.Taltatia
+{
+    public class WebApiFunction
+    {
+        public const string GET_TOP_PROFILE = "GetTopProfile";
+        public const string GET_OVEN_CPK = "GetOvenCpk";
+        public const string GET_USER_TASK_NOTE = "GetUserTaskNote";
+        public const string SAVE_USER_TASK_NOTE = "SaveUserTaskNote";
+        public const string GET_USER_SETTING = "GetUserSetting";
+        public const string SAVE_USER_SETTING = "SaveUserSetting";
+        public const string LIVE_SINGLE_OVEN = "LiveSingleOven";
+        public const string GET_GLOBAL_SETTING = "GetGlobalSetting";
+        public const string SAVE_GLOBAL_SETTING = "SaveGlobalSetting";
+        public const string RESTART_AND_CLEAN_SERVER = "RestartAndCleanServer";
+        public const string GET_UNIT_SETTING = "GetUnitSetting";
+        public const string GET_USER_LIST = "GetUserList";
+        public const string REGISTER = "Register";
+        public const string DELETE_USER_LIST = "DeleteUserList";
+        public const string EDIT_USER_INFO = "EditUserInfo2";
+        public const string GET_YOUR_SELF_INFO = "GetYourselfInfo";
+        public const string BACKUP_DATABASE = "BackupDatabase";
+        public const string RESTORE_DATABASE = "RestoreDatabase";
+        public const string GET_LIST_BACKUP_DATABASE = "GetListBackupDatabase";
+        public const string DOWNLOAD_BACKUP_DATABASE = "DownloadBackupDatabase";
+        public const string DELETE_BACKUP_DATABASE = "DeleteBackupDatabase";
+        public const string UPLOAD_BACKUP_FILE = "UploadBackupFile";
+        public const string UPLOAD_FILE_CHECK_EXIST = "UploadFileCheckExist";
+        public const string GET_RESTORE_WARNING = "GetRestoreWarning";
+        public const string SEARCH_PROFILES = "SearchProfiles";
+        public const string GET_SEARCH_FILTERS = "GetSearchFilters";
+        public const string SAVE_SEARCH_FILTER = "SaveSearchFilter";
+        public const string CHANGE_SEARCH_FILTER_FAVORITE = "ChangeSearchFilterFavorite";
+        public const string DELETE_SEARCH_FILTER = "DeleteSearchFilter";
+        public const string CHANGE_SEARCH_FILTER_NAME = "ChangeSearchFilterName";
+        public const string CHANGE_SEARCH_FILTER_SHARE_NAME = "ChangeSearchFilterShareName";
+        public const string DELETE_SHARED_SEARCH_FILTER = "DeleteSharedSearchFilter";
+        public const string GET_MAIN_PROFILE_BY_ID = "GetMainProfileByID";
+        public const string UPDATE_MANUAL_PREDICTION = "UpdateManualPrediction";
+        public const string UPDATE_TCS_USING = "UpdateTCsUsing";
+        public const string SAVE_DESCRIPTION = "SaveDescription";
+        public const string GET_MULTIPLE_MANUAL_PROFILES_SPC_CHART = "GetMultipleManualProfilesSPCChart";
+        public const string SEARCH_VP_BY_BARCODE = "SearchVPByBarcode";
+        public const string SEARCH_PRODUCION_RUNS = "SearchProductionRuns";
+        public const string GET_VP_SEARCH_FILTERS = "GetVPSearchFilters";
+        public const string SAVE_VP_SEARCH_FILTER = "SaveVPSearchFilter";
+        public const string CHANGE_VP_SEARCH_FILTER_FAVORITE = "ChangeVPSearchFilterFavorite";
+        public const string DELETE_VP_SEARCH_FILTER = "DeleteVPSearchFilter";
+        public const string CHANGE_VP_SEARCH_FILTER_NAME = "ChangeVPSearchFilterName";
+        public const string CHANGE_VP_SEARCH_FILTER_SHARE_NAME = "ChangeVPSearchFilterShareName";
+        public const string DETELTE_SHARED_VP_SEARCH_FILETER = "DeleteSharedVPSearchFilter";
+        public const string RUN_SEARCH_STEP_PRODUCT = "RunSearchStepProduct";
+        public const string RUN_SEARCH_STEP_LOT_ID = "RunSearchStepLotID";
+        public const string GET_SUMMARY_RUN_SEARCH = "GetSummaryRunSearch";
+        public const string GET_PRODUCTION_RUN_REPORT = "GetProductionRunReport";
+        public const string GET_PRODUCTION_RUN_SPC_CHART = "GetProductionRunSPCChart";
+        public const string GET_VIRTURAL_PROFILE_3 = "GetVirtualProfile_3";
+        public const string GET_AUTO_BACKUP_SETTING = "GetAutoBackupSetting";
+        public const string SET_AUTO_BACKUP_SETTING = "SetAutoBackupSetting";
+        public const string GET_AUTO_BACKUP_ERROR = "GetAutoBackupError";
+        public const string ACK_AUTO_BACKUP_ERROR = "AckAutoBackupError";
+        public const string GET_OVEN_LIST = "GetOvenList";
+        public const string GET_LDO_SETTING = "GetLDOSetting";
+        public const string SET_LDO_SETTING = "SetLDOSetting";
+        public const string SET_GLOBAL_LDO_SETTING = "SetGlobalLDOSetting";
+        public const string SET_LDO_DATA = "SetLDOData";
+        public const string UPLOAD_DATA = "UploadData";
+        public const string UPLOAD_VP_DATA = "UploadVPData";
+        public const string UPDATE_BOARD_INFO = "UpdateBoardInfo";
+        public const string GET_SYSTEM_STATUS = "GetSystemStatusReport";
+    }
+}

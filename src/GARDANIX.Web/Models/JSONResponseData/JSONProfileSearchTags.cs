@@ -1,0 +1,30 @@
+using GARDANIXUtility;
+using System;
+using System.Collections.Generic;
+using GARDANIXDatabaseModels;
+using GARDANIX.Web.Models.DataClasses;
+
+
+namespace GARDANIX.Web.Models.JSONResponseData
+{
+    public class JSONProfileSearchTags
+    {
+        public static readonly String[] PROFILE_TYPES = { "Standard Profile", "MVP Profile", "MVP Baseline Profile", "MVP VP Profile" };
+        public static readonly String[] PWI_TYPES = { "All", "In Spec", "Out Of Spec" };
+        public List<String> productName { get; set; }
+        public List<String> profileType { get; set; }
+        public List<String> processWindowName { get; set; }
+        public List<String> ovenName { get; set; }
+        public List<String> pwiSearchType { get; set; }
+
+        public List<JSONSearchFilter> listSearchFilter { get; set; }
+        public List<JSONSearchFilter> listFavoriteSearchFilter { get; set; }
+    }
+
+    public class JSONSearchFilter
+    {
+        public string filterName { get; set; }
+        public bool isFavorite { get; set; }
+        public string jsonStringProfileSearchParamters { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using GARDANIXDataStructure;
+using GARDANIXFileIO.Log;
+
+namespace GARDANIX.Web.DataLayer
+{
+    public class GARDANIXDatabaseManager
+    {
+
+    }
+}
