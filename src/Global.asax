@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="GARDANIX.Web.WebApiApplication" Language="C#" %>
