@@ -7,6 +7,8 @@ namespace GARDANIX.Web.Models.DataClasses
     [Table("SearchFilter")]
     public class VPSearchFilter
     {
+        public enum FilterTypeEnum { None = 0, SearchFilter = 1 }
+
         [Key]
         public Guid Id { get; set; }
         [Index]
