@@ -1,0 +1,7 @@
+namespace GARDANIXFileIO.Helper
+{
+    public enum HashType
+    {
+        MD5
+    }
+}
