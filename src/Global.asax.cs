@@ -1,6 +1,12 @@
+using System;
+using System.Data.Entity;
 using System.Web;
 using System.Web.Http;
 using System.Web.Routing;
+using GARDANIX.Web.Controllers.Taltatia;
+using GARDANIX.Web.DataLayer;
+using GARDANIX.Web.Migrations;
+using Ocp.Authorization.RememberMe;
 
 namespace GARDANIX.Web
 {
@@ -8,8 +14,17 @@ namespace GARDANIX.Web
     {
         protected void Application_Start()
         {
+            BaseApiController.ServerStartTime = DateTime.Now;
             GlobalConfiguration.Configure(WebApiConfig.Register);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
+
+            Database.SetInitializer(new MigrateDatabaseToLatestVersion<GardanixContext, Configuration>());
+            using (var context = new GardanixContext())
+            {
+                context.Database.Connection.Open(); // SQLite creates the database file when it is first opened
+                context.Database.Initialize(false);
+            }
+            RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
         }
     }
 }

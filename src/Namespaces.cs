@@ -68,5 +68,8 @@ namespace KICARMViewerDll.Datatype { }
 namespace MigrationData.App_Start { }
 namespace SqlConnectionConfigHelper { }
 namespace Ocp.Utility.Security { }
+namespace Microsoft.Owin { }
+namespace GARDANIXDatabaseModels.Exceptions { }
+namespace GARDANIXDataBusiness.BusinessLogic { }
 namespace GARDANIXUtility { }
 namespace GARDANIXDataStructure { }

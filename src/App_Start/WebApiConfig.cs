@@ -1,4 +1,5 @@
 using System.Web.Http;
+using GARDANIX.Web.Controllers;
 
 namespace GARDANIX.Web
 {
@@ -8,6 +9,7 @@ namespace GARDANIX.Web
         {
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
+            config.MessageHandlers.Add(new ApiLogHandler());
         }
     }
 }

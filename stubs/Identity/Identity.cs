@@ -86,7 +86,7 @@ namespace Microsoft.AspNet.Identity
                 errors.Add(string.Format("User name {0} is invalid, can only contain letters or digits.", user.UserName));
             else
             {
-                var owner = await manager.FindByNameAsync(user.UserName);
+                var owner = await manager.FindByNameAsync(user.UserName).ConfigureAwait(false);
                 if (owner != null && owner.Id != user.Id)
                     errors.Add(string.Format("Name {0} is already taken.", user.UserName));
             }
@@ -98,7 +98,7 @@ namespace Microsoft.AspNet.Identity
                     errors.Add(string.Format("Email '{0}' is invalid.", user.Email));
                 else
                 {
-                    var owner = await manager.FindByEmailAsync(user.Email);
+                    var owner = await manager.FindByEmailAsync(user.Email).ConfigureAwait(false);
                     if (owner != null && owner.Id != user.Id)
                         errors.Add(string.Format("Email '{0}' is already taken.", user.Email));
                 }
@@ -127,7 +127,7 @@ namespace Microsoft.AspNet.Identity
 
         public async Task<TUser> FindAsync(string userName, string password)
         {
-            var user = await store.FindByNameAsync(userName);
+            var user = await store.FindByNameAsync(userName).ConfigureAwait(false);
             return user != null && VerifyPassword(user.PasswordHash, password) ? user : null;
         }
 
@@ -138,7 +138,7 @@ namespace Microsoft.AspNet.Identity
 
         public async Task<IdentityResult> CreateAsync(TUser user, string password)
         {
-            var result = await UserValidator.ValidateAsync(user);
+            var result = await UserValidator.ValidateAsync(user).ConfigureAwait(false);
             if (result.Succeeded && password != null)
                 result = ValidatePassword(password);
             if (!result.Succeeded)
@@ -146,19 +146,19 @@ namespace Microsoft.AspNet.Identity
             if (password != null)
                 user.PasswordHash = HashPassword(password);
             user.SecurityStamp = Guid.NewGuid().ToString();
-            await store.CreateAsync(user);
+            await store.CreateAsync(user).ConfigureAwait(false);
             return IdentityResult.Success;
         }
 
         public async Task<IdentityResult> DeleteAsync(TUser user)
         {
-            await store.DeleteAsync(user);
+            await store.DeleteAsync(user).ConfigureAwait(false);
             return IdentityResult.Success;
         }
 
         public async Task<IdentityResult> ChangePasswordAsync(string userId, string currentPassword, string newPassword)
         {
-            var user = await FindUserOrThrow(userId);
+            var user = await FindUserOrThrow(userId).ConfigureAwait(false);
             if (!VerifyPassword(user.PasswordHash, currentPassword))
                 return IdentityResult.Failed("Incorrect password.");
             var result = ValidatePassword(newPassword);
@@ -166,42 +166,42 @@ namespace Microsoft.AspNet.Identity
                 return result;
             user.PasswordHash = HashPassword(newPassword);
             user.SecurityStamp = Guid.NewGuid().ToString();
-            await store.UpdateAsync(user);
+            await store.UpdateAsync(user).ConfigureAwait(false);
             return IdentityResult.Success;
         }
 
         public async Task<IdentityResult> AddLoginAsync(string userId, UserLoginInfo login)
         {
-            var user = await FindUserOrThrow(userId);
-            if (await store.FindAsync(login) != null)
+            var user = await FindUserOrThrow(userId).ConfigureAwait(false);
+            if (await store.FindAsync(login).ConfigureAwait(false) != null)
                 return IdentityResult.Failed("A user with that external login already exists.");
-            await store.AddLoginAsync(user, login);
+            await store.AddLoginAsync(user, login).ConfigureAwait(false);
             return IdentityResult.Success;
         }
 
         public async Task<IList<string>> GetRolesAsync(string userId)
         {
-            return await store.GetRolesAsync(await FindUserOrThrow(userId));
+            return await store.GetRolesAsync(await FindUserOrThrow(userId).ConfigureAwait(false)).ConfigureAwait(false);
         }
 
         public async Task<IdentityResult> AddToRoleAsync(string userId, string role)
         {
-            var user = await FindUserOrThrow(userId);
-            if ((await store.GetRolesAsync(user)).Contains(role, StringComparer.OrdinalIgnoreCase))
+            var user = await FindUserOrThrow(userId).ConfigureAwait(false);
+            if ((await store.GetRolesAsync(user).ConfigureAwait(false)).Contains(role, StringComparer.OrdinalIgnoreCase))
                 return IdentityResult.Failed("User already in role.");
-            await store.AddToRoleAsync(user, role);
+            await store.AddToRoleAsync(user, role).ConfigureAwait(false);
             return IdentityResult.Success;
         }
 
         public async Task<IdentityResult> RemoveFromRolesAsync(string userId, params string[] roles)
         {
-            var user = await FindUserOrThrow(userId);
-            var current = await store.GetRolesAsync(user);
+            var user = await FindUserOrThrow(userId).ConfigureAwait(false);
+            var current = await store.GetRolesAsync(user).ConfigureAwait(false);
             foreach (var role in roles)
             {
                 if (!current.Contains(role, StringComparer.OrdinalIgnoreCase))
                     return IdentityResult.Failed("User is not in role.");
-                await store.RemoveFromRoleAsync(user, role);
+                await store.RemoveFromRoleAsync(user, role).ConfigureAwait(false);
             }
             return IdentityResult.Success;
         }
@@ -213,7 +213,7 @@ namespace Microsoft.AspNet.Identity
 
         private async Task<TUser> FindUserOrThrow(string userId)
         {
-            var user = await store.FindByIdAsync(userId);
+            var user = await store.FindByIdAsync(userId).ConfigureAwait(false);
             if (user == null)
                 throw new InvalidOperationException(string.Format("UserId not found: {0}.", userId));
             return user;
@@ -302,10 +302,10 @@ namespace Microsoft.AspNet.Identity
             return Run(() => manager.RemoveFromRolesAsync(userId, roles));
         }
 
-        // Runs the asynchronous call off the caller's synchronization context, as Identity's sync helpers do.
+        // Runs the asynchronous call on the caller's thread: the calls below never resume on its synchronization context.
         internal static T Run<T>(Func<Task<T>> call)
         {
-            return Task.Run(call).GetAwaiter().GetResult();
+            return call().GetAwaiter().GetResult();
         }
     }
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure.Annotations;
+using System.Data.Entity.ModelConfiguration.Conventions;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -81,6 +82,16 @@ namespace Microsoft.AspNet.Identity.EntityFramework
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
+            // The database is SQLite, whose provider knows no SQL Server "ntext": [Column] is read with such columns are nvarchar of any length.
+            modelBuilder.Conventions.Remove<ColumnAttributeConvention>();
+            modelBuilder.Properties().Having(p => p.GetCustomAttributes(typeof(ColumnAttribute), true).Cast<ColumnAttribute>().FirstOrDefault())
+                .Configure((c, column) =>
+                {
+                    if (column.Name != null) c.HasColumnName(column.Name);
+                    if (column.Order >= 0) c.HasColumnOrder(column.Order);
+                    if (column.TypeName != null) c.HasColumnType(column.TypeName == "ntext" ? "nvarchar" : column.TypeName);
+                });
+
             var user = modelBuilder.Entity<TUser>().ToTable("AspNetUsers");
             user.HasMany(u => u.Roles).WithRequired().HasForeignKey(ur => ur.UserId);
             user.HasMany(u => u.Claims).WithRequired().HasForeignKey(uc => uc.UserId);

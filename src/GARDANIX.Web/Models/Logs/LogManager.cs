@@ -1,0 +1,6 @@
+namespace GARDANIX.Web.Models.Logs
+{
+    public class LogManager
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using GARDANIX.Web.Models.Business;
+
+namespace GARDANIX.Web.Utility
+{
+    /// <summary>Process-wide objects, built when the type loads, before any controller copies them.</summary>
+    public static class MyStatic
+    {
+        public static List<OvenComputer> OvenComputerList = new List<OvenComputer>();
+        public static DongleModel GardanixDongleModel = new DongleModel(OvenComputerList);
+    }
+}
