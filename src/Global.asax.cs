@@ -18,13 +18,19 @@ namespace GARDANIX.Web
             GlobalConfiguration.Configure(WebApiConfig.Register);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
 
+            InitializeDatabase();
+            RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
+        }
+
+        /// <summary>Creates or migrates the database of GardanixContext and seeds it.</summary>
+        public static void InitializeDatabase()
+        {
             Database.SetInitializer(new MigrateDatabaseToLatestVersion<GardanixContext, Configuration>());
             using (var context = new GardanixContext())
             {
                 context.Database.Connection.Open(); // SQLite creates the database file when it is first opened
                 context.Database.Initialize(false);
             }
-            RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
         }
     }
 }

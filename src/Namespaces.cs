@@ -45,6 +45,7 @@ namespace GARDANIX.Web.ViewModels.DataLayer { }
 namespace GARDANIX.Web.SignalR.Context { }
 namespace GARDANIX.Web.SignalR.Hubs { }
 namespace GARDANIX.Web.Models.Business.ManualReport { }
+namespace GARDANIX.Web.Controllers.MES.JsonClass { }
 namespace GARDANIXDataStructure.PWISetting { }
 namespace GARDANIXDataStructure.MESData { }
 namespace GARDANIXDataStructure.KICMES.RestApi { }

@@ -140,6 +140,10 @@ namespace GARDANIX.Web.Controllers.Taltatia
 				this.callerName = callerName;
 			}
 
+			public AccessPermissionAttribute() { }
+
+			public string functionID { get { return callerName; } set { callerName = value; } }
+
 			public override void OnAuthorization(HttpActionContext actionContext)
 			{
 				base.OnAuthorization(actionContext);
