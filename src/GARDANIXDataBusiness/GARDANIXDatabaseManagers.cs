@@ -110,6 +110,18 @@ namespace GARDANIXDataBusiness.BusinessLogic
             DeleteAllO2Database();
         }
 
+        public void DeleteDBInstance(DatabaseInstanceInfo database, out string message)
+        {
+            DeleteDatabase(database.DatabaseName);
+            message = "";
+        }
+
+        /// <summary>SQLite has no server to stop: the pooled connections are closed, which releases the database file.</summary>
+        public void StopServer()
+        {
+            SQLiteConnection.ClearAllPools();
+        }
+
         private bool TableExists(string table)
         {
             return db.Database.SqlQuery<long>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", table).First() > 0;

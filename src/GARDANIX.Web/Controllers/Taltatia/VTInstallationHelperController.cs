@@ -10,6 +10,8 @@ using System.Threading;
 using GARDANIX.Web.Models.DataClasses;
 using System.Reflection;
 using System.IO;
+using Log = GARDANIXFileIO.Log;
+using INI = GARDANIXFileIO.INI;
 
 namespace GARDANIX.Web.Controllers.Taltatia
 {
@@ -17,7 +19,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
     [RoutePrefix("api/vtIntallationHelper")]
     public class VTInstallationHelperController : VTLocalSQLUtilityController
     {
-        private static readonly String PASSWORD_FILE = AppDomain.CurrentDomain.BaseDirectory + @"\App_Data\installationPassword.inp";
+        private static readonly String PASSWORD_FILE = AppDomain.CurrentDomain.BaseDirectory + @"/App_Data/installationPassword.inp";
         private static readonly INI.IniFile storePassPath = new INI.IniFile(PASSWORD_FILE);
         [HttpPost]
         [Route("deleteAllAndCreateO2DB")]

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+
+namespace GARDANIX.Web.Tests
+{
+    /// <summary>
+    /// The site itself (src/Web.config and src/Global.asax) hosted by ASP.NET in this process, in a new application
+    /// folder whose bin is this test build: requests go through the whole pipeline, from Application_Start on.
+    /// </summary>
+    public class SiteHost : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "gardanix-site-" + Guid.NewGuid().ToString("N"));
+        private readonly Host host;
+
+        public SiteHost()
+        {
+            var src = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(src, "src", "Global.asax")))
+            {
+                src = Path.GetDirectoryName(src.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            Directory.CreateDirectory(Path.Combine(Root, "App_Data"));
+            Directory.CreateDirectory(Path.Combine(Root, "bin"));
+            foreach (var file in new[] { "Web.config", "Global.asax" })
+            {
+                File.Copy(Path.Combine(src, "src", file), Path.Combine(Root, file));
+            }
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                File.Copy(file, Path.Combine(Root, "bin", Path.GetFileName(file)));
+            }
+            host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Root);
+        }
+
+        public Response Send(string method, string path, string body = null, params string[] headers)
+        {
+            return host.Send(method, path, body, headers);
+        }
+
+        public void Dispose()
+        {
+            host.Stop();
+        }
+
+        [Serializable]
+        public class Response
+        {
+            public int Status;
+            public string Body;
+        }
+
+        public class Host : MarshalByRefObject
+        {
+            public Response Send(string method, string path, string body, string[] headers)
+            {
+                var output = new StringWriter();
+                var request = new Request(method, path, body, headers, output);
+                HttpRuntime.ProcessRequest(request);
+                return new Response { Status = request.Status, Body = output.ToString() };
+            }
+
+            public void Stop()
+            {
+                HttpRuntime.UnloadAppDomain();
+            }
+
+            public override object InitializeLifetimeService()
+            {
+                return null;
+            }
+        }
+
+        private class Request : SimpleWorkerRequest
+        {
+            private readonly string method;
+            private readonly byte[] body;
+            private readonly Dictionary<string, string> headers;
+            public int Status;
+
+            public Request(string method, string path, string body, string[] headers, TextWriter output)
+                : base(path.Split('?')[0].TrimStart('/'), path.Contains("?") ? path.Substring(path.IndexOf('?') + 1) : "", output)
+            {
+                this.method = method;
+                this.body = Encoding.UTF8.GetBytes(body ?? "");
+                this.headers = headers.Select(h => h.Split(new[] { ':' }, 2)).ToDictionary(h => h[0].Trim(), h => h[1].Trim(), StringComparer.OrdinalIgnoreCase);
+                if (body != null && !this.headers.ContainsKey("Content-Type"))
+                {
+                    this.headers["Content-Type"] = "application/json";
+                }
+                this.headers["Content-Length"] = this.body.Length.ToString();
+            }
+
+            public override string GetHttpVerbName() { return method; }
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override int GetPreloadedEntityBodyLength() { return body.Length; }
+            public override int GetTotalEntityBodyLength() { return body.Length; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; base.SendStatus(statusCode, statusDescription); }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                string value;
+                return headers.TryGetValue(GetKnownRequestHeaderName(index), out value) ? value : base.GetKnownRequestHeader(index);
+            }
+
+            public override string[][] GetUnknownRequestHeaders()
+            {
+                return headers.Where(h => GetKnownRequestHeaderIndex(h.Key) < 0).Select(h => new[] { h.Key, h.Value }).ToArray();
+            }
+        }
+    }
+}
