@@ -6,6 +6,7 @@ using System.Web.Routing;
 using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Migrations;
+using GARDANIX.Web.Models.Business;
 using Ocp.Authorization.RememberMe;
 
 namespace GARDANIX.Web
@@ -22,7 +23,7 @@ namespace GARDANIX.Web
             RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
         }
 
-        /// <summary>Creates or migrates the database of GardanixContext and seeds it.</summary>
+        /// <summary>Creates or migrates the database of GardanixContext, seeds it, and creates the KICHUB tables that are missing.</summary>
         public static void InitializeDatabase()
         {
             Database.SetInitializer(new MigrateDatabaseToLatestVersion<GardanixContext, Configuration>());
@@ -30,6 +31,10 @@ namespace GARDANIX.Web
             {
                 context.Database.Connection.Open(); // SQLite creates the database file when it is first opened
                 context.Database.Initialize(false);
+            }
+            using (var adminTool = new AdminToolModel())
+            {
+                adminTool.UpgradeDatabase(false);
             }
         }
     }

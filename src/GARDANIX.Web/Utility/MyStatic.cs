@@ -8,5 +8,6 @@ namespace GARDANIX.Web.Utility
     {
         public static List<OvenComputer> OvenComputerList = new List<OvenComputer>();
         public static DongleModel GardanixDongleModel = new DongleModel(OvenComputerList);
+        public static MeasureUnit GlobalMeasureUnits { get; set; }
     }
 }
