@@ -7,6 +7,7 @@ using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Migrations;
 using GARDANIX.Web.Models.Business;
+using GARDANIX.Web.Utility;
 using Ocp.Authorization.RememberMe;
 
 namespace GARDANIX.Web
@@ -21,6 +22,15 @@ namespace GARDANIX.Web
 
             InitializeDatabase();
             RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
+            using (var autoBackup = new AutoBackupRestoreModel(BackupRestoreModel.GetBackupFolder()))
+            {
+                autoBackup.StartAutoBackupJob2();
+            }
+        }
+
+        protected void Application_End()
+        {
+            AutoBackupJob.StopGlobalAutoBackupThread();
         }
 
         /// <summary>Creates or migrates the database of GardanixContext, seeds it, and creates the KICHUB tables that are missing.</summary>

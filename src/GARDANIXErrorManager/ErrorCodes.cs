@@ -29,6 +29,7 @@ namespace GARDANIXErrorManager
         public const string RESTORE_ERROR = "RESTORE_ERROR";
         public const string CANT_ACCESS_BACKUP_FOLDER = "CANT_ACCESS_BACKUP_FOLDER";
         public const string NOT_ENOUGH_SPACE = "NOT_ENOUGH_SPACE";
+        public const string BACKUP_ERROR = "BACKUP_ERROR";
     }
 
     public static class LDOError

@@ -32,6 +32,7 @@ namespace GARDANIXErrorManager
             { BackupRestoreError.RESTORE_ERROR, "The last database restore did not finish.{0}Restore the database again." },
             { BackupRestoreError.CANT_ACCESS_BACKUP_FOLDER, "The server cannot access the backup folder." },
             { BackupRestoreError.NOT_ENOUGH_SPACE, "There is not enough free disk space for the backup." },
+            { BackupRestoreError.BACKUP_ERROR, "The database backup failed: {0}" },
             { LDOError.SAVE_FAIL, "The LDO setting could not be saved." },
             { SearchFilterError.FILTER_NOT_EXIST, "The search filter does not exist." },
             { SearchFilterError.DUPLICATE_FILTER_NAME, "A search filter with this name already exists." },

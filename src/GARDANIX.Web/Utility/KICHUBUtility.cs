@@ -5,5 +5,31 @@ namespace GARDANIX.Web.Utility
         private static readonly global::GARDANIXErrorManager.KICHUBError errorManager = new GARDANIXErrorManager.KICHUBError();
 
         public static global::GARDANIXErrorManager.KICHUBError GARDANIXErrorManager { get { return errorManager; } }
+
+        /// <summary>Ends the folder with a separator, so file names can be appended.</summary>
+        public static void CorrectPath(ref string folder)
+        {
+            if (!string.IsNullOrEmpty(folder) && !folder.EndsWith("/") && !folder.EndsWith("\\"))
+            {
+                folder += "/";
+            }
+        }
+
+        /// <summary>Whether this process can create the folder and write a file in it.</summary>
+        public static bool CheckFolderAccessable(string folder)
+        {
+            try
+            {
+                System.IO.Directory.CreateDirectory(folder);
+                var probe = System.IO.Path.Combine(folder, System.Guid.NewGuid().ToString("N") + ".tmp");
+                System.IO.File.WriteAllText(probe, "");
+                System.IO.File.Delete(probe);
+                return true;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace GARDANIX.Web.Models.Business
         }
 
         private static AutoBackupSetting SystemAutoBackupSetting;
-        private const string AutoBackupErrorStoreFile = @"\Log\AutoBackupError.log";
+        private const string AutoBackupErrorStoreFile = @"/Log/AutoBackupError.log";
         private const string AutoBackupIniPath = @"\Log\KICHUB.setting";
         public const int DRIVE_SIZE_FOR_OTHER = 50;
         public const int DRIVE_SIZE_FOR_FIRST_BACKUP = 20;
@@ -246,7 +246,7 @@ namespace GARDANIX.Web.Models.Business
         public static bool CheckSpaceForBackup(BackupRestoreModel backupRestoreModel, AutoBackupSetting autoBackupSetting, ref string errorCode)
         {
             var path = autoBackupSetting.BackupFolder;
-            var dd = new DriveInfo(@"D:\D Drive\Job Data\GARDANIX HUB\document\HUB-405 Define Automatic Backups");
+            var dd = new DriveInfo(path);
             var d = new DriveInfo(dd.Name);
             double allDriveSpace = (d.TotalSize) / 1024.0 / 1024.0 / 1024.0 - DRIVE_SIZE_FOR_OTHER;
             ulong freeBytesAvailableD;
