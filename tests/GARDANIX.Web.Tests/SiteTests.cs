@@ -1,4 +1,5 @@
 using System.IO;
+using GARDANIXFileIO.Helper;
 using Xunit;
 
 namespace GARDANIX.Web.Tests
@@ -34,6 +35,26 @@ namespace GARDANIX.Web.Tests
             var response = site.Send("POST", "/api/vtIntallationHelper/ping", "{}");
             Assert.Equal(200, response.Status);
             Assert.Equal("1", response.Body);
+        }
+
+        private string InstallerRequest(string password)
+        {
+            File.WriteAllText(Path.Combine(site.Root, "App_Data", "installationPassword.inp"), "[Intallation]\npassword=install-secret\n");
+            var cipher = Path.GetTempFileName();
+            StringCipher.EncryptAndWriteTextToFile(password, cipher, "<decryption-key>");
+            return "{\"localPassword\":\"" + File.ReadAllText(cipher).Trim() + "\"}";
+        }
+
+        [Fact]
+        public void InstallerActionsAnswerOnlyWithThePasswordFileAndReportTheRealDatabase()
+        {
+            Assert.Equal("\"Wrong password\"", site.Send("POST", "/api/vtIntallationHelper/checkNeedToUpgradeDB", InstallerRequest("guess")).Body);
+            Assert.False(File.Exists(Path.Combine(site.Root, "App_Data", "installationPassword.inp")));
+
+            Assert.Equal("\"0\"", site.Send("POST", "/api/vtIntallationHelper/checkNeedToUpgradeDB", InstallerRequest("install-secret")).Body);
+            var databases = site.Send("POST", "/api/vtIntallationHelper/getAllDatabaseName", InstallerRequest("install-secret")).Body;
+            Assert.StartsWith("\"Version: 0034 (", databases);
+            Assert.Contains("Database: GardanixDB|", databases);
         }
     }
 }

@@ -120,8 +120,8 @@ namespace GARDANIX.Web.Models.Business
             return new
             {
                 versions = lstVersion,
-                currentDB = currentDBName,
-                databases = lstDbInfo,
+                version = currentDBName,
+                lsDatabase = lstDbInfo,
                 fixedDrives = lstFixedDrives
             };
         }

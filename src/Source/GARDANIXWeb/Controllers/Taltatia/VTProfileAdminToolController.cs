@@ -172,7 +172,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     {
                         if (driveInfo.IsReady && driveInfo.DriveType == DriveType.Fixed)
                         {
-                            string driveLetter = driveInfo.Name.Substring(0, driveInfo.Name.IndexOf(":"));
+                            string driveLetter = driveInfo.Name.Split(':')[0];
                             string diskSize = DisplaySizeOfDisk(driveInfo.AvailableFreeSpace / 1024 / 1024);
                             fixedDiskList.Add(String.Format("{0}: {1}", driveLetter, diskSize));
                         }
