@@ -19,6 +19,7 @@ namespace GARDANIX.Web
             GlobalConfiguration.Configure(WebApiConfig.Register);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
 
+            LoadGlobalSettings();
             InitializeDatabase();
             RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
         }
@@ -36,6 +37,18 @@ namespace GARDANIX.Web
             {
                 adminTool.UpgradeDatabase(false);
             }
+        }
+
+        /// <summary>Loads from the settings files what the code reads from the start: the login timeout (before the seed gives it to the clients), the measure units and the languages.</summary>
+        public static void LoadGlobalSettings()
+        {
+            using (var configModel = new ConfigModel())
+            {
+                Configuration.LOGIN_TIMEOUT = configModel.GetLoginTimeoutConfigFromIni();
+                configModel.ApplyMeasureUnits();
+                configModel.GetListLanguage();
+            }
+            ConfigModel.GetSystemLanguage();
         }
     }
 }

@@ -26,6 +26,8 @@ namespace GARDANIX.Web.Tests
             }
             Directory.CreateDirectory(Path.Combine(Root, "App_Data"));
             Directory.CreateDirectory(Path.Combine(Root, "bin"));
+            Directory.CreateDirectory(Path.Combine(Root, "Log"));
+            File.Copy(Path.Combine(src, "src", "Log", "Language.kiccfg"), Path.Combine(Root, "Log", "Language.kiccfg"));
             foreach (var file in new[] { "Web.config", "Global.asax" })
             {
                 File.Copy(Path.Combine(src, "src", file), Path.Combine(Root, file));

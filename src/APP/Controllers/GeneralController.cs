@@ -52,7 +52,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 			{
 				if (Request.Content.IsMimeMultipartContent())
 				{
-					String root = AppDomain.CurrentDomain.BaseDirectory + @"\PdfViewer\tmp";
+					String root = AppDomain.CurrentDomain.BaseDirectory + @"/PdfViewer/tmp";
 					if (!Directory.Exists(root))
 					{
 						Directory.CreateDirectory(root);

@@ -9,5 +9,6 @@ namespace GARDANIX.Web.Utility
         public static List<OvenComputer> OvenComputerList = new List<OvenComputer>();
         public static DongleModel GardanixDongleModel = new DongleModel(OvenComputerList);
         public static MeasureUnit GlobalMeasureUnits { get; set; }
+        public static ConfigModel.GlobalSettingData MyGlobalSettingData { get; set; }
     }
 }

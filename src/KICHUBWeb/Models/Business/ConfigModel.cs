@@ -21,7 +21,7 @@ namespace GARDANIX.Web.Models.Business
 
         protected static readonly string KICHUB_SETTING_PATH = @"\Log\KICHUB.setting";
 
-        private static readonly string LANGUAGE_PATH = @"Log\Language.kiccfg";
+        private static readonly string LANGUAGE_PATH = @"\Log\Language.kiccfg";
 
         private const int MIN_MINUTES_TO_TIMEOUT = 5;
         private const int MAX_MINUTES_TO_TIMEOUT = 3000;
@@ -29,7 +29,7 @@ namespace GARDANIX.Web.Models.Business
         private readonly IniFile gardanixHUBSetting = new IniFile(AppDomain.CurrentDomain.BaseDirectory + KICHUB_SETTING_PATH);
         private readonly IniFile languageSetting = new IniFile(AppDomain.CurrentDomain.BaseDirectory + LANGUAGE_PATH);
 
-        private readonly string GloblaSettingFile = AppDomain.CurrentDomain.BaseDirectory + @"Log\GlobalSetting.kiccfg";
+        private readonly string GloblaSettingFile = AppDomain.CurrentDomain.BaseDirectory + @"/Log/GlobalSetting.kiccfg";
         public ConfigModel()
         {
         }

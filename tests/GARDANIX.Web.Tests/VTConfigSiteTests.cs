@@ -1,0 +1,44 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace GARDANIX.Web.Tests
+{
+    [Collection("Site")]
+    public class VTConfigSiteTests
+    {
+        private readonly SiteHost site;
+
+        public VTConfigSiteTests(SiteHost site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void SystemDefaultLanguageComesFromTheSettingsFiles()
+        {
+            var response = site.Send("POST", "/api/vtconfigs/getSystemDefaultLanguage", "{}");
+            Assert.Equal(200, response.Status);
+            Assert.Equal("{\"settingData\":{\"localization\":\"en-US\",\"listLanguage\":[\"en-US\"]}}", response.Body);
+        }
+
+        [Fact]
+        public void SingleDashboardSettingIsSetAndReadBack()
+        {
+            var set = site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{\"globalSettingData\":{\"singleDashboard\":\"oven-2\"}}");
+            Assert.Equal(200, set.Status);
+            var get = site.Send("POST", "/api/vtconfigs/getSingleDashboardSetting", "{}");
+            Assert.Equal("oven-2", (string)JObject.Parse(get.Body)["globalSettingData"]["singleDashboard"]);
+
+            var missing = site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{}");
+            Assert.Equal(400, missing.Status);
+            Assert.Contains("UNKNOWN_ERROR", missing.Body);
+        }
+
+        [Fact]
+        public void SignedInActionsNeedAToken()
+        {
+            Assert.Equal(401, site.Send("POST", "/api/vtconfigs/getGlobalSetting", "{}").Status);
+            Assert.Equal(401, site.Send("POST", "/api/General/UploadPdfFile", "{}").Status);
+        }
+    }
+}
