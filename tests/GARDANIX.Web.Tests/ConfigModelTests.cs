@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Threading.Tasks;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Entities;
@@ -51,16 +53,24 @@ namespace GARDANIX.Web.Tests
                 Assert.False(model.CheckAndSetLoginTimeoutConfig(1));
                 Assert.True(model.CheckAndSetLoginTimeoutConfig(30));
             }
-            WebApiApplication.LoadGlobalSettings();
-            using (var context = new GardanixContext())
-            {
-                context.Database.Initialize(true);
-            }
+            StartAgain();
             using (var model = new ConfigModel(GardanixContext.GetLoginDBConnectionString()))
             {
                 Assert.Equal(0, model.GetUsingLDO());
                 Assert.Equal(2, MyStatic.GlobalMeasureUnits.ConveyorSpeed);
                 Assert.Equal(30, model.GetLoginTimeoutConfigFromSystem());
+            }
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "KICHUB.setting"));
+            StartAgain();
+        }
+
+        /// <summary>What a start after restartAndCleanServer does with the settings: load them, then seed the clients.</summary>
+        private static void StartAgain()
+        {
+            WebApiApplication.LoadGlobalSettings();
+            using (var context = new GardanixContext())
+            {
+                context.Database.Initialize(true);
             }
         }
     }
