@@ -34,6 +34,7 @@ namespace GARDANIXErrorManager
     public static class LDOError
     {
         public const string SAVE_FAIL = "LDO_SAVE_FAIL";
+        public const string NO_SETTING = "LDO_NO_SETTING";
     }
 
     public static class SearchFilterError

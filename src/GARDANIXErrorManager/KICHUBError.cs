@@ -33,6 +33,7 @@ namespace GARDANIXErrorManager
             { BackupRestoreError.CANT_ACCESS_BACKUP_FOLDER, "The server cannot access the backup folder." },
             { BackupRestoreError.NOT_ENOUGH_SPACE, "There is not enough free disk space for the backup." },
             { LDOError.SAVE_FAIL, "The LDO setting could not be saved." },
+            { LDOError.NO_SETTING, "This oven has no LDO setting: its live data is not output." },
             { SearchFilterError.FILTER_NOT_EXIST, "The search filter does not exist." },
             { SearchFilterError.DUPLICATE_FILTER_NAME, "A search filter with this name already exists." },
             { SearchFilterError.DUPLICATE_SHARE_FILTER_NAME, "A shared search filter with this share name already exists." }

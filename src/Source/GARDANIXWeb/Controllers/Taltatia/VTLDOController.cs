@@ -360,18 +360,18 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
         private void SaveCurrentLDOSetting()
         {
-            string tmpLDOFilePath = AppDomain.CurrentDomain.BaseDirectory + @"\App_Data\PrivateLog\" + CURRENT_LDO_SETTING_LIST_LOG_FILE;
+            string tmpLDOFilePath = AppDomain.CurrentDomain.BaseDirectory + @"/App_Data/PrivateLog/" + CURRENT_LDO_SETTING_LIST_LOG_FILE;
             string jsonData = JsonConvert.SerializeObject(CurrentLDOSettingList);
             File.WriteAllText(tmpLDOFilePath, jsonData);
         }
 
         public static void LoadCurrentLDOSetting()
         {
-            string logDir = AppDomain.CurrentDomain.BaseDirectory + @"\App_Data\PrivateLog\";
+            string logDir = AppDomain.CurrentDomain.BaseDirectory + @"/App_Data/PrivateLog/";
             if (!Directory.Exists(logDir))
                 Directory.CreateDirectory(logDir); // create folder if not exist for log files
 
-            string tmpLDOFilePath = AppDomain.CurrentDomain.BaseDirectory + @"\App_Data\PrivateLog\" + CURRENT_LDO_SETTING_LIST_LOG_FILE;
+            string tmpLDOFilePath = AppDomain.CurrentDomain.BaseDirectory + @"/App_Data/PrivateLog/" + CURRENT_LDO_SETTING_LIST_LOG_FILE;
             if (File.Exists(tmpLDOFilePath))
             {
                 string jsonData = File.ReadAllText(tmpLDOFilePath);
