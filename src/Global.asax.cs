@@ -27,6 +27,7 @@ namespace GARDANIX.Web
             {
                 autoBackup.StartAutoBackupJob2();
             }
+            VTLDOController.LoadCurrentLDOSetting();
         }
 
         protected void Application_End()
