@@ -21,6 +21,7 @@ namespace GARDANIX.Web
 
             InitializeDatabase();
             RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
+            AuthConfig.Register();
         }
 
         /// <summary>Creates or migrates the database of GardanixContext, seeds it, and creates the KICHUB tables that are missing.</summary>
