@@ -30,14 +30,14 @@ namespace GARDANIX.Web.Tests
             this.site = site;
         }
 
-        private SiteHost.Response Token(string body)
+        private SiteHost.Response Token(string body, string client = "client_id=webApp")
         {
-            return site.Send("POST", "/token", body + "&client_id=webApp", Form);
+            return site.Send("POST", "/token", body + "&" + client, Form);
         }
 
-        private SiteHost.Response SignIn(string password)
+        private SiteHost.Response SignIn(string password, string client = "client_id=webApp")
         {
-            return Token("grant_type=password&username=admin&password=" + Uri.EscapeDataString(password));
+            return Token("grant_type=password&username=admin&password=" + Uri.EscapeDataString(password), client);
         }
 
         [Fact]
@@ -53,6 +53,17 @@ namespace GARDANIX.Web.Tests
             var wrong = SignIn("not the password");
             Assert.Equal(400, wrong.Status);
             Assert.Equal("invalid_grant", (string)JObject.Parse(wrong.Body)["error"]);
+        }
+
+        [Fact]
+        public void ClientMustBeRegisteredAndAConfidentialOneMustSendItsSecret()
+        {
+            var unknown = SignIn("<default-admin-password>", "client_id=nobody");
+            Assert.Equal(400, unknown.Status);
+            Assert.Equal("invalid_clientId", (string)JObject.Parse(unknown.Body)["error"]);
+
+            Assert.Equal(400, SignIn("<default-admin-password>", "client_id=iOSApp&client_secret=wrong").Status);
+            Assert.Equal(200, SignIn("<default-admin-password>", "client_id=iOSApp&client_secret=" + Uri.EscapeDataString("<ios-app-client-secret>")).Status);
         }
 
         [Fact]
