@@ -28,6 +28,7 @@ namespace GARDANIX.Web
                 autoBackup.StartAutoBackupJob2();
             }
             VTLDOController.LoadCurrentLDOSetting();
+            AuthConfig.Register();
         }
 
         protected void Application_End()
