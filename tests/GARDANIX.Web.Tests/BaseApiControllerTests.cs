@@ -18,21 +18,8 @@ namespace GARDANIX.Web.Tests
         /// <summary>Opens the protected members that every action uses.</summary>
         private class ProbeController : BaseApiController
         {
-            public bool Prepare() { return PrepareBeforeCallWebApi(); }
-            public IHttpActionResult Response { get { return responseObject; } }
             public string Error(string errorCode) { return CreateError(errorCode); }
             public string Error(Exception ex) { return CreateError(ex, MethodBase.GetCurrentMethod()); }
-        }
-
-        [Fact]
-        public async Task PrepareBeforeCallWebApiRefusesWithNoDongle()
-        {
-            var controller = new ProbeController { User = new GenericPrincipal(new GenericIdentity("admin"), new[] { "SuperAdmin" }) };
-            Assert.False(controller.Prepare());
-
-            var response = await controller.Response.ExecuteAsync(CancellationToken.None);
-            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
-            Assert.Equal("NO_DONGLE", (string)JObject.Parse(await response.Content.ReadAsStringAsync())["errorCode"]);
         }
 
         [Fact]

@@ -1,24 +1,15 @@
 using System;
 using System.IO;
-using System.Web.Http;
-using GARDANIX.Web.Controllers.Taltatia;
+using System.Threading.Tasks;
+using GARDANIX.Web.DataLayer;
+using GARDANIX.Web.Models;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.EntityFramework;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace GARDANIX.Web.Tests
 {
-    /// <summary>An action behind the site's own permission check, as the site's controllers carry it.</summary>
-    public class SignInProbeController : BaseApiController
-    {
-        [AccessPermission("GetUserSetting")]
-        [HttpGet, Route("api/signInProbe")]
-        public IHttpActionResult Get()
-        {
-            PrepareBeforeCallWebApi();
-            return responseObject;
-        }
-    }
-
     [Collection("Site")]
     public class SignInTests
     {
@@ -97,17 +88,24 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void SignedInSuperAdminPassesThePermissionCheckUpToTheLicence()
+        public async Task PermissionAdmitsTheRolesOfTheEntryPointAndSuperAdminUpToTheLicence()
         {
-            var accessToken = (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
+            var database = "data source=" + Path.Combine(site.Root, "App_Data", "GardanixDB.sqlite");
+            using (var context = new GardanixContext(database))
+            using (var repo = new GardanixRepository(context, new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(context))))
+            {
+                await repo.RegisterUser(new RegistrationModel { UserName = "viewer", Email = "viewer@mail.example", Password = "viewer-secret", UserRole = 1 });
+            }
+            var admin = "Authorization: Bearer " + (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
+            var viewer = "Authorization: Bearer " + (string)JObject.Parse(Token("grant_type=password&username=viewer&password=viewer-secret").Body)["access_token"];
 
-            var anonymous = site.Send("GET", "/api/signInProbe");
-            Assert.Equal(401, anonymous.Status);
-            Assert.Contains("Authorization has been denied", anonymous.Body);
-
-            var signedIn = site.Send("GET", "/api/signInProbe", null, "Authorization: Bearer " + accessToken);
-            Assert.Equal(401, signedIn.Status);
-            Assert.Equal("NO_DONGLE", (string)JObject.Parse(signedIn.Body)["errorCode"]);
+            Assert.Contains("Authorization has been denied", site.Send("POST", "/api/vtconfigs/getUserSetting", "{}").Body);
+            Assert.Equal(403, site.Send("POST", "/api/vtconfigs/getGlobalSetting", "{}", viewer).Status);
+            foreach (var allowed in new[] { site.Send("POST", "/api/vtconfigs/getUserSetting", "{}", viewer), site.Send("POST", "/api/vtconfigs/getGlobalSetting", "{}", admin) })
+            {
+                Assert.Equal(401, allowed.Status);
+                Assert.Equal("NO_DONGLE", (string)JObject.Parse(allowed.Body)["errorCode"]);
+            }
         }
     }
 }
