@@ -97,5 +97,62 @@ namespace GARDANIX.Web.Tests
             Assert.Throws<XmlException>(() => Import("<CMainProfileStructure><ovenName>Bad oven", "Bad board", "bad.kic"));
             Assert.Equal(0, Search(new List<string> { "Bad board" }).TotalProfile);
         }
+        [Fact]
+        public void SearchFindsProfilesByTextProductAndOvenWithPagesAndStatistics()
+        {
+            Import(ProfileXml("Search oven 1", 1601251200, 20f), "Search board A", "search-1.kic"); // Monday
+            Import(ProfileXml("Search oven 2", 1601337600, 90f, "PW Tin-lead"), "Search board A", "search-2.kic"); // Tuesday
+            Import(ProfileXml("Search oven 2", 1601424000, 60f), "Search board B", "search-3.kic"); // Wednesday
+
+            var byProduct = Search(new List<string> { "Search board A" });
+            Assert.Equal(new[] { "search-1.kic", "search-2.kic" }, byProduct.ProfileHeaderInfos.Select(p => p.profileName));
+            Assert.Equal(new[] { "2", "3" }, byProduct.PerDayStatistics.Select(d => d.key));
+            Assert.Contains("Search board B", byProduct.ProductNames);
+            Assert.Contains("PW Tin-lead", byProduct.ProcessWindowNames);
+
+            var byOven = Search(null, new List<string> { "Search oven 2" });
+            Assert.Equal(2, byOven.TotalProfile);
+            var perProduct = (List<ProfileSearchStatistics>)byOven.ProductNameStatistics;
+            Assert.Equal(new[] { "Search board A:1", "Search board B:1" }, perProduct.Select(p => p.key + ":" + p.value));
+            Assert.Equal("Search oven 2:2", ((List<ProfileSearchStatistics>)byOven.OvenNamesStatistics).Select(p => p.key + ":" + p.value).Single());
+
+            Assert.Equal("search-2.kic", Search(text: "Tin-lead").ProfileHeaderInfos.Single().profileName);
+
+            var secondPage = Search(new List<string> { "Search board A", "Search board B" }, pageIndex: 2, pageSize: 2);
+            Assert.Equal("search-3.kic", secondPage.ProfileHeaderInfos.Single().profileName);
+            Assert.Equal(2, KICHUBUtility.CalculateTotalPage(secondPage.TotalProfile, 2));
+            Assert.Equal(1, KICHUBUtility.CalculateTotalPage(secondPage.TotalProfile));
+        }
+
+        [Fact]
+        public void DescriptionIsSavedAndReadBack()
+        {
+            var id = Import(ProfileXml("Description oven", 1600200000, 10f), "Description board", "desc.kic").ProfileHeaderId;
+            MainProfileInterface profile = new CMainProfileStructure();
+            using (var manager = new GARDANIXProfileManagers())
+            {
+                Assert.True(manager.UpdateProfileDescription(id, "new paste, zone 5 +5"));
+                Assert.False(manager.UpdateProfileDescription(Guid.NewGuid(), "nothing"));
+                manager.GetMainProfile(id, ref profile);
+            }
+            Assert.Equal("new paste, zone 5 +5", profile.profileDescription);
+            Assert.Equal("new paste, zone 5 +5", Search(new List<string> { "Description board" }).ProfileHeaderInfos.Single().profileDescription);
+        }
+
+        [Fact]
+        public void RecentProfilesAreTheNewestFour()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Import(ProfileXml("Recent oven", 4100000000L + i * 3600, 10f), "Recent board", "recent-" + i + ".kic");
+            }
+            var profiles = Enumerable.Range(0, 4).Select(i => new DashBoardRecentProfile(new CMainProfileStructure())).ToList();
+            using (var manager = new GARDANIXProfileManagers())
+            {
+                manager.GetTopProfileStructure(ref profiles);
+            }
+            Assert.Equal(new[] { "recent-4.kic", "recent-3.kic", "recent-2.kic", "recent-1.kic" }, profiles.Select(p => p.mainProfile.profileName));
+            Assert.DoesNotContain(Guid.Empty, profiles.Select(p => p.profileID));
+        }
     }
 }
