@@ -50,7 +50,7 @@ using static GARDANIX.Web.Models.Business.VirtualProfileModel;
 
 namespace GARDANIX.Web.Controllers.Taltatia
 {
-    [Authorize]
+    [System.Web.Http.Authorize]
     [RoutePrefix("api/vtprofiles")]
     public class VTProfilesController : BaseApiController
     {
