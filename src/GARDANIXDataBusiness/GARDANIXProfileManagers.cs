@@ -19,7 +19,7 @@ namespace GARDANIXDataBusiness.BusinessLogic
         /// <summary>The columns a search may be ordered by, by the names of the profile list.</summary>
         private static readonly Dictionary<string, string> OrderColumns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
-            { "startTime", "h.StartTime" }, { "lastModified", "h.LastModified" }, { "ovenID", "o.OvenName" }, { "processWindow", "h.ProcessWindowName" },
+            { "startTime", "h.StartTime" }, { "startTimeTimestamp", "h.StartTime" }, { "lastModified", "h.LastModified" }, { "lastModifiedTimestamp", "h.LastModified" }, { "ovenID", "o.OvenName" }, { "processWindow", "h.ProcessWindowName" },
             { "product", "h.ProductName" }, { "PWI", "h.HighestPWI" }, { "profile", "h.ProfileName" }, { "description", "h.ProfileDescription" }, { "computerID", "h.ComputerID" }
         };
 

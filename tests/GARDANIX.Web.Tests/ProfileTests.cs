@@ -43,11 +43,11 @@ namespace GARDANIX.Web.Tests
             return BaseApiController.migrateManager.MigrateProfileFromMainProfileInterface(mainprofile, new UserInformation(), new ComputerInfor { ComputerID = mainprofile.computerID }, mainprofile.productName, "", 0, true);
         }
 
-        private static ProfileSearch Search(List<string> products = null, List<string> ovens = null, string text = null, int pageIndex = 1, int pageSize = 50)
+        private static ProfileSearch Search(List<string> products = null, List<string> ovens = null, string text = null, int pageIndex = 1, int pageSize = 50, string orderBy = "startTime")
         {
             using (var manager = new GARDANIXProfileManagers())
             {
-                return manager.SearchProfile(products, null, null, null, null, null, ovens, null, float.MinValue, float.MaxValue, pageIndex, text, true, "startTime", pageSize, true);
+                return manager.SearchProfile(products, null, null, null, null, null, ovens, null, float.MinValue, float.MaxValue, pageIndex, text, true, orderBy, pageSize, true);
             }
         }
 
@@ -112,6 +112,7 @@ namespace GARDANIX.Web.Tests
 
             var byOven = Search(null, new List<string> { "Search oven 2" });
             Assert.Equal(2, byOven.TotalProfile);
+            Assert.Equal(new[] { 60f, 90f }, Search(null, new List<string> { "Search oven 2" }, orderBy: "PWI").ProfileHeaderInfos.Select(p => p.highestPWI));
             var perProduct = (List<ProfileSearchStatistics>)byOven.ProductNameStatistics;
             Assert.Equal(new[] { "Search board A:1", "Search board B:1" }, perProduct.Select(p => p.key + ":" + p.value));
             Assert.Equal("Search oven 2:2", ((List<ProfileSearchStatistics>)byOven.OvenNamesStatistics).Select(p => p.key + ":" + p.value).Single());
