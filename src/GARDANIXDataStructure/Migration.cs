@@ -28,5 +28,6 @@ namespace GARDANIXDataStructure
     public class ComputerInfor
     {
         public string ComputerID { get; set; }
+        public string ComputerName { get; set; }
     }
 }

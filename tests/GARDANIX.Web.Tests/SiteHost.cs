@@ -32,6 +32,12 @@ namespace GARDANIX.Web.Tests
             {
                 File.Copy(Path.Combine(src, "src", file), Path.Combine(Root, file));
             }
+            foreach (var view in Directory.GetFiles(Path.Combine(src, "src", "Views"), "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(Root, view.Substring(Path.Combine(src, "src").Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(view, target);
+            }
             foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
             {
                 File.Copy(file, Path.Combine(Root, "bin", Path.GetFileName(file)));

@@ -10,5 +10,6 @@ namespace GARDANIX.Web.Utility
         public static DongleModel GardanixDongleModel = new DongleModel(OvenComputerList);
         public static MeasureUnit GlobalMeasureUnits { get; set; }
         public static ConfigModel.GlobalSettingData MyGlobalSettingData { get; set; }
+        public static KICARMViewerDll.LiveOvenManager.LiveOvenManager MyLiveOvenManager = new KICARMViewerDll.LiveOvenManager.LiveOvenManager();
     }
 }

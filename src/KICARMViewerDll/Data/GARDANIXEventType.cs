@@ -1,0 +1,31 @@
+namespace KICARMViewerDll.Data
+{
+    /// <summary>The events of a production run (EventInfo.eventType).</summary>
+    public enum GARDANIXEventType
+    {
+        VPDATA_STARTED = 0,
+        VPDATA_STOPPED,
+        VPDATA_SAMPLING_ENDED,
+        VPDATA_ALARM_CONFIRMATION,
+        LOGO_LOST_ALARM_CONFIRMATION,
+        VPDATA_MAXPWI,
+        VPDATA_MINPWI,
+        VPDATA_NOMINALPWI,
+        VPDATA_NOMINALALARMPWI,
+        VPDATA_MAXALARMPWI,
+        VPDATA_MINALARMPWI,
+        LOCAL_ALARM_CONFIRMATION,
+        ETPU_ALARM_CONFIRMATION,
+        PWI_OUT_OF_SPEC_ALARM,
+        PWI_OUT_OF_SPEC_NO_BOARD_ALARM,
+        PWI_HEAD_COVER_IN_ALARM,
+        VPDATA_PAUSED,
+        VPDATA_SAMPLING_DELAYED,
+        VPDATA_WAITING_TO_CONFIRM_PAUSED,
+        PWI_OUT_OF_SPEC_HOLD,
+        THERMOCOUPLE_DATA_DETECTED,
+        RECOVER_FROM_SYSTEM_SHUT_DOWN,
+        ERROR_CODE,
+        ERROR_CODE_CLEARED
+    }
+}

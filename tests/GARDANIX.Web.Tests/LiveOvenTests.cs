@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.Linq;
+using GARDANIXDataBusiness;
+using GARDANIXDataBusiness.BusinessLogic;
+using GARDANIXDataStructure;
+using KICARMViewerDll.Data;
+using KICARMViewerDll.GARDANIX;
+using KICARMViewerDll.LiveOvenManager;
+using Xunit;
+
+namespace GARDANIX.Web.Tests
+{
+    public class LiveOvenTests
+    {
+        private static GARDANIXLiveOven Report(string pc, string oven, int lane, float pwi, float cpk = ARMDefine.NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK, int alarm = 0)
+        {
+            var liveOven = new GARDANIXLiveOven(pc, oven, "PC " + pc, "", lane) { isVPRunning = true, currentPWI = pwi, cpk = cpk, alarmID = alarm, boardCount = 3 };
+            liveOven.CreateMessageAndStatus();
+            return liveOven;
+        }
+
+        [Fact]
+        public void BoardReportsPutEachOvenLaneInTheRegistryOnceWithItsLatestState()
+        {
+            var manager = new LiveOvenManager();
+            manager.AddOven(Report("pc1", "Oven A", 0, 40), 0);
+            manager.AddOven(Report("pc1", "Oven B", 1, 50), 0);
+            var again = Report("pc1", "Oven A", 0, 97);
+            again.boardCount = 4;
+            manager.AddOven(again, 0);
+
+            var ovens = manager.GARDANIXLiveOvenList;
+            Assert.Equal(new[] { "Oven A", "Oven B" }, ovens.Select(o => o.ovenIDForDisplay));
+            Assert.Equal(4, ovens[0].boardCount);
+            Assert.Equal(enLiveOvenStatus.RUNNING, ovens[0].liveOvenStatus);
+            Assert.Equal(ARMVPAlarm.eVPAlarmColor.Yellow, ovens[0].status);
+            Assert.Equal("IDS_VP_WARNING_5", ovens[0].message);
+        }
+
+        [Fact]
+        public void StatusComesFromTheAlarmFirstThenFromPWIAndCpk()
+        {
+            Assert.Equal(ARMVPAlarm.eVPAlarmColor.EQUIPMENT, Report("pc", "O", 0, 10, alarm: (int)eOvenAlarm.LOST_BOARD_FAILURE).status);
+            Assert.Equal("IDS_VP_ALARM", Report("pc", "O", 0, 100).message);
+            Assert.Equal(ARMVPAlarm.eVPAlarmColor.Red, Report("pc", "O", 0, 100).status);
+            Assert.Equal("IDS_VP_WARNING_1_2", Report("pc", "O", 0, 60, 1.1f).message);
+            Assert.Equal(ARMVPAlarm.eVPAlarmColor.Green, Report("pc", "O", 0, 60, 2f).status);
+
+            var idle = Report("pc", "O", 0, 60);
+            idle.isVPRunning = false;
+            idle.CreateMessageAndStatus();
+            Assert.Equal(ARMVPAlarm.eVPAlarmColor.Grey, idle.status);
+        }
+
+        [Fact]
+        public void AnOvenWhosePCGoesOfflineOrTurnsToAnotherOvenStaysListedOffline()
+        {
+            var manager = new LiveOvenManager();
+            manager.AddOven(Report("pc1", "Oven A", 0, 40), 0);
+            manager.AddOven(Report("pc2", "Oven B", 0, 40), 0);
+            manager.AddOven(Report("pc1", "Oven C", 0, 40), 0);
+            manager.RemoveOven(new GARDANIXLiveOven("pc2", "Oven B", "", "", 0), 0);
+
+            var ovens = manager.GARDANIXLiveOvenList.ToDictionary(o => o.ovenIDForDisplay);
+            Assert.Equal(3, ovens.Count);
+            Assert.Equal(enLiveOvenStatus.RUNNING, ovens["Oven C"].liveOvenStatus);
+            foreach (var offline in new[] { ovens["Oven A"], ovens["Oven B"] })
+            {
+                Assert.NotEqual(enLiveOvenStatus.RUNNING, offline.liveOvenStatus);
+                Assert.False(offline.isVPRunning);
+                Assert.Equal(ARMVPAlarm.eVPAlarmColor.Grey, offline.status);
+            }
+        }
+    }
+
+    [Collection("Database")]
+    public class LiveOvenDatabaseTests
+    {
+        [Fact]
+        public void StoredOvenLanesComeInOfflineWithoutReplacingALiveOne()
+        {
+            using (var db = new KICHUBDbContext())
+            {
+                db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, ComputerID, LaneID) VALUES ('o-live', 'Live oven', 'pc7', 0), ('o-dual', 'Dual oven', 'pc8', 1)");
+            }
+            List<DashBoardOvens> stored;
+            using (var machines = new GARDANIXOvenMachineManager())
+            {
+                stored = machines.GetOvenNameFromVPDataHeader().Where(o => o.ComputerID == "pc7" || o.ComputerID == "pc8").ToList();
+            }
+            using (var db = new KICHUBDbContext())
+            {
+                // The other tests of the collection list all the ovens
+                db.Database.ExecuteSqlCommand("DELETE FROM Oven WHERE OvenID IN ('o-live', 'o-dual')");
+            }
+            Assert.Equal(new[] { "Dual oven", "Live oven" }, stored.Select(o => o.OvenIDForDisplay));
+            Assert.Equal(1, stored[0].LaneID);
+
+            var manager = new LiveOvenManager();
+            manager.AddOven(new GARDANIXLiveOven("pc7", "Live oven", "Line 7", "", 0) { isVPRunning = true }, 0);
+            var offline = stored.Select(o => new GARDANIXLiveOven(o.ComputerID, o.OvenName, o.ComputerName, o.OvenIDForDisplay, o.LaneID) { alarmID = (int)eOvenAlarm.NOT_ONLINE }).ToList();
+            offline.ForEach(o => o.CreateMessageAndStatus());
+            manager.UpdateOfflineOvenList(offline, new List<ComputerInfor> { new ComputerInfor { ComputerID = "pc8", ComputerName = "Line 8" } });
+
+            var ovens = manager.GARDANIXLiveOvenList.ToDictionary(o => o.ovenIDForDisplay);
+            Assert.True(ovens["Live oven"].isVPRunning);
+            Assert.Equal("Line 8", ovens["Dual oven"].computerName);
+            Assert.Equal("IDS_OVEN_NOT_ONLINE", ovens["Dual oven"].message);
+        }
+    }
+}
