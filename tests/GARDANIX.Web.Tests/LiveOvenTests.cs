@@ -3,6 +3,7 @@ using System.Linq;
 using GARDANIXDataBusiness;
 using GARDANIXDataBusiness.BusinessLogic;
 using GARDANIXDataStructure;
+using GARDANIXUtility;
 using KICARMViewerDll.Data;
 using KICARMViewerDll.GARDANIX;
 using KICARMViewerDll.LiveOvenManager;
@@ -70,6 +71,19 @@ namespace GARDANIX.Web.Tests
                 Assert.False(offline.isVPRunning);
                 Assert.Equal(ARMVPAlarm.eVPAlarmColor.Grey, offline.status);
             }
+        }
+    }
+
+    public class SupportDualLaneTests
+    {
+        [Fact]
+        public void EachLaneOfAnOvenPCKeepsItsOvenAndAPlainNameIsTheOvenOfLaneZero()
+        {
+            var stored = SupportDualLane.CreateCurrentOvenInfoSupportDual("Oven A", "Oven B", 1);
+            Assert.Equal("[\"Oven A\",\"Oven B\"]", stored);
+            Assert.Equal("Oven B", SupportDualLane.GetOvenIDFromCurrentOvenInfo(stored, 1));
+            Assert.Equal("[\"Oven C\",\"Oven B\"]", SupportDualLane.CreateCurrentOvenInfoSupportDual(stored, "Oven C", 0));
+            Assert.Null(SupportDualLane.GetOvenIDFromCurrentOvenInfo("Oven A", 1));
         }
     }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GARDANIXDataStructure;
 using KICARMViewerDll;
+using LiveOvenManager = KICARMViewerDll.LiveOvenManager;
 using KICARMViewerDll.GARDANIX;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
@@ -25,9 +26,9 @@ namespace GARDANIX.Web.Models.Business
 
         public const float NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK = -1000000;
 
-        private LiveOvenManager liveOvenManager = new LiveOvenManager();
+        private LiveOvenManager.LiveOvenManager liveOvenManager = new LiveOvenManager.LiveOvenManager();
 
-        public OvenFactoryModel(LiveOvenManager liveOvenManager)
+        public OvenFactoryModel(LiveOvenManager.LiveOvenManager liveOvenManager)
         {
             this.liveOvenManager = liveOvenManager;
         }

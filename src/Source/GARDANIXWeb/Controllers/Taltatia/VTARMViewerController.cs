@@ -28,7 +28,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
     {
         private const int DAY_TO_CALCULATE_CPK_FOR_OVEN = 7;
 
-        public static LiveOvenManager liveOvenManager = GARDANIX.Web.Utility.MyStatic.MyLiveOvenManager;
+        public static KICARMViewerDll.LiveOvenManager.LiveOvenManager liveOvenManager = GARDANIX.Web.Utility.MyStatic.MyLiveOvenManager;
 
         public static void UpdateOvenFromDatabase()
         {
