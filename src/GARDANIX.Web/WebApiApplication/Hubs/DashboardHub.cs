@@ -13,7 +13,7 @@ using GARDANIX.Web.Utility;
 using GARDANIXDataStructure;
 using KICARMViewerDll.LiveOvenManager;
 using GARDANIXErrorManager;
-using GARDANIX.Web.Utility.KICHUBUtility;
+using static GARDANIX.Web.Utility.KICHUBUtility;
 using GARDANIXFileIO.Log;
 
 namespace GARDANIX.Web.Hubs
