@@ -114,7 +114,7 @@ namespace GARDANIXDataBusiness.BusinessLogic
             return search;
         }
 
-        private static void AddIn(List<string> where, List<object> parameters, string column, List<string> values)
+        internal static void AddIn(List<string> where, List<object> parameters, string column, List<string> values)
         {
             if (values != null && values.Count > 0)
             {
@@ -123,7 +123,7 @@ namespace GARDANIXDataBusiness.BusinessLogic
             }
         }
 
-        private static void AddRange(List<string> where, List<object> parameters, string column, DateTime? min, DateTime? max)
+        internal static void AddRange(List<string> where, List<object> parameters, string column, DateTime? min, DateTime? max)
         {
             if (min.HasValue)
             {

@@ -12,6 +12,8 @@ namespace GARDANIXDataStructure
         public Guid ProfileHeaderId { get; set; }
         public long? StartTime { get; set; }
         public string OvenIDForDisplay { get; set; }
+        public Guid ProductionRunID { get; set; }
+        public long BoardTotalRecordCount { get; set; }
     }
 
     /// <summary>Who uploads: the factory and the oven it names.</summary>

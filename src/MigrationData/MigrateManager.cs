@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 using GARDANIXDataBusiness;
 using GARDANIXDataStructure;
 using KICXMLReader.ExPortXML;
@@ -10,6 +14,8 @@ namespace MigrationData.Migration
     public class MigrateManager
     {
         private static readonly object importLock = new object();
+        private static readonly XmlSerializer VPDataSerializer = new XmlSerializer(typeof(VPDataHeaderStruct));
+        private static readonly XmlSerializer BoardSerializer = new XmlSerializer(typeof(BoardInfo));
 
         /// <summary>
         /// Stores a profile and its header under productName; its oven is created when it is new (OvenCreatedResult 1).
@@ -61,6 +67,94 @@ namespace MigrationData.Migration
                             result.ProfileHeaderId.ToString(), ovenID, productName, px.profileName, processWindowName, px.profileDescription, computer.ComputerID, px.highestPWI, px.profileStartTime, px.lastModified);
                         db.Database.ExecuteSqlCommand("INSERT INTO ProfileData (ProfileID, ProfileXML) VALUES (@p0, @p1)", result.ProfileHeaderId.ToString(), profileXml);
                     }
+                    transaction.Commit();
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Stores a VP data file with its events in the production run of its VP (name, product, oven PC and lane); the run, and its
+        /// oven lane, are created when they are new (OvenCreatedResult 1). A file continuing a stored VP (startBoardIndexForContinuedVP
+        /// not yet stored) adds its boards to the run. A file already stored (same run and start board index) is replaced when
+        /// allowOverride is set, otherwise it is left as it is. Events already stored with the run are not stored again.
+        /// </summary>
+        public InsertdbReturnValue AddVPData(VPDataHeaderStruct vp, Dictionary<string, VPEventSummaryInfo> events, ComputerInfor computer, string hashFile, int laneID,
+            UserInformation user, bool allowOverride)
+        {
+            var result = new InsertdbReturnValue { StartTime = vp.vpStartTime, OvenIDForDisplay = vp.ovenName };
+            var headerXml = new XDocument();
+            using (var writer = headerXml.CreateWriter())
+            {
+                VPDataSerializer.Serialize(writer, vp);
+            }
+            headerXml.Root.Element("boardInfoList").Remove();
+            var eventInfos = events == null ? new List<EventInfo>() : events.Values.SelectMany(e => e.eventInfoList).OrderBy(e => e.currentTime).ToList();
+            lock (importLock)
+            {
+                using (var db = new KICHUBDbContext())
+                using (var transaction = db.Database.BeginTransaction())
+                {
+                    var ovenID = db.Database.SqlQuery<string>("SELECT OvenID FROM Oven WHERE OvenName = @p0 AND LaneID = @p1", vp.ovenName, laneID).FirstOrDefault();
+                    if (ovenID == null)
+                    {
+                        ovenID = Guid.NewGuid().ToString();
+                        db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, LaneID, CreatedDate) VALUES (@p0, @p1, @p2, @p3)", ovenID, vp.ovenName, laneID, DateTime.Now);
+                        result.OvenCreatedResult = 1;
+                    }
+
+                    var runID = db.Database.SqlQuery<string>("SELECT ProductionRunID FROM ProductionRun WHERE VPDataName = @p0 AND ProductName IS @p1 AND ComputerID IS @p2 AND LaneID = @p3",
+                        vp.vpDataName, vp.productName, computer.ComputerID, laneID).FirstOrDefault();
+                    string vpID = null;
+                    if (runID == null)
+                    {
+                        runID = Guid.NewGuid().ToString();
+                        db.Database.ExecuteSqlCommand("INSERT INTO ProductionRun (ProductionRunID, OvenID, VPDataName, ProductName, ProcessWindowName, LotID, ComputerID, LaneID, VPStartTime, LastUpdatedTime) " +
+                            "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)",
+                            runID, ovenID, vp.vpDataName, vp.productName, vp.processSpecName, vp.lotID, computer.ComputerID, laneID, vp.vpStartTime, vp.lastUpdatedTime);
+                    }
+                    else
+                    {
+                        vpID = db.Database.SqlQuery<string>("SELECT VPID FROM VPData WHERE ProductionRunID = @p0 AND StartBoardIndex = @p1", runID, vp.startBoardIndexForContinuedVP).FirstOrDefault();
+                    }
+                    result.ProductionRunID = Guid.Parse(runID);
+
+                    if (vpID != null)
+                    {
+                        result.IsDuplicatedProfile = true;
+                        if (!allowOverride)
+                        {
+                            result.IsDuplicatedNotUpdate = true;
+                            transaction.Commit();
+                            return result;
+                        }
+                        db.Database.ExecuteSqlCommand("DELETE FROM VPBoard WHERE VPID = @p0", vpID);
+                        db.Database.ExecuteSqlCommand("UPDATE VPData SET UseCompensation = @p0, HeaderXML = @p1 WHERE VPID = @p2", vp.pxStructure.useCompensationFactorForBaseline, headerXml.ToString(), vpID);
+                        result.IsOverride = true;
+                    }
+                    else
+                    {
+                        vpID = Guid.NewGuid().ToString();
+                        db.Database.ExecuteSqlCommand("INSERT INTO VPData (VPID, ProductionRunID, StartBoardIndex, UseCompensation, HeaderXML) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                            vpID, runID, vp.startBoardIndexForContinuedVP, vp.pxStructure.useCompensationFactorForBaseline, headerXml.ToString());
+                    }
+                    db.Database.ExecuteSqlCommand("UPDATE ProductionRun SET VPStartTime = MIN(VPStartTime, @p0), LastUpdatedTime = MAX(LastUpdatedTime, @p1) WHERE ProductionRunID = @p2",
+                        vp.vpStartTime, vp.lastUpdatedTime, runID);
+
+                    foreach (var board in vp.boardInfoList)
+                    {
+                        var boardXml = new StringWriter();
+                        BoardSerializer.Serialize(boardXml, board);
+                        db.Database.ExecuteSqlCommand("INSERT OR REPLACE INTO VPBoard (ProductionRunID, VPID, BoardIndex, Barcode, TimeBoardEnteredOven, HighestPWI, BoardXML) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                            runID, vpID, board.boardIndex, board.barcode, board.timeBoardEnteredOven, board.displayHighestPWI, boardXml.ToString());
+                    }
+                    foreach (var eventInfo in eventInfos)
+                    {
+                        db.Database.ExecuteSqlCommand("INSERT INTO VPEvent (ProductionRunID, CurrentTime, EventType, EventText) SELECT @p0, @p1, @p2, @p3 WHERE NOT EXISTS " +
+                            "(SELECT 1 FROM VPEvent WHERE ProductionRunID = @p0 AND CurrentTime = @p1 AND EventType = @p2 AND EventText IS @p3)",
+                            runID, eventInfo.currentTime, eventInfo.eventType, eventInfo.eventText);
+                    }
+                    result.BoardTotalRecordCount = db.Database.SqlQuery<int>("SELECT COUNT(*) FROM VPBoard WHERE ProductionRunID = @p0", runID).First();
                     transaction.Commit();
                 }
             }
