@@ -148,8 +148,7 @@ namespace GARDANIXDataBusiness.BusinessLogic
         /// </summary>
         public VPDataHeaderStruct GetProductionRun(Guid productionRunID, out List<EventInfo> eventInfos)
         {
-            eventInfos = db.Database.SqlQuery<EventRow>("SELECT CurrentTime, EventType, EventText FROM VPEvent WHERE ProductionRunID = @p0 ORDER BY CurrentTime, rowid", productionRunID.ToString())
-                .ToList().Select(e => new EventInfo { currentTime = e.CurrentTime, eventType = (int)e.EventType, eventText = e.EventText }).ToList();
+            eventInfos = GetProductionRunEvents(productionRunID);
             var run = db.Database.SqlQuery<RunRow>("SELECT " + RUN_COLUMNS + RUN_TABLES + " WHERE r.ProductionRunID = @p0", productionRunID.ToString()).FirstOrDefault();
             if (run == null)
             {
@@ -215,6 +214,26 @@ namespace GARDANIXDataBusiness.BusinessLogic
                 ids.Cast<object>().ToArray()).ToList();
         }
 
+        /// <summary>
+        /// The PWI of the boards that entered the oven between the two times and the runs of the oven that overlap them,
+        /// each with its events, the earliest first.
+        /// </summary>
+        public DashBoardStateVirtualProfile GetAllPWIFromBoardByOven(long beginEpochSec, long endEpochSec, string ovenIDForDisplay)
+        {
+            var runs = db.Database.SqlQuery<RunRow>("SELECT " + RUN_COLUMNS + RUN_TABLES + " WHERE o.OvenName = @p0 AND r.VPStartTime <= @p1 AND r.LastUpdatedTime >= @p2 ORDER BY r.VPStartTime",
+                ovenIDForDisplay, endEpochSec, beginEpochSec).ToList().Select(r => r.ToHeaderInfo()).ToList();
+            foreach (var run in runs)
+            {
+                run.EvenList = GetProductionRunEvents(run.productionRunID);
+            }
+            return new DashBoardStateVirtualProfile
+            {
+                CPKList = db.Database.SqlQuery<double>("SELECT b.HighestPWI FROM VPBoard b JOIN ProductionRun r ON r.ProductionRunID = b.ProductionRunID JOIN Oven o ON o.OvenID = r.OvenID " +
+                    "WHERE o.OvenName = @p0 AND b.TimeBoardEnteredOven >= @p1 AND b.TimeBoardEnteredOven <= @p2 ORDER BY b.TimeBoardEnteredOven", ovenIDForDisplay, beginEpochSec, endEpochSec).ToList(),
+                VPProductionRunHeaderInfoList = runs
+            };
+        }
+
         /// <summary>Deletes a run with its VP data, boards and events.</summary>
         public void DeleteProduction(Guid productionRunID)
         {
@@ -226,6 +245,12 @@ namespace GARDANIXDataBusiness.BusinessLogic
                 }
                 transaction.Commit();
             }
+        }
+
+        private List<EventInfo> GetProductionRunEvents(Guid productionRunID)
+        {
+            return db.Database.SqlQuery<EventRow>("SELECT CurrentTime, EventType, EventText FROM VPEvent WHERE ProductionRunID = @p0 ORDER BY CurrentTime, rowid", productionRunID.ToString())
+                .ToList().Select(e => new EventInfo { currentTime = e.CurrentTime, eventType = (int)e.EventType, eventText = e.EventText }).ToList();
         }
 
         private static string Filter(List<object> parameters, List<string> products, DateTime? minStart, DateTime? maxStart, List<string> processWindows, List<string> ovenIDs,

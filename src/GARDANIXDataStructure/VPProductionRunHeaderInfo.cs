@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace GARDANIXDataStructure
 {
@@ -17,5 +18,6 @@ namespace GARDANIXDataStructure
         public float maxLiveVPPWI { get; set; }
         public float minLiveVPPWI { get; set; }
         public bool vpUnloaded { get; set; }
+        public List<EventInfo> EvenList { get; set; }
     }
 }

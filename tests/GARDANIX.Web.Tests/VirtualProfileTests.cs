@@ -203,6 +203,20 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
+        public void OvenStateHasThePWIOfTheBoardsInTheSpanAndTheRunsOverlappingIt()
+        {
+            var runB = Runs.Value[1];
+            using (var manager = new KICVPDataManagers())
+            {
+                var state = manager.GetAllPWIFromBoardByOven(1700100100, 1700100300, "VP oven");
+                Assert.Equal(new[] { 45.0 }, state.CPKList);
+                Assert.Equal(runB, state.VPProductionRunHeaderInfoList.Single().productionRunID);
+                Assert.Equal("Alarm", state.VPProductionRunHeaderInfoList.Single().EvenList.Single().eventText);
+                Assert.Empty(manager.GetAllPWIFromBoardByOven(1700100100, 1700100300, "Other oven").CPKList);
+            }
+        }
+
+        [Fact]
         public void ADeletedRunIsGone()
         {
             var runID = Import(VPXml("Run E", "VP board E", "L5", 1700400000, 0, "1:E-0001:10"), false, EventXml("Run E", 1700400100, "Alarm")).ProductionRunID;

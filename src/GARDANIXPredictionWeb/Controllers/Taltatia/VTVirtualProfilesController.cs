@@ -110,9 +110,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
             {
                 string eventDir = "eventFolder";
                 string migrateUUID = (string)obj["migrateUUID"];
-                tmpDirWithUUID = AppDomain.CurrentDomain.BaseDirectory + "App_Data\\tmp\\" +
+                tmpDirWithUUID = AppDomain.CurrentDomain.BaseDirectory + "App_Data/tmp/" +
                                                 migrateUUID;
-                string eventFolder = tmpDirWithUUID + "\\" + eventDir + "\\";
+                string eventFolder = tmpDirWithUUID + "/" + eventDir + "/";
 
                 if (!Directory.Exists(eventFolder))
                 {
@@ -208,8 +208,8 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     userInfo = obj["userInfo"].ToObject<UserInformation>();
                 }
 
-                tmpFolder = AppDomain.CurrentDomain.BaseDirectory + "App_Data\\tmp\\" +
-                                                    migrateUUID + "\\";
+                tmpFolder = AppDomain.CurrentDomain.BaseDirectory + "App_Data/tmp/" +
+                                                    migrateUUID + "/";
 
                 if (!Directory.Exists(tmpFolder))
                 {

@@ -334,6 +334,26 @@ namespace GARDANIX.Web.Models.Business
             return productionRunForSPCChart;
         }
 
+        /// <summary>
+        /// Get a production run with its events and its boards, reduced to what the board list mode shows.
+        /// </summary>
+        /// <param name="productionRunID">Production Run ID</param>
+        /// <param name="boardListMode">Board List Mode</param>
+        public GARDANIXDataStructure.VPDataHeaderStruct GetProductionRunReport(string productionRunID, BoardListMode boardListMode, out List<GARDANIXDataStructure.EventInfo> eventInfos, out bool isVPUnloaded)
+        {
+            GARDANIXDataStructure.VPDataHeaderStruct vpDataHeaderStruct = vpDataManager.GetProductionRun(Guid.Parse(productionRunID), out eventInfos);
+            isVPUnloaded = false;
+            if (boardListMode == BoardListMode.SPC_CHART)
+            {
+                vpDataHeaderStruct.boardInfoList = OptimizeBoardListForSPC(vpDataHeaderStruct.boardInfoList, vpDataHeaderStruct.pxStructure.useCompensationFactorForBaseline);
+            }
+            else
+            {
+                vpDataHeaderStruct.boardInfoList = OptimizeBoardListForProductionRunReport(vpDataHeaderStruct.boardInfoList);
+            }
+            return vpDataHeaderStruct;
+        }
+
         public List<bool> GetTCCheckedFlagList(GARDANIXDataStructure.MainProfileInterface mainProfile)
         {
             var rightStartTC = Utility.MainProfileUtility.GetRightStartTC(mainProfile);
