@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIXDataBusiness.BusinessLogic;
 using GARDANIXDataStructure;
@@ -110,7 +111,7 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void BarcodeSearchFindsExactlyThatBoard()
         {
-            var runs = Runs.Value;
+            _ = Runs.Value;
             int total;
             using (var manager = new KICVPDataManagers())
             {
@@ -174,12 +175,12 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void SPCDataOfARunHoldsItsBoardsAndTCs()
+        public async Task SPCDataOfARunHoldsItsBoardsAndTCs()
         {
             var spc = new ProductionRunSPCInfor();
             using (var manager = new KICVPDataManagers())
             {
-                manager.GetProductionRunSPC(Runs.Value[1], spc).Wait();
+                await manager.GetProductionRunSPC(Runs.Value[1], spc);
             }
             Assert.Equal(new[] { 20f, 45f }, spc.Boards.Select(b => b.processSpecPredictedPWIs[0][0]));
             Assert.Equal(new object[] { 2, 2, 1700100200L, "PW VP" }, new object[] { spc.LiveVPBoardCount, spc.NumberOfProductTCs, spc.LastEventTime, spc.ProcessWindow.processSpecName });
@@ -189,6 +190,7 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void OneBoardsVirtualProfileComesBack()
         {
+            _ = Runs.Value;
             int total;
             using (var manager = new KICVPDataManagers())
             {
