@@ -100,7 +100,7 @@ namespace MigrationData.Migration
                     {
                         ovenID = Guid.NewGuid().ToString();
                         db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, LaneID, CreatedDate) VALUES (@p0, @p1, @p2, @p3)", ovenID, vp.ovenName, laneID, DateTime.Now);
-                        result.OvenCreatedResult = 1;
+                        result.OvenCreatedResult = (int)OvenOperationResult.IS_CREATED_SUCCESSFULLY;
                     }
 
                     var runID = db.Database.SqlQuery<string>("SELECT ProductionRunID FROM ProductionRun WHERE VPDataName = @p0 AND ProductName IS @p1 AND ComputerID IS @p2 AND LaneID = @p3",

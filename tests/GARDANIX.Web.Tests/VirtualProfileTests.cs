@@ -98,6 +98,7 @@ namespace GARDANIX.Web.Tests
             Assert.True(overridden.IsOverride);
             var continued = Import(VPXml("Run D", "VP board D", "L4", 1700301000, 2, "2:D-0002:30", "3:D-0003:40"), false);
             Assert.False(continued.IsDuplicatedProfile);
+            Assert.Equal(0, continued.OvenCreatedResult);
             Assert.Equal(first.ProductionRunID, continued.ProductionRunID);
 
             List<EventInfo> events;
