@@ -61,5 +61,17 @@ namespace GARDANIXPredictionCrossPlatform
         public float autoPredictMaximumConveyorSpeed { get; set; }
         public bool autoPredictAllowSetpointsToVary { get; set; }
         public float autoPredictTargetPWI { get; set; }
+
+        /// <summary>The oven's zone lengths in inches, from the entrance; the setpoints are per zone.</summary>
+        public float[] zoneLengths { get; set; }
+        /// <summary>The time of each measured sample, in seconds from the oven entrance.</summary>
+        public float[] productTimeStampOffset { get; set; }
+        /// <summary>The measured temperature of each TC at each sample: [tc][sample].</summary>
+        public float[][] productTemperature { get; set; }
+        /// <summary>The temperatures predicted for the predicted conveyor speed and setpoints, on the same sample interval: [tc][sample].</summary>
+        public float[][] predictedProductTemperature { get; set; }
+        /// <summary>Per TC, the predicted statistic and PWI of each entry of its spec: [tc][entry].</summary>
+        public float[][] processSpecPredictedStatistics { get; set; }
+        public float[][] processSpecPredictedPWIs { get; set; }
     }
 }

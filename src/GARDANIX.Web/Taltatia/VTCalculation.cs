@@ -71,6 +71,42 @@ namespace GARDANIX.Web.Models.Business
 
             return userConfig;
         }
+
+        /// <summary>
+        /// Scores the profile against its process window and predicts the best setting: the search that the
+        /// configuration allows (the profile's own auto-predict setting with bUseProfileSetting, else the
+        /// default one), from the recorded setting when bFromRecordedSetting, else from the current prediction.
+        /// Returns a PredictionError.
+        /// </summary>
+        public static int AutoPrediction(MainProfileInterface mainProfile, bool bUseProfileSetting, bool bFromRecordedSetting, AutoPredictParameters parameters)
+        {
+            var profile = mainProfile as CMainProfileStructure;
+            if (profile == null)
+            {
+                return (int)PredictionError.MISSING_PROFILE_DATA;
+            }
+            if (bFromRecordedSetting)
+            {
+                profile.predictedConveyorSpeed = 0;
+                profile.predictedZoneSetpointsTop = null;
+            }
+            Int32[] setpointsCheck = parameters == null ? null : parameters.setpointsCheck;
+            var config = bUseProfileSetting ? CreateAutoPredictSettingFromProfile(mainProfile, setpointsCheck) : CreateAutoPredictSettingFromIni(mainProfile, setpointsCheck);
+            return CPFProfileCalculator.Optimize(profile, config);
+        }
+
+        /// <summary>An MVP profile is scored as recorded: its statistics and PWI at the recorded setting, no search.</summary>
+        public static int CalculateMVP(MainProfileInterface mainProfile, AutoPredictParameters parameters)
+        {
+            var profile = mainProfile as CMainProfileStructure;
+            if (profile == null)
+            {
+                return (int)PredictionError.MISSING_PROFILE_DATA;
+            }
+            profile.predictedConveyorSpeed = 0;
+            profile.predictedZoneSetpointsTop = null;
+            return CPFProfileCalculator.Calculate(profile);
+        }
         #endregion Auto Predict
         private static readonly string IDS_HM2_61 = "IDS_HM2_61";
         private static readonly string IDS_HM2_62 = "IDS_HM2_62";

@@ -258,6 +258,25 @@ namespace GARDANIX.Web.Models.Business
             return profile;
         }
 
+        /// <summary>Predicts the profile for the conveyor speed and zone setpoints the user chose.</summary>
+        public bool UpdateManualPrediction(string userName, MainProfileInterface managedPx, float conveyorSpeed, float[] zoneSetpointsTop, float[] zoneSetpointsBottom)
+        {
+            InitUserSetting(userName);
+            CleanError();
+            var profile = managedPx as CMainProfileStructure;
+            if (profile == null)
+            {
+                return false;
+            }
+            profile.predictedConveyorSpeed = conveyorSpeed;
+            profile.predictedZoneSetpointsTop = zoneSetpointsTop;
+            profile.predictedZoneSetpointsBottom = zoneSetpointsBottom;
+            ErrorCode = CPFProfileCalculator.Calculate(profile);
+            ErrorMessage = VTCalculation.GetBadProfileMessage(managedPx, ErrorCode);
+            IsOkToDisplay = VTCalculation.ProfileIsOkToDisplay(managedPx, ErrorCode);
+            return ErrorCode == 0;
+        }
+
         protected String GetUserLanguage(JObject userSetting = null)
         {
             if (userSetting == null)
