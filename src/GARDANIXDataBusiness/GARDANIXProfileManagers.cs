@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using GARDANIXDataStructure;
+using GARDANIXDataStructure.SPC;
 using GARDANIXPredictionCrossPlatform;
 
 namespace GARDANIXDataBusiness.BusinessLogic
@@ -57,6 +59,27 @@ namespace GARDANIXDataBusiness.BusinessLogic
                     profiles[i] = new DashBoardRecentProfile(profile) { profileID = Guid.Parse(ids[i]) };
                 }
             }
+        }
+
+        /// <summary>Fills output[i] with what the SPC chartable check needs of profile profileIDs[i]; an unknown profile leaves its item as it is.</summary>
+        public Task GetProfileSPC(List<Guid> profileIDs, List<ProfileSPCInfor> output)
+        {
+            for (int i = 0; i < profileIDs.Count; i++)
+            {
+                MainProfileInterface profile = new CMainProfileStructure();
+                if (GetMainProfile(profileIDs[i], ref profile))
+                {
+                    output[i].ProfileID = profileIDs[i];
+                    output[i].ProcessWindow = profile.processWindowSpecs ?? output[i].ProcessWindow;
+                    output[i].MVPEnable = profile.mvpEnable;
+                    output[i].ThermalProcessType = profile.thermalProcessType;
+                    output[i].HighestPWI = profile.highestPWI;
+                    output[i].NumberOfProductTCs = profile.numberOfProductTCs;
+                    output[i].TCValid = profile.tcValid;
+                    output[i].TCUsed = profile.tcUsed;
+                }
+            }
+            return Task.FromResult(0);
         }
 
         public bool UpdateProfileDescription(Guid profileID, string description)

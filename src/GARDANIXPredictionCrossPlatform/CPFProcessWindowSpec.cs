@@ -81,6 +81,27 @@ namespace GARDANIXPredictionCrossPlatform
             get { return entries.Cast<CPFProcessSpecEntry>().ToArray(); }
             set { entries = value.Cast<ProcessSpecEntryInterface>().ToList(); }
         }
+
+        /// <summary>A copy of the entries, so they can be removed while it is walked.</summary>
+        public ProcessSpecEntryInterface[] GetProcessSpecEntryArray()
+        {
+            return entries.ToArray();
+        }
+
+        public void Remove_A_Spec_Entry(int specType, int specTypeIndex)
+        {
+            entries.RemoveAll(e => e.specType == specType && e.specTypeIndex == specTypeIndex);
+            numberOfSpecEntry = entries.Count;
+        }
+
+        /// <summary>Adds an entry for that statistic, with an empty statistic table, and returns it.</summary>
+        public ProcessSpecEntryInterface Add_A_Spec_Entry(int specType, int specTypeIndex)
+        {
+            var entry = new CPFProcessSpecEntry { specType = specType, specTypeIndex = specTypeIndex };
+            entries.Add(entry);
+            numberOfSpecEntry = entries.Count;
+            return entry;
+        }
     }
 
     /// <summary>One statistic of a spec, with its limits and values.</summary>

@@ -8,7 +8,7 @@ using GARDANIXFileIO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GARDANIX.Web.Models.DataClasses;
-using GARDANIX.Web.Models.GARDANIXUtility;
+// using GARDANIX.Web.Models.GARDANIXUtility; (no such namespace: it would capture GARDANIXUtility.X in GARDANIX.Web.Models.*)
 using GARDANIX.Web.Models.Taltatia;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Utility;

@@ -1,0 +1,7 @@
+namespace GARDANIXDataStructure
+{
+    /// <summary>The fixture spec of a process window.</summary>
+    public interface FixtureSpecInterface
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GARDANIXDataStructure
+{
+    /// <summary>The specs of one TC as an editor changes them.</summary>
+    public interface ProcessSpecForTCForEditInterface
+    {
+    }
+}
