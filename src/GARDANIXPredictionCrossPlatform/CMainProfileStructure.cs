@@ -62,6 +62,8 @@ namespace GARDANIXPredictionCrossPlatform
         public bool autoPredictAllowSetpointsToVary { get; set; }
         public float autoPredictTargetPWI { get; set; }
 
+        /// <summary>The oven recipe's setpoints: [0] top, [1] bottom.</summary>
+        public float[][] zoneSetpoints { get; set; }
         /// <summary>The oven's zone lengths in inches, from the entrance; the setpoints are per zone.</summary>
         public float[] zoneLengths { get; set; }
         /// <summary>The time of each measured sample, in seconds from the oven entrance.</summary>

@@ -5,11 +5,13 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIX.Web.Models.Business;
+using GARDANIX.Web.Utility;
 using GARDANIXDataBusiness.BusinessLogic;
 using GARDANIXDataBusiness.Common;
 using GARDANIXDataStructure;
 using GARDANIXPredictionCrossPlatform;
 using KICXMLReader;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace GARDANIX.Web.Tests
@@ -18,6 +20,12 @@ namespace GARDANIX.Web.Tests
     public class PredictionTests
     {
         private const int PEAK = 0, TIME_ABOVE_LIQUIDUS = 1;
+        private const string User = "prediction user";
+
+        public PredictionTests()
+        {
+            WebApiApplication.LoadGlobalSettings(); // as the start does
+        }
 
         /// <summary>
         /// A recorded profile: two TCs (time constants 30 s and 45 s) through four 20-inch zones at 150, 180, 230
@@ -30,7 +38,8 @@ namespace GARDANIX.Web.Tests
             var px = new CMainProfileStructure
             {
                 ovenName = "Prediction oven", profileStartTime = 1650000000, numberOfProductTCs = 2, numberOfZone = 4, productTCLabels = new[] { "TC1", "TC2" },
-                originalConveyorSpeed = 30, zoneSetpointsTop = setpoints, zoneLengths = new float[] { 20, 20, 20, 20 },
+                originalConveyorSpeed = 30, zoneSetpointsTop = setpoints, zoneSetpointsBottom = setpoints, zoneSetpoints = new[] { setpoints, setpoints },
+                zoneLengths = new float[] { 20, 20, 20, 20 },
                 productTimeStampOffset = Enumerable.Range(0, 101).Select(i => 2f * i).ToArray(),
                 productTemperature = new[] { 30.0, 45.0 }.Select(tau =>
                 {
@@ -44,12 +53,12 @@ namespace GARDANIX.Web.Tests
                     return curve;
                 }).ToArray()
             };
-            var window = (CPFProcessWindowSpec)CPFProcessWindowSpec.CreateProcessWindowSpec(2, 1);
+            var window = (CPFProcessWindowSpec)CPFProcessWindowSpec.CreateProcessWindowSpec(2, 2);
             window.processSpecName = "PW Prediction";
             foreach (CPFProcessSpecTC tc in window.processSpecTCForSections[0])
             {
-                tc.processSpecEntrys.Add(Entry(eSpecType.ePeakTemperature, 230, 250, 0));
-                tc.processSpecEntrys.Add(Entry(eSpecType.eTotalTimeAbove1PlusFallingTime23, 45, 90, 217));
+                Entry(tc, eSpecType.ePeakTemperature, 230, 250, 0);
+                Entry(tc, eSpecType.eTotalTimeAbove1PlusFallingTime23, 45, 90, 217);
             }
             px.processWindowSpecs = window;
 
@@ -61,13 +70,13 @@ namespace GARDANIX.Web.Tests
             return BaseApiController.migrateManager.MigrateProfileFromMainProfileInterface(read, new UserInformation(), new ComputerInfor { ComputerID = "pc" }, product, "", 0, true).ProfileHeaderId;
         }
 
-        private static CPFProcessSpecEntry Entry(eSpecType type, float low, float high, float temperature1)
+        private static void Entry(CPFProcessSpecTC tc, eSpecType type, float low, float high, float temperature1)
         {
-            var entry = new CPFProcessSpecEntry { specType = (int)type, checkedFlag = true };
+            var entry = tc.Add_A_Spec_Entry((int)type, 0);
+            entry.checkedFlag = true;
             entry.SetStatisticInfo("ProcessSpecInputLowLimits", low);
             entry.SetStatisticInfo("ProcessSpecInputHighLimits", high);
             entry.SetStatisticInfo("ProcessSpecKeyTemperature1", temperature1);
-            return entry;
         }
 
         private static CMainProfileStructure Open(Guid id)
@@ -94,54 +103,117 @@ namespace GARDANIX.Web.Tests
         public void OpenedProfileIsScoredOnItsProcessWindowAndAutoPredictionIsNotWorse()
         {
             var px = Open(ImportRecordedProfile("Prediction board open"));
-            Assert.Equal(0, VTCalculation.CalculateMVP(px, null));
-            float recordedSettingPWI = px.predictedPWI;
+            MainProfileInterface profile = px;
+            using (var model = new ProfileModel())
+            {
+                model.CalculateMVP(User, ref profile);
+                float recordedSettingPWI = px.predictedPWI;
 
-            Assert.Equal(0, VTCalculation.AutoPrediction(px, false, true, new VTCalculation.AutoPredictParameters()));
-            float peak1 = px.productTemperature[0].Max(), peak2 = px.productTemperature[1].Max();
-            Assert.Equal(peak1, SpecOf(px, 0, PEAK).originalStatisticValue);
-            Assert.Equal(px.productTemperature[1].Count(t => t > 217) * 2f, SpecOf(px, 1, TIME_ABOVE_LIQUIDUS).originalStatisticValue);
-            float worst = new[] { HandPWI(peak1, 230, 250), HandPWI(peak2, 230, 250),
-                HandPWI(SpecOf(px, 0, TIME_ABOVE_LIQUIDUS).originalStatisticValue, 45, 90), HandPWI(SpecOf(px, 1, TIME_ABOVE_LIQUIDUS).originalStatisticValue, 45, 90) }.Max();
-            Assert.Equal(worst, px.originalPWI, 3);
-            Assert.True(px.predictedPWI <= recordedSettingPWI);
-            Assert.True(px.predictedPWI < px.originalPWI);
+                Assert.Same(px, model.RunAutoPrediction(User, ref profile));
+                Assert.Equal(0, model.ErrorCode);
+                float peak1 = px.productTemperature[0].Max(), peak2 = px.productTemperature[1].Max();
+                Assert.Equal(peak1, SpecOf(px, 0, PEAK).originalStatisticValue);
+                Assert.Equal(px.productTemperature[1].Count(t => t > 217) * 2f, SpecOf(px, 1, TIME_ABOVE_LIQUIDUS).originalStatisticValue);
+                float worst = new[] { HandPWI(peak1, 230, 250), HandPWI(peak2, 230, 250),
+                    HandPWI(SpecOf(px, 0, TIME_ABOVE_LIQUIDUS).originalStatisticValue, 45, 90), HandPWI(SpecOf(px, 1, TIME_ABOVE_LIQUIDUS).originalStatisticValue, 45, 90) }.Max();
+                Assert.Equal(worst, px.originalPWI, 3);
+                Assert.True(px.predictedPWI <= recordedSettingPWI);
+                Assert.True(px.predictedPWI < px.originalPWI);
+
+                MyStatic.GlobalMeasureUnits = new MeasureUnit();
+                var pack = JObject.FromObject(model.CreateReturnProfilePack(px, "token-1"));
+                Assert.Equal("token-1", (string)pack["token"]);
+                Assert.Equal(px.originalPWI, (float)pack["profile"]["originalPWI"], 3);
+            }
         }
 
         [Fact]
         public void ManualPredictionFollowsTheSetpointsAndTheConveyorSpeed()
         {
             var px = Open(ImportRecordedProfile("Prediction board manual"));
-            Assert.Equal(0, VTCalculation.CalculateMVP(px, null));
-            // the fitted model gives back the recorded curve at the recorded setting
-            Assert.Equal(SpecOf(px, 1, PEAK).originalStatisticValue, SpecOf(px, 1, PEAK).predictedStatisticValue, 2);
-            float peak = px.processSpecPredictedStatistics[0][PEAK], timeAbove = px.processSpecPredictedStatistics[0][TIME_ABOVE_LIQUIDUS];
+            using (var model = new ProfileModel())
+            {
+                Assert.True(model.UpdateManualPrediction(User, px, 30, new float[] { 150, 180, 230, 260 }, null));
+                // the fitted model gives back the recorded curve at the recorded setting
+                Assert.Equal(SpecOf(px, 1, PEAK).originalStatisticValue, SpecOf(px, 1, PEAK).predictedStatisticValue, 2);
+                float peak = px.processSpecPredictedStatistics[0][PEAK], timeAbove = px.processSpecPredictedStatistics[0][TIME_ABOVE_LIQUIDUS];
 
-            px.predictedZoneSetpointsTop = new float[] { 150, 180, 240, 270 };
-            Assert.Equal(0, CPFProfileCalculator.Calculate(px));
-            Assert.True(px.processSpecPredictedStatistics[0][PEAK] > peak);
+                Assert.True(model.UpdateManualPrediction(User, px, 30, new float[] { 150, 180, 240, 270 }, null));
+                Assert.True(px.processSpecPredictedStatistics[0][PEAK] > peak);
 
-            px.predictedZoneSetpointsTop = new float[] { 150, 180, 230, 260 };
-            px.predictedConveyorSpeed = 25;
-            Assert.Equal(0, CPFProfileCalculator.Calculate(px));
-            Assert.True(px.processSpecPredictedStatistics[0][TIME_ABOVE_LIQUIDUS] > timeAbove);
-            Assert.Equal(25f, px.predictedConveyorSpeed);
+                Assert.True(model.UpdateManualPrediction(User, px, 25, new float[] { 150, 180, 230, 260 }, null));
+                Assert.True(px.processSpecPredictedStatistics[0][TIME_ABOVE_LIQUIDUS] > timeAbove);
+                Assert.Equal(25f, px.predictedConveyorSpeed);
+            }
         }
 
         [Fact]
         public void OnlyTheUsedTCsCountInThePWI()
         {
             var px = Open(ImportRecordedProfile("Prediction board TCs"));
-            Assert.Equal(0, VTCalculation.AutoPrediction(px, false, true, null));
-            float both = px.originalPWI;
-            var worstOfTC = Enumerable.Range(0, 2).Select(tc => Math.Max(HandPWI(SpecOf(px, tc, PEAK).originalStatisticValue, 230, 250),
-                HandPWI(SpecOf(px, tc, TIME_ABOVE_LIQUIDUS).originalStatisticValue, 45, 90))).ToArray();
-            Assert.NotEqual(worstOfTC[0], worstOfTC[1], 1);
+            MainProfileInterface profile = px;
+            using (var model = new ProfileModel())
+            {
+                model.RunAutoPrediction(User, ref profile);
+                float both = px.originalPWI;
+                var worstOfTC = Enumerable.Range(0, 2).Select(tc => Math.Max(HandPWI(SpecOf(px, tc, PEAK).originalStatisticValue, 230, 250),
+                    HandPWI(SpecOf(px, tc, TIME_ABOVE_LIQUIDUS).originalStatisticValue, 45, 90))).ToArray();
+                Assert.NotEqual(worstOfTC[0], worstOfTC[1], 1);
 
-            px.tcUsed = new[] { 0, 1 };
-            Assert.Equal(0, VTCalculation.AutoPrediction(px, true, false, null));
-            Assert.Equal(worstOfTC[1], px.originalPWI, 3);
-            Assert.Equal(Math.Max(worstOfTC[0], worstOfTC[1]), both, 3);
+                model.UpdateTCsUsing(User, ref profile, new[] { 0, 1 });
+                Assert.Equal(0, model.ErrorCode);
+                Assert.Equal(worstOfTC[1], px.originalPWI, 3);
+                Assert.Equal(Math.Max(worstOfTC[0], worstOfTC[1]), both, 3);
+            }
+        }
+
+        [Fact]
+        public void ANewProcessWindowRescoresTheProfile()
+        {
+            var px = Open(ImportRecordedProfile("Prediction board window"));
+            MainProfileInterface profile = px;
+            MyStatic.GlobalMeasureUnits = new MeasureUnit();
+            using (var model = new ProfileModel())
+            {
+                model.RunAutoPrediction(User, ref profile);
+                var window = JObject.FromObject(px.processWindowSpecs);
+                foreach (var tc in window["processSpecTCForSections"][0])
+                {
+                    tc["processSpecEntrys"][PEAK]["statisticInformationTable"].First(k => (string)k["Key"] == "ProcessSpecInputLowLimits")["Value"] = 240;
+                }
+                Assert.True(model.UpdateProcessWindow(User, ref profile, window));
+            }
+            Assert.Equal((px.productTemperature[0].Max() - 245) / 5 * 100, SpecOf(px, 0, PEAK).originalPWIValue, 3);
+
+            using (var manager = new GARDANIXProcessWindowManagers())
+            {
+                var stored = manager.GetAllProcessWindows().Single(w => w.ProcessWindowName == "PW Prediction");
+                Assert.Equal(2, stored.processSpecTCForSections[0].Count);
+            }
+        }
+
+        [Fact]
+        public void TheProcessWindowIsShownInTheUsersUnits()
+        {
+            var px = Open(ImportRecordedProfile("Prediction board units"));
+            var window = JObject.FromObject(px.processWindowSpecs);
+            MyStatic.GlobalMeasureUnits = new MeasureUnit { Temperature = 1 };
+            try
+            {
+                using (var model = new ProcessWindowModel())
+                {
+                    model.ConvertProcessWindowUnit(window, false);
+                }
+            }
+            finally
+            {
+                MyStatic.GlobalMeasureUnits = new MeasureUnit();
+            }
+            var peak = window["processSpecTCForSections"][0][0]["processSpecEntrys"][PEAK];
+            Assert.Equal("446", (string)peak["statisticInformationTable"].First(k => (string)k["Key"] == "ProcessSpecInputLowLimits")["Value"]); // 230 °C
+            Assert.Equal("°F", (string)peak["specUnit"]);
+            var timeAbove = window["processSpecTCForSections"][0][0]["processSpecEntrys"][TIME_ABOVE_LIQUIDUS];
+            Assert.Equal("45", (string)timeAbove["statisticInformationTable"].First(k => (string)k["Key"] == "ProcessSpecInputLowLimits")["Value"]);
         }
 
         [Fact]

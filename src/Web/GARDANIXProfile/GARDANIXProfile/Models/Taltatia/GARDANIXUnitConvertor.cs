@@ -56,10 +56,10 @@ namespace GARDANIX.Web.Models.Taltatia
             MyLanguageDictionary specLanguageDictionary = null;
             if (!SpecNameLanguageDictionary.ContainsKey(language))
             {
-                string specFile = AppDomain.CurrentDomain.BaseDirectory + "\\App_Data\\DataFile\\ProcessSpecName-" + language + ".txt";
+                string specFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "DataFile", "ProcessSpecName-" + language + ".txt");
                 if (!File.Exists(specFile))
                 {
-                    specFile = AppDomain.CurrentDomain.BaseDirectory + "\\App_Data\\DataFile\\ProcessSpecName-" + DEFAULT_LANGUAGE + ".txt";
+                    specFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "DataFile", "ProcessSpecName-" + DEFAULT_LANGUAGE + ".txt");
                 }
                 specLanguageDictionary = JObject.Parse(File.ReadAllText(specFile)).ToObject<MyLanguageDictionary>();
                 if (SpecNameLanguageDictionary.ContainsKey(language))
