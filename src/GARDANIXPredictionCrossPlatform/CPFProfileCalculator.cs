@@ -358,8 +358,10 @@ namespace GARDANIXPredictionCrossPlatform
             {
                 case eSpecType.ePeakTemperature:
                 case eSpecType.eMaxTemperature:
+                case eSpecType.MaximumPeakTemperature:
                     return curve.Max();
                 case eSpecType.eTotalTimeAbove1PlusFallingTime23:
+                case eSpecType.TimeAbove:
                     return (float)(curve.Count(v => v > temperature1) * dt);
                 case eSpecType.eSoakTime:
                 case eSpecType.ePreheatTime:
@@ -368,7 +370,9 @@ namespace GARDANIXPredictionCrossPlatform
                     float low = Math.Min(temperature1, temperature2), high = Math.Max(temperature1, temperature2);
                     return (float)(curve.Count(v => v >= low && v <= high) * dt);
                 case eSpecType.eMaxRisingSlope:
+                case eSpecType.MaximumHeatingRate:
                 case eSpecType.eMaxFallingSlope:
+                case eSpecType.MinimumCoolingRate:
                     float milliseconds = Info(entry, "MillisecondsMaximumSlopeIsCalculatedOver") ?? 0;
                     int span = Math.Max(1, (int)Math.Round(milliseconds / 1000 / dt));
                     var slopes = Enumerable.Range(0, Math.Max(0, curve.Length - span)).Select(i => (float)((curve[i + span] - curve[i]) / (span * dt))).ToList();
@@ -376,7 +380,7 @@ namespace GARDANIXPredictionCrossPlatform
                     {
                         return null;
                     }
-                    return specType == eSpecType.eMaxRisingSlope ? slopes.Max() : slopes.Min();
+                    return specType == eSpecType.eMaxRisingSlope || specType == eSpecType.MaximumHeatingRate ? slopes.Max() : slopes.Min();
                 default:
                     return null;
             }

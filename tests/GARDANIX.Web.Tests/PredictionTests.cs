@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using GARDANIX.Web.Controllers.Taltatia;
@@ -32,12 +34,13 @@ namespace GARDANIX.Web.Tests
         /// and 260 °C and 30 in/min, sampled every 2 s for 200 s; spec per TC: peak 230..250 °C, time above
         /// 217 °C 45..90 s.
         /// </summary>
-        private static Guid ImportRecordedProfile(string product)
+        private static Guid ImportRecordedProfile(string product, string processWindow = "PW Prediction")
         {
             var setpoints = new float[] { 150, 180, 230, 260 };
             var px = new CMainProfileStructure
             {
                 ovenName = "Prediction oven", profileStartTime = 1650000000, numberOfProductTCs = 2, numberOfZone = 4, productTCLabels = new[] { "TC1", "TC2" },
+                tcUsed = new[] { 1, 1 }, tcValid = new[] { 1, 1 },
                 originalConveyorSpeed = 30, zoneSetpointsTop = setpoints, zoneSetpointsBottom = setpoints, zoneSetpoints = new[] { setpoints, setpoints },
                 zoneLengths = new float[] { 20, 20, 20, 20 },
                 productTimeStampOffset = Enumerable.Range(0, 101).Select(i => 2f * i).ToArray(),
@@ -54,7 +57,7 @@ namespace GARDANIX.Web.Tests
                 }).ToArray()
             };
             var window = (CPFProcessWindowSpec)CPFProcessWindowSpec.CreateProcessWindowSpec(2, 2);
-            window.processSpecName = "PW Prediction";
+            window.processSpecName = processWindow;
             foreach (CPFProcessSpecTC tc in window.processSpecTCForSections[0])
             {
                 Entry(tc, eSpecType.ePeakTemperature, 230, 250, 0);
@@ -214,6 +217,19 @@ namespace GARDANIX.Web.Tests
             Assert.Equal("°F", (string)peak["specUnit"]);
             var timeAbove = window["processSpecTCForSections"][0][0]["processSpecEntrys"][TIME_ABOVE_LIQUIDUS];
             Assert.Equal("45", (string)timeAbove["statisticInformationTable"].First(k => (string)k["Key"] == "ProcessSpecInputLowLimits")["Value"]);
+        }
+
+        [Fact]
+        public async Task ProfilesOfOneProcessWindowAreChartableTogether()
+        {
+            var same = new[] { "SPC board 1", "SPC board 2", "SPC board 3" }.Select(p => new ProfileHeaderInfo { profileID = ImportRecordedProfile(p) }).ToList();
+            var other = new ProfileHeaderInfo { profileID = ImportRecordedProfile("SPC board 4", "PW Other") };
+            using (var model = new ProfileModel())
+            {
+                Assert.True(await model.CheckIfChartable(new List<string> { "SPC board" }, same, null));
+                Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Take(1).ToList(), null));
+                Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Concat(new[] { other }).ToList(), null));
+            }
         }
 
         [Fact]
