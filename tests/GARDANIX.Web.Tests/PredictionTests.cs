@@ -113,6 +113,8 @@ namespace GARDANIX.Web.Tests
                 float recordedSettingPWI = px.predictedPWI;
 
                 Assert.Same(px, model.RunAutoPrediction(User, ref profile));
+                MainProfileInterface unknown = new CMainProfileStructure();
+                Assert.False(model.GetMainProfile(Guid.NewGuid(), ref unknown));
                 Assert.Equal(0, model.ErrorCode);
                 float peak1 = px.productTemperature[0].Max(), peak2 = px.productTemperature[1].Max();
                 Assert.Equal(peak1, SpecOf(px, 0, PEAK).originalStatisticValue);
@@ -147,6 +149,26 @@ namespace GARDANIX.Web.Tests
                 Assert.True(model.UpdateManualPrediction(User, px, 25, new float[] { 150, 180, 230, 260 }, null));
                 Assert.True(px.processSpecPredictedStatistics[0][TIME_ABOVE_LIQUIDUS] > timeAbove);
                 Assert.Equal(25f, px.predictedConveyorSpeed);
+            }
+        }
+
+        [Fact]
+        public void OptimisingMovesOnlyWhatTheNavigatorAllowsAndIsNotWorse()
+        {
+            var px = Open(ImportRecordedProfile("Prediction board optimise"));
+            MainProfileInterface profile = px;
+            using (var model = new ProfileModel())
+            {
+                Assert.True(model.UpdateManualPrediction(User, px, 30, new float[] { 150, 180, 270, 290 }, new float[] { 150, 180, 270, 290 }));
+                float manualPWI = px.predictedPWI;
+                var config = new CPFAutoPredictConfiguration { zonesAllowToChange = new[] { 0, 0, 1, 1 }, allowSetpointsToVary = true, allowConveyorSpeedToVary = false };
+                model.OptimizeProfile(User, ref profile, config);
+                Assert.Equal(0, model.ErrorCode);
+                Assert.True(px.predictedPWI < manualPWI);
+                Assert.Equal(new float[] { 150, 180 }, px.predictedZoneSetpointsTop.Take(2));
+                Assert.Equal(px.predictedZoneSetpointsTop, px.predictedZoneSetpointsBottom);
+                Assert.Equal(30f, px.predictedConveyorSpeed);
+                Assert.False(px.autoPredictAllowConveyorSpeedToVary);
             }
         }
 
