@@ -18,7 +18,7 @@ namespace GARDANIXDataBusiness.BusinessLogic
         /// <summary>Every stored oven lane, shown by the oven's name.</summary>
         public List<DashBoardOvens> GetOvenNameFromVPDataHeader()
         {
-            return db.Database.SqlQuery<DashBoardOvens>("SELECT ComputerID, OvenName, LaneID, OvenName AS OvenIDForDisplay FROM Oven ORDER BY OvenName, LaneID").ToList();
+            return db.Database.SqlQuery<DashBoardOvens>("SELECT OvenID, ComputerID, OvenName, LaneID, OvenName AS OvenIDForDisplay FROM Oven ORDER BY OvenName, LaneID").ToList();
         }
     }
 }

@@ -87,6 +87,29 @@ namespace GARDANIXDataBusiness.BusinessLogic
             return db.Database.ExecuteSqlCommand("UPDATE ProfileHeader SET ProfileDescription = @p0 WHERE ProfileID = @p1", description, profileID.ToString()) > 0;
         }
 
+        /// <summary>The SPC setting saved for the oven and product, its spec limits read from their JSON; null when there is none.</summary>
+        public Task<SPCSetting> GetSPCSetting(Guid ovenID, Guid productID)
+        {
+            var row = db.Database.SqlQuery<SPCSettingRow>("SELECT SPCSpecSettingJson, Minimum FROM SPCSetting WHERE OvenID = @p0 AND ProductID = @p1",
+                ovenID.ToString(), productID.ToString()).FirstOrDefault();
+            return Task.FromResult(row == null ? null : new SPCSetting
+            {
+                OvenID = ovenID,
+                ProductID = productID,
+                SPCSpecSettingJson = row.SPCSpecSettingJson,
+                SPCSpecSetting = Newtonsoft.Json.JsonConvert.DeserializeObject<List<SPCSpecSetting>>(row.SPCSpecSettingJson ?? ""),
+                Minimum = row.Minimum
+            });
+        }
+
+        /// <summary>Saves the SPC setting of its oven and product; its spec limits are kept as JSON.</summary>
+        public Task<bool> AddOrUpdateSPCSetting(SPCSetting setting)
+        {
+            var json = string.IsNullOrEmpty(setting.SPCSpecSettingJson) ? Newtonsoft.Json.JsonConvert.SerializeObject(setting.SPCSpecSetting) : setting.SPCSpecSettingJson;
+            return Task.FromResult(db.Database.ExecuteSqlCommand("INSERT OR REPLACE INTO SPCSetting (OvenID, ProductID, SPCSpecSettingJson, Minimum) VALUES (@p0, @p1, @p2, @p3)",
+                setting.OvenID.ToString(), setting.ProductID.ToString(), json, setting.Minimum) > 0);
+        }
+
         /// <summary>
         /// One page (pageIndex from 1) of the profiles that pass the filters; a null or empty list filters nothing.
         /// With fullResult, also the names to filter by and the statistics of the whole result.
@@ -212,6 +235,12 @@ namespace GARDANIXDataBusiness.BusinessLogic
                     profileLastModified = DateTimeOffset.FromUnixTimeSeconds(LastModified).UtcDateTime
                 };
             }
+        }
+
+        private class SPCSettingRow
+        {
+            public string SPCSpecSettingJson { get; set; }
+            public string Minimum { get; set; }
         }
     }
 }

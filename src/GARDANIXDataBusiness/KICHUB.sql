@@ -14,3 +14,5 @@ CREATE TABLE IF NOT EXISTS VPData (VPID TEXT PRIMARY KEY, ProductionRunID TEXT N
 CREATE TABLE IF NOT EXISTS VPBoard (ProductionRunID TEXT NOT NULL REFERENCES ProductionRun (ProductionRunID), VPID TEXT NOT NULL REFERENCES VPData (VPID), BoardIndex INTEGER NOT NULL, Barcode TEXT, TimeBoardEnteredOven INTEGER NOT NULL, HighestPWI REAL NOT NULL, BoardXML TEXT NOT NULL, PRIMARY KEY (ProductionRunID, BoardIndex));
 CREATE INDEX IF NOT EXISTS VPBoard_Barcode ON VPBoard (Barcode);
 CREATE TABLE IF NOT EXISTS VPEvent (ProductionRunID TEXT NOT NULL REFERENCES ProductionRun (ProductionRunID), CurrentTime INTEGER NOT NULL, EventType INTEGER NOT NULL, EventText TEXT);
+-- The SPC chart setting of each oven and product (products are identified by a GUID derived from their name).
+CREATE TABLE IF NOT EXISTS SPCSetting (OvenID TEXT NOT NULL, ProductID TEXT NOT NULL, SPCSpecSettingJson TEXT, Minimum TEXT, PRIMARY KEY (OvenID, ProductID));

@@ -127,6 +127,8 @@ namespace GARDANIXDataBusiness.BusinessLogic
             output.LastUpdatedTime = run.lastUpdatedTime;
             output.LastEventTime = eventInfos.Count == 0 ? 0 : eventInfos.Max(e => e.currentTime);
             output.ProductName = run.productName;
+            output.OvenID = new Guid(db.Database.SqlQuery<string>("SELECT OvenID FROM ProductionRun WHERE ProductionRunID = @p0", productionRunID.ToString()).First());
+            output.ProductID = ProductDataHeaderInfor.ProductIDOf(run.productName);
             output.OvenName = run.ovenName;
             output.ProcessWindowName = run.processSpecName;
             output.ProcessWindow = px.processWindowSpecs ?? output.ProcessWindow;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GARDANIX.Web.Tests
 {
-    /// <summary>A new database in a temporary folder, created and seeded as the site does at start.</summary>
+    /// <summary>A new database in a temporary folder, created and seeded, and the settings loaded, as the site does at start.</summary>
     public class DatabaseFixture
     {
         public DatabaseFixture()
@@ -12,6 +12,7 @@ namespace GARDANIX.Web.Tests
             var folder = Path.Combine(Path.GetTempPath(), "gardanix-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             AppDomain.CurrentDomain.SetData("DataDirectory", folder);
+            WebApiApplication.LoadGlobalSettings();
             WebApiApplication.InitializeDatabase();
         }
     }

@@ -17,7 +17,7 @@ namespace GARDANIX.Web.Tests
     [Collection("Database")]
     public class ProfileTests
     {
-        private static string ProfileXml(string oven, long startTime, float pwi, string processWindow = "PW Lead-free")
+        internal static string ProfileXml(string oven, long startTime, float pwi, string processWindow = "PW Lead-free")
         {
             return "<CMainProfileStructure><ovenName>" + oven + "</ovenName><profileStartTime>" + startTime + "</profileStartTime>" +
                 "<highestPWI>" + pwi + "</highestPWI><numberOfProductTCs>2</numberOfProductTCs><productTCLabels><string>TC1</string><string>TC2</string></productTCLabels>" +
@@ -28,7 +28,7 @@ namespace GARDANIX.Web.Tests
         }
 
         /// <summary>What migrateProcess does with the posted XML.</summary>
-        private static InsertdbReturnValue Import(string kicfile, string product, string kicfileName)
+        internal static InsertdbReturnValue Import(string kicfile, string product, string kicfileName)
         {
             XElement xml;
             using (var reader = XmlReader.Create(new StringReader(kicfile), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, IgnoreWhitespace = true }))

@@ -16,6 +16,8 @@ namespace GARDANIXDataStructure.SPC
         public int NumberOfProductTCs { get; set; }
         public string ProcessWindowName { get; set; }
         public string ProductName { get; set; }
+        public System.Guid OvenID { get; set; }
+        public System.Guid ProductID { get; set; }
         public string OvenName { get; set; }
         public int ThermalProcessType { get; set; }
         public bool UseCompensationFactorForBaseline { get; set; }

@@ -60,7 +60,7 @@ namespace GARDANIX.Web.Models.Business
         }
 
 
-        public async Task<SPCSetting> GetSPCSpecSetting(Guid ovenID, Guid productID, string userName)
+        public async Task<SPCSetting> GetSPCSpecSetting(Guid ovenID, Guid productID, string userName = null)
         {
             SPCSetting result = await dbGARDANIXProfileManager.GetSPCSetting(ovenID, productID);
 
