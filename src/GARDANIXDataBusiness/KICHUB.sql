@@ -14,3 +14,5 @@ CREATE TABLE IF NOT EXISTS VPData (VPID TEXT PRIMARY KEY, ProductionRunID TEXT N
 CREATE TABLE IF NOT EXISTS VPBoard (ProductionRunID TEXT NOT NULL REFERENCES ProductionRun (ProductionRunID), VPID TEXT NOT NULL REFERENCES VPData (VPID), BoardIndex INTEGER NOT NULL, Barcode TEXT, TimeBoardEnteredOven INTEGER NOT NULL, HighestPWI REAL NOT NULL, BoardXML TEXT NOT NULL, PRIMARY KEY (ProductionRunID, BoardIndex));
 CREATE INDEX IF NOT EXISTS VPBoard_Barcode ON VPBoard (Barcode);
 CREATE TABLE IF NOT EXISTS VPEvent (ProductionRunID TEXT NOT NULL REFERENCES ProductionRun (ProductionRunID), CurrentTime INTEGER NOT NULL, EventType INTEGER NOT NULL, EventText TEXT);
+-- The uploader locations: one row per computer, with its licences (IsMapPing: holds a location licence, in TimeConnect order) and its ovens per lane.
+CREATE TABLE IF NOT EXISTS ComputerInfor (ComputerID TEXT PRIMARY KEY, ComputerName TEXT, IsMapPing BOOLEAN, TimeConnect DATETIME NOT NULL, LastTimeConnect DATETIME NOT NULL, NumberOfLicence INTEGER, CurrentOvenInfo TEXT);

@@ -26,10 +26,15 @@ namespace GARDANIXDataStructure
         public string OvenSerialNumber { get; set; }
     }
 
-    /// <summary>The computer an upload comes from.</summary>
+    /// <summary>The computer an upload comes from: an uploader location, with its licences and the ovens it reports on.</summary>
     public class ComputerInfor
     {
         public string ComputerID { get; set; }
         public string ComputerName { get; set; }
+        public bool? IsMapPing { get; set; }
+        public DateTime TimeConnect { get; set; }
+        public DateTime LastTimeConnect { get; set; }
+        public int? NumberOfLicence { get; set; }
+        public string CurrentOvenInfo { get; set; }
     }
 }

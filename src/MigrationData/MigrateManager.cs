@@ -160,5 +160,41 @@ namespace MigrationData.Migration
             }
             return result;
         }
+
+        /// <summary>Whether this VP data file (its run on this lane and its start board index) is stored (IsDuplicatedProfile, with its run).</summary>
+        public InsertdbReturnValue CheclExitsVPData(VPDataHeaderInfo vp, int laneID)
+        {
+            var result = new InsertdbReturnValue();
+            using (var db = new KICHUBDbContext())
+            {
+                var runID = db.Database.SqlQuery<string>("SELECT r.ProductionRunID FROM ProductionRun r JOIN VPData v ON v.ProductionRunID = r.ProductionRunID " +
+                    "WHERE r.VPDataName = @p0 AND r.ProductName IS @p1 AND r.ComputerID IS @p2 AND r.LaneID = @p3 AND v.StartBoardIndex = @p4",
+                    vp.vpDataName, vp.productName, vp.computerID, laneID, vp.startBoardIndexForContinuedVP).FirstOrDefault();
+                if (runID != null)
+                {
+                    result.IsDuplicatedProfile = true;
+                    result.ProductionRunID = Guid.Parse(runID);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>Whether this profile (same product, oven, name and start time) is stored (IsDuplicatedProfile, with its id).</summary>
+        public InsertdbReturnValue CheclExitsProfileData(ProfileHeaderInfo profile, int laneID)
+        {
+            var result = new InsertdbReturnValue();
+            using (var db = new KICHUBDbContext())
+            {
+                var profileID = db.Database.SqlQuery<string>("SELECT p.ProfileID FROM ProfileHeader p JOIN Oven o ON o.OvenID = p.OvenID " +
+                    "WHERE o.OvenName = @p0 AND p.ProductName IS @p1 AND p.ProfileName IS @p2 AND p.StartTime = @p3",
+                    profile.ovenName, profile.productName, profile.profileName, profile.startTime).FirstOrDefault();
+                if (profileID != null)
+                {
+                    result.IsDuplicatedProfile = true;
+                    result.ProfileHeaderId = Guid.Parse(profileID);
+                }
+            }
+            return result;
+        }
     }
 }

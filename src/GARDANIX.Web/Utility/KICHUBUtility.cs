@@ -48,5 +48,14 @@ namespace GARDANIX.Web.Utility
         {
             return new { pageIndex, totalPage, countInPage, total };
         }
+
+        /// <summary>The object a BinaryFormatter wrote into these bytes.</summary>
+        public static object ByteArrayToObject(byte[] data)
+        {
+            using (var stream = new System.IO.MemoryStream(data))
+            {
+                return new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
+            }
+        }
     }
 }

@@ -71,6 +71,45 @@ namespace GARDANIX.Web.Models.Business
             return insertRes;
         }
 
+        public InsertdbReturnValue MigrateProfileData(AutoUploadData data)
+        {
+            InsertdbReturnValue insertRes;
+            MainProfileInterface mainProfile = null;
+            UserInformation userInfo = null;
+            try
+            {
+                mainProfile = KICHUBUtility.ByteArrayToObject(data.FileData) as MainProfileInterface;
+                userInfo = data.UserInfo;
+            }
+            catch (GARDANIXException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                throw new GARDANIXException(ex);
+            }
+
+            if (mainProfile == null)
+            {
+                throw (new Exception("MainProfile is Null"));
+            }
+
+            try
+            {
+                insertRes = _migrateManager.MigrateProfileFromMainProfileInterface(mainProfile, userInfo, data.ComputerInfor, mainProfile.productName, data.HashFile, data.LaneID, true);
+            }
+            catch (GARDANIXException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                throw new GARDANIXException(ex);
+            }
+            return insertRes;
+        }
+
         public InsertdbReturnValue CheckExistVPData(AutoUploadData data)
         {
             InsertdbReturnValue insertRes;
