@@ -92,6 +92,17 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
+        public void AnUploadThatIsNoProfileIsRefused()
+        {
+            using (var manager = new MigrateDataManager())
+            {
+                Assert.Throws<GARDANIXException>(() => manager.MigrateProfileData(new AutoUploadData { FileData = new byte[] { 1, 2, 3 }, ComputerInfor = new ComputerInfor() }));
+                var ex = Assert.Throws<Exception>(() => manager.MigrateProfileData(new AutoUploadData { FileData = Binary(new ProfileHeaderInfo()), ComputerInfor = new ComputerInfor() }));
+                Assert.Equal("MainProfile is Null", ex.Message);
+            }
+        }
+
+        [Fact]
         public void AnUploadedVPDataFileIsStoredAndThenFoundByTheExistenceCheckOfItsLaneAndStartBoard()
         {
             var vp = new VPDataHeaderStruct { vpDataName = "Upload run", productName = "Upload VP board", ovenName = "Upload VP oven", computerID = "pcV", vpStartTime = 1650000000,
