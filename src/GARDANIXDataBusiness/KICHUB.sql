@@ -16,3 +16,5 @@ CREATE INDEX IF NOT EXISTS VPBoard_Barcode ON VPBoard (Barcode);
 CREATE TABLE IF NOT EXISTS VPEvent (ProductionRunID TEXT NOT NULL REFERENCES ProductionRun (ProductionRunID), CurrentTime INTEGER NOT NULL, EventType INTEGER NOT NULL, EventText TEXT);
 -- The SPC chart setting of each oven and product (products are identified by a GUID derived from their name).
 CREATE TABLE IF NOT EXISTS SPCSetting (OvenID TEXT NOT NULL, ProductID TEXT NOT NULL, SPCSpecSettingJson TEXT, Minimum TEXT, PRIMARY KEY (OvenID, ProductID));
+-- The uploader locations: one row per computer, with its licences (IsMapPing: holds a location licence, in TimeConnect order) and its ovens per lane.
+CREATE TABLE IF NOT EXISTS ComputerInfor (ComputerID TEXT PRIMARY KEY, ComputerName TEXT, IsMapPing BOOLEAN, TimeConnect DATETIME NOT NULL, LastTimeConnect DATETIME NOT NULL, NumberOfLicence INTEGER, CurrentOvenInfo TEXT);
