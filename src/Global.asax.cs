@@ -29,6 +29,7 @@ namespace GARDANIX.Web
             }
             VTLDOController.LoadCurrentLDOSetting();
             AuthConfig.Register();
+            Controllers.MES.MESBaseApiController.LoadMessageTextDictionary();
         }
 
         protected void Application_End()

@@ -28,6 +28,8 @@ namespace GARDANIX.Web.Tests
             Directory.CreateDirectory(Path.Combine(Root, "bin"));
             Directory.CreateDirectory(Path.Combine(Root, "Log"));
             File.Copy(Path.Combine(src, "src", "Log", "Language.kiccfg"), Path.Combine(Root, "Log", "Language.kiccfg"));
+            Directory.CreateDirectory(Path.Combine(Root, "Translations"));
+            File.Copy(Path.Combine(src, "src", "Translations", "lang-en-US.json"), Path.Combine(Root, "Translations", "lang-en-US.json"));
             foreach (var file in new[] { "Web.config", "Global.asax" })
             {
                 File.Copy(Path.Combine(src, "src", file), Path.Combine(Root, file));

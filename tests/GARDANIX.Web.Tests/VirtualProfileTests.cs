@@ -34,7 +34,7 @@ namespace GARDANIX.Web.Tests
         }
 
         /// <summary>What createEventsDictionary then migrateVP do with the posted files.</summary>
-        private static InsertdbReturnValue Import(string vpData, bool allowOverride = false, params string[] eventFiles)
+        internal static InsertdbReturnValue Import(string vpData, bool allowOverride = false, params string[] eventFiles)
         {
             var reader = new XMLReader();
             var tmpFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "tmp", Guid.NewGuid().ToString());

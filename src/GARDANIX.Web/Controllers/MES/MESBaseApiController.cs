@@ -21,7 +21,7 @@ namespace GARDANIX.Web.Controllers.MES
 
         public static void LoadMessageTextDictionary()
         {
-            enTextDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Translations\\lang-en-US.json")));
+            enTextDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Translations/lang-en-US.json")));
         }
 
         protected string MessageName { get; set; }
