@@ -39,7 +39,7 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public async Task RecipeIsTheSetpointsOfTheOvensMostRecentRun()
+        public async Task RecipeIsTheSetpointsOfTheOvensMostRecentRunOrProfile()
         {
             VirtualProfileTests.Import(VPXml("MES run B", "MES recipe board", 1720000000, "R2", 210, "1:N-0001:20"));
             VirtualProfileTests.Import(VPXml("MES run C", "MES recipe board", 1720100000, "R3", 220, "1:N-0002:25"));
@@ -48,6 +48,12 @@ namespace GARDANIX.Web.Tests
                 var recipe = new MESRecipe(await api.GetRecipe("MES oven"));
                 Assert.Equal(new object[] { "R3", 2, 80.5 }, new object[] { recipe.RecipeName, recipe.NumberOfZones, recipe.ConveyorSpeed });
                 Assert.Equal(new[] { "220/210", "240/230" }, recipe.SetPointValues.Select(s => s.Top + "/" + s.Bottom));
+
+                ProfileTests.Import("<CMainProfileStructure><ovenName>MES oven</ovenName><profileStartTime>1720200000</profileStartTime><numberOfZone>1</numberOfZone>" +
+                    "<originalConveyorSpeed>70</originalConveyorSpeed><zoneSetpointsTop><float>250</float></zoneSetpointsTop><zoneSetpointsBottom><float>245</float></zoneSetpointsBottom>" +
+                    "<processWindowSpecs><baseOvenRecipe>R4</baseOvenRecipe></processWindowSpecs></CMainProfileStructure>", "MES recipe board", "mes.kic");
+                recipe = new MESRecipe(await api.GetRecipe("MES oven"));
+                Assert.Equal(new object[] { "R4", 70.0, "250/245" }, new object[] { recipe.RecipeName, recipe.ConveyorSpeed, recipe.SetPointValues.Single().Top + "/" + recipe.SetPointValues.Single().Bottom });
                 Assert.Null(await api.GetRecipe("Unknown oven"));
             }
         }

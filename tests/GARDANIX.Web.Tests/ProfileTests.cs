@@ -28,7 +28,7 @@ namespace GARDANIX.Web.Tests
         }
 
         /// <summary>What migrateProcess does with the posted XML.</summary>
-        private static InsertdbReturnValue Import(string kicfile, string product, string kicfileName)
+        internal static InsertdbReturnValue Import(string kicfile, string product, string kicfileName)
         {
             XElement xml;
             using (var reader = XmlReader.Create(new StringReader(kicfile), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, IgnoreWhitespace = true }))

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using GARDANIXDataBusiness;
 using GARDANIXDataBusiness.BusinessLogic;
+using GARDANIXDataStructure;
 using GARDANIXDataStructure.RestAPI;
 using GARDANIXPredictionCrossPlatform;
 
@@ -21,29 +22,41 @@ namespace GARDANIXDatabaseModels.DataAccessBusiness
         }
 
         /// <summary>
-        /// The oven's current recipe: the zone setpoints and conveyor speed of the baseline profile of the last VP data file
-        /// of its most recent run, named by the base oven recipe of its process window; null when the oven has no run.
+        /// The oven's current recipe: the zone setpoints and conveyor speed of its most recent profile or VP baseline profile
+        /// (the last VP data file of a run), named by the base oven recipe of its process window; null when the oven has neither.
         /// </summary>
         public Task<Recipe> GetRecipe(string ovenName)
         {
-            var vpID = db.Database.SqlQuery<string>("SELECT v.VPID FROM VPData v JOIN ProductionRun r ON r.ProductionRunID = v.ProductionRunID JOIN Oven o ON o.OvenID = r.OvenID " +
-                "WHERE o.OvenName = @p0 ORDER BY r.VPStartTime DESC, v.StartBoardIndex DESC LIMIT 1", ovenName).FirstOrDefault();
-            if (vpID == null)
+            var latest = db.Database.SqlQuery<LatestRow>("SELECT ID, IsProfile FROM (SELECT v.VPID AS ID, 0 AS IsProfile, r.VPStartTime AS Time, v.StartBoardIndex AS Part FROM VPData v " +
+                "JOIN ProductionRun r ON r.ProductionRunID = v.ProductionRunID JOIN Oven o ON o.OvenID = r.OvenID WHERE o.OvenName = @p0 UNION ALL SELECT h.ProfileID, 1, h.StartTime, 0 " +
+                "FROM ProfileHeader h JOIN Oven o ON o.OvenID = h.OvenID WHERE o.OvenName = @p0) ORDER BY Time DESC, Part DESC LIMIT 1", ovenName).FirstOrDefault();
+            if (latest == null)
             {
                 return Task.FromResult<Recipe>(null);
             }
-            CMainProfileStructure baseline;
-            using (var manager = new KICVPDataManagers())
+            MainProfileInterface profile = null;
+            if (latest.IsProfile == 1)
             {
-                baseline = (CMainProfileStructure)manager.GetVPDataForProductionRunByVPID(null, vpID, 0).pxStructure;
+                using (var manager = new GARDANIXProfileManagers())
+                {
+                    manager.GetMainProfile(Guid.Parse(latest.ID), ref profile);
+                }
             }
+            else
+            {
+                using (var manager = new KICVPDataManagers())
+                {
+                    profile = manager.GetVPDataForProductionRunByVPID(null, latest.ID, 0).pxStructure;
+                }
+            }
+            var px = (CMainProfileStructure)profile;
             return Task.FromResult(new Recipe
             {
-                RecipeName = baseline.processWindowSpecs == null ? null : baseline.processWindowSpecs.baseOvenRecipe,
-                NumberOfZone = baseline.numberOfZone,
-                ConveyorSpeed = baseline.originalConveyorSpeed,
-                TopSetpoint = ToBytes(baseline.zoneSetpointsTop),
-                BottomSetpoint = ToBytes(baseline.zoneSetpointsBottom)
+                RecipeName = px.processWindowSpecs == null ? null : px.processWindowSpecs.baseOvenRecipe,
+                NumberOfZone = px.numberOfZone,
+                ConveyorSpeed = px.originalConveyorSpeed,
+                TopSetpoint = ToBytes(px.zoneSetpointsTop),
+                BottomSetpoint = ToBytes(px.zoneSetpointsBottom)
             });
         }
 
@@ -73,6 +86,12 @@ namespace GARDANIXDatabaseModels.DataAccessBusiness
                 Buffer.BlockCopy(values, 0, bytes, 0, bytes.Length);
             }
             return bytes;
+        }
+
+        private class LatestRow
+        {
+            public string ID { get; set; }
+            public long IsProfile { get; set; }
         }
 
         private class BoardRow
