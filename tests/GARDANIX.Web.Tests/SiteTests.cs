@@ -56,5 +56,15 @@ namespace GARDANIX.Web.Tests
             Assert.StartsWith("\"Version: 0034 (", databases);
             Assert.Contains("Database: GardanixDB|", databases);
         }
+
+        [Fact]
+        public void MesRecipeOfAnUnknownOvenAnswersInTheMesEnvelope()
+        {
+            var response = site.Send("GET", "/api/Recipe?ovenID=Nowhere");
+            Assert.Equal(200, response.Status);
+            var envelope = Newtonsoft.Json.Linq.JObject.Parse(response.Body)["msgEnvelope"];
+            Assert.Equal("CALRELOR.ReflowInspection.SendRecipe", (string)envelope["msgName"]);
+            Assert.Matches(@"^\d{17}[+-]\d\d:?\d\d$", (string)envelope["dateTime"]);
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace GARDANIX.Web.Controllers.MES
 
         private object CreateJsonForProcessWindow(object predictedProfile)
         {
-            JToken processWindowToken = JObject.FromObject(predictedProfile)["mainProfile"]["processWindowSpecs"].DeepClone();
+            JToken processWindowToken = JObject.FromObject(predictedProfile)["profile"]["processWindowSpecs"].DeepClone();
 
             //Edit Data
             ((JToken)processWindowToken["pwNameIsUsedForEachTC"].Parent).Remove();

@@ -64,7 +64,7 @@ namespace GARDANIX.Web.Controllers.MES
 
         private object CreateJsonForProfileStatistic(object predictedProfile)
         {
-            JToken profileToken = JObject.FromObject(predictedProfile)["mainProfile"];
+            JToken profileToken = JObject.FromObject(predictedProfile)["profile"];
 
             //Edit Data
             JObject newJobject = new JObject();
