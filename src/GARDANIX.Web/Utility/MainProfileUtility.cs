@@ -33,6 +33,25 @@ namespace GARDANIX.Web.Utility
             return IsWaveThermal(profile) ? WAVE_FIXTURE_TCS : 0;
         }
 
+        public static int GetRightStartTC(ProductionRunSPCInfor productionRun)
+        {
+            return productionRun.ThermalProcessType == WAVE_THERMAL_PROCESS ? WAVE_FIXTURE_TCS : 0;
+        }
+
+        /// <summary>The labels of the product TCs of a production run that are both valid and used.</summary>
+        public static System.Collections.Generic.List<string> GetValidTCNames(ProductionRunSPCInfor productionRun)
+        {
+            var names = new System.Collections.Generic.List<string>();
+            for (int tc = GetRightStartTC(productionRun); tc < productionRun.NumberOfProductTCs; tc++)
+            {
+                if (CountValid(tc, tc + 1, productionRun.TCValid, productionRun.TCUsed) == 1)
+                {
+                    names.Add(productionRun.TCLabels != null && tc < productionRun.TCLabels.Length ? productionRun.TCLabels[tc] : "TC" + (tc + 1));
+                }
+            }
+            return names;
+        }
+
         /// <summary>The product TCs that are both valid and used.</summary>
         public static int GetValidTCsCount(MainProfileInterface mainProfile)
         {

@@ -16,6 +16,8 @@ namespace GARDANIXDatabaseModels.DatabaseModel
         public float NavAutoPredictTargetPWI { get; set; }
         /// <summary>A virtual profile is only started from a profile whose PWI is at most this.</summary>
         public float MaxAllowablePWIToStartAVirtualProfile { get; set; }
+        /// <summary>How PWIs are weighed against each other when predictions are compared.</summary>
+        public float CompareWeightRatio { get; set; }
 
         public GARDANIXAutoPredictSetting()
         {
@@ -30,6 +32,7 @@ namespace GARDANIXDatabaseModels.DatabaseModel
             NavAutoPredictAllowSetpointsToVary = true;
             NavAutoPredictTargetPWI = 0;
             MaxAllowablePWIToStartAVirtualProfile = 100;
+            CompareWeightRatio = 1;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
     {
         private SPCDataModel _sPCDataModel;
 
-        private SpcSettingController()
+        public SpcSettingController()
         {
             _sPCDataModel = new SPCDataModel();
             isNeedKICHUBDatabase = false;
