@@ -30,6 +30,9 @@ namespace GARDANIX.Web
             VTLDOController.LoadCurrentLDOSetting();
             AuthConfig.Register();
             Controllers.MES.MESBaseApiController.LoadMessageTextDictionary();
+            AutouploaderController.InitRequestQueue();
+            VantageLicenses.SetLocationList();
+            VTARMViewerController.UpdateOvenFromDatabase();
         }
 
         protected void Application_End()

@@ -74,3 +74,5 @@ namespace GARDANIXDatabaseModels.Exceptions { }
 namespace GARDANIXDataBusiness.BusinessLogic { }
 namespace GARDANIXUtility { }
 namespace GARDANIXDataStructure { }
+namespace Microsoft.AspNet.Identity.Owin { }
+namespace GARDANIX.Web.Models.Database { }

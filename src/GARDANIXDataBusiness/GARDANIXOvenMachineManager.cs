@@ -20,5 +20,29 @@ namespace GARDANIXDataBusiness.BusinessLogic
         {
             return db.Database.SqlQuery<DashBoardOvens>("SELECT OvenID, ComputerID, OvenName, LaneID, OvenName AS OvenIDForDisplay FROM Oven ORDER BY OvenName, LaneID").ToList();
         }
+
+        /// <summary>The boards of a production run after the given board index (all of them from 0), and its events.</summary>
+        public SingleOvenLiveData GetSingleLiveDataDetail(Guid productionRunID, int fromBoardIndex = 0)
+        {
+            using (var vpDataManager = new KICVPDataManagers())
+            {
+                List<EventInfo> eventInfos;
+                var run = vpDataManager.GetProductionRun(productionRunID, out eventInfos);
+                return new SingleOvenLiveData
+                {
+                    ProductionRunID = productionRunID,
+                    BoardInfos = run == null ? new List<BoardInfo>() : run.boardInfoList.Where(b => fromBoardIndex == 0 || b.boardIndex > fromBoardIndex).ToList(),
+                    EventInfos = eventInfos ?? new List<EventInfo>()
+                };
+            }
+        }
+
+        /// <summary>The live data of the newest production run of that VP name on the oven; null when there is none.</summary>
+        public SingleOvenLiveData GetSingleLiveDataDetail(string ovenIDForDisplay, string vpDataName)
+        {
+            var productionRunID = db.Database.SqlQuery<string>("SELECT r.ProductionRunID FROM ProductionRun r JOIN Oven o ON o.OvenID = r.OvenID " +
+                "WHERE o.OvenName = @p0 AND r.VPDataName = @p1 ORDER BY r.VPStartTime DESC LIMIT 1", ovenIDForDisplay, vpDataName).FirstOrDefault();
+            return productionRunID == null ? null : GetSingleLiveDataDetail(new Guid(productionRunID));
+        }
     }
 }

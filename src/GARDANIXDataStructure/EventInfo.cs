@@ -9,5 +9,6 @@ namespace GARDANIXDataStructure
         public long currentTime { get; set; }
         public int eventType { get; set; }
         public string eventText { get; set; }
+        public string eventImage { get; set; }
     }
 }

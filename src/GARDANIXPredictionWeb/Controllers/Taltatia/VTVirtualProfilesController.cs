@@ -17,7 +17,7 @@ using KICXMLReader;
 using GARDANIX.Web.Filters;
 using GARDANIX.Web.Models.Business;
 using GARDANIX.Web.Models.DataClasses;
-using GARDANIX.Web.Models.Utility;
+using EventInfo = GARDANIXDataStructure.EventInfo;
 using GARDANIX.Web.Utility;
 using GARDANIX.Web.Controllers.UIData;
 using GARDANIXFileIO.Log;
