@@ -22,6 +22,9 @@ namespace GARDANIXPredictionCrossPlatform
         public const int AT_LEAST_ONE_TC_WAS_OVER_RANGE = 7;
         public const int MISSING_PROFILE_DATA = 9;
 
+        /// <summary>The most steps the search takes.</summary>
+        private const int MAX_MOVES = 500;
+
         /// <summary>The PWI of a profile none of whose specs can be scored.</summary>
         public const float NO_PWI = -1;
 
@@ -67,7 +70,7 @@ namespace GARDANIXPredictionCrossPlatform
 
             float best = Score(px, decays, speed, top, bottom);
             float speedStep = 4, setpointStep = 16;
-            while (best > config.targetPWI && setpointStep >= 0.5f)
+            for (int move = 0; move < MAX_MOVES && best > config.targetPWI && setpointStep >= 0.5f; move++)
             {
                 float moveBest = best, moveSpeed = speed;
                 int moveZone = -1;
@@ -129,7 +132,11 @@ namespace GARDANIXPredictionCrossPlatform
             }
         }
 
-        /// <summary>Checks the data, fills the predicted setting from the recorded one where unset, fits each TC and scores the measured curves.</summary>
+        /// <summary>
+        /// Checks the data, fills the predicted setting from the recorded one where unset, fits each TC and scores
+        /// the measured curves. A used, valid TC whose curve does not follow its zones (no time constant fits) is
+        /// AT_LEAST_ONE_TC_WAS_OVER_RANGE.
+        /// </summary>
         private static int Prepare(CMainProfileStructure px, out double[] decays)
         {
             decays = null;
@@ -165,7 +172,11 @@ namespace GARDANIXPredictionCrossPlatform
                 double k = sumAA > 0 ? sumAD / sumAA : 0;
                 if (!(k > 0 && k < 1))
                 {
-                    return AT_LEAST_ONE_TC_WAS_OVER_RANGE;
+                    if (TCCounts(px, tc))
+                    {
+                        return AT_LEAST_ONE_TC_WAS_OVER_RANGE;
+                    }
+                    k = 0; // a TC that is not used or not valid: kept at its first temperature
                 }
                 decays[tc] = 1 - k;
             }

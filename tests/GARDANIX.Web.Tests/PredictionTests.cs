@@ -255,11 +255,17 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void AProfileWithoutMeasuredCurvesCannotBePredicted()
+        public void ProfilesThatCannotBePredicted()
         {
-            var px = new CMainProfileStructure { numberOfZone = 2, zoneSetpointsTop = new float[] { 100, 200 } };
-            Assert.Equal(9, VTCalculation.AutoPrediction(px, false, true, null));
-            Assert.False(px.ProfileIsOkToDisplay(9));
+            var empty = new CMainProfileStructure { numberOfZone = 2, zoneSetpointsTop = new float[] { 100, 200 } };
+            Assert.Equal(9, VTCalculation.AutoPrediction(empty, false, true, null));
+            Assert.False(empty.ProfileIsOkToDisplay(9));
+
+            var detached = Open(ImportRecordedProfile("Prediction board detached TC"));
+            detached.productTemperature[1] = Enumerable.Repeat(25f, 101).ToArray();
+            Assert.Equal(7, VTCalculation.AutoPrediction(detached, false, true, null));
+            detached.tcValid = new[] { 1, 0 };
+            Assert.Equal(0, VTCalculation.AutoPrediction(detached, false, true, null));
         }
     }
 }
