@@ -7,11 +7,13 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIX.Web.Models.Business;
+using GARDANIX.Web.Models.DataClasses;
 using GARDANIX.Web.Utility;
 using GARDANIXDataBusiness.BusinessLogic;
 using GARDANIXDataBusiness.Common;
 using GARDANIXDataStructure;
 using GARDANIXPredictionCrossPlatform;
+using GARDANIXUtility.SPCChart;
 using KICXMLReader;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -34,9 +36,9 @@ namespace GARDANIX.Web.Tests
         /// and 260 °C and 30 in/min, sampled every 2 s for 200 s; spec per TC: peak 230..250 °C, time above
         /// 217 °C 45..90 s.
         /// </summary>
-        private static Guid ImportRecordedProfile(string product, string processWindow = "PW Prediction")
+        private static Guid ImportRecordedProfile(string product, string processWindow = "PW Prediction", eSpecType peak = eSpecType.ePeakTemperature, float lastZone = 260)
         {
-            var setpoints = new float[] { 150, 180, 230, 260 };
+            var setpoints = new float[] { 150, 180, 230, lastZone };
             var px = new CMainProfileStructure
             {
                 ovenName = "Prediction oven", profileStartTime = 1650000000, numberOfProductTCs = 2, numberOfZone = 4, productTCLabels = new[] { "TC1", "TC2" },
@@ -60,7 +62,7 @@ namespace GARDANIX.Web.Tests
             window.processSpecName = processWindow;
             foreach (CPFProcessSpecTC tc in window.processSpecTCForSections[0])
             {
-                Entry(tc, eSpecType.ePeakTemperature, 230, 250, 0);
+                Entry(tc, peak, 230, 250, 0);
                 Entry(tc, eSpecType.eTotalTimeAbove1PlusFallingTime23, 45, 90, 217);
             }
             px.processWindowSpecs = window;
@@ -252,6 +254,40 @@ namespace GARDANIX.Web.Tests
                 Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Take(1).ToList(), null));
                 Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Concat(new[] { other }).ToList(), null));
             }
+        }
+
+        [Fact]
+        public void TheSPCChartOfManualProfilesIsMadeOfTheirStatistics()
+        {
+            var chart = new SpecForSPCChart(eSpecType.MaximumPeakTemperature, 0, new List<string> { "TC1", "TC2" });
+            var peaks = new List<float[]>();
+            foreach (var lastZone in new float[] { 250, 260, 275 })
+            {
+                MainProfileInterface profile = Open(ImportRecordedProfile("SPC manual board " + lastZone, "PW RPI", eSpecType.MaximumPeakTemperature, lastZone));
+                using (var model = new ProfileModel())
+                {
+                    model.RunAutoPrediction(User, ref profile);
+                }
+                var board = new BoardInfo();
+                new ProcessSpecInVPMapping().ConvertSpecOfProfileToSpecOfBoard(profile, 0, 0, board);
+                for (int tc = 0; tc < 2; tc++)
+                {
+                    chart.TCs[tc].BoardList.Add(new BoardForSPCChart { Statistic = board.processSpecPredictedStatistics[tc][0] });
+                }
+                peaks.Add(((CMainProfileStructure)profile).productTemperature.Select(t => t.Max()).ToArray());
+            }
+            chart.SixSigmaSPCChart.CalculateStatisticValues(chart.TCs, 3, false);
+
+            for (int board = 0; board < 3; board++)
+            {
+                Assert.Equal(peaks[board].Average(), chart.SixSigmaSPCChart.XBarDatas.Datas[board], 3);
+            }
+            Assert.Equal(peaks.Average(p => p.Average()), chart.SixSigmaSPCChart.XBarDatas.XBar, 3);
+            double meanRange = peaks.Average(p => Math.Abs(p[0] - p[1]));
+            Assert.Equal(meanRange, chart.SixSigmaSPCChart.RangeDatas.XBar, 3);
+            double d2 = 1.128, d3 = 0.853; // of a subgroup of 2: A2 = 3 / (d2·√2) ≈ 1.880, D4 = 1 + 3·d3 / d2 ≈ 3.267
+            Assert.Equal(peaks.Average(p => p.Average()) + 3 / (d2 * Math.Sqrt(2)) * meanRange, chart.SixSigmaSPCChart.XBarDatas.UCL, 2);
+            Assert.Equal((1 + 3 * d3 / d2) * meanRange, chart.SixSigmaSPCChart.RangeDatas.UCL, 2);
         }
 
         [Fact]
