@@ -33,6 +33,7 @@ namespace GARDANIX.Web
             AutouploaderController.InitRequestQueue();
             VantageLicenses.SetLocationList();
             VTARMViewerController.UpdateOvenFromDatabase();
+            VTProcessWindowsController.solderPasteManager = new Models.Taltatia.SolderPaste(System.Web.Hosting.HostingEnvironment.MapPath(BaseApiController.SOLDER_PASTE_PATH));
         }
 
         protected void Application_End()

@@ -30,6 +30,8 @@ namespace GARDANIX.Web.Tests
             File.Copy(Path.Combine(src, "src", "Log", "Language.kiccfg"), Path.Combine(Root, "Log", "Language.kiccfg"));
             Directory.CreateDirectory(Path.Combine(Root, "Translations"));
             File.Copy(Path.Combine(src, "src", "Translations", "lang-en-US.json"), Path.Combine(Root, "Translations", "lang-en-US.json"));
+            Directory.CreateDirectory(Path.Combine(Root, "App_Data", "DataFile"));
+            File.Copy(Path.Combine(src, "src", "App_Data", "DataFile", "Solder Paste Specs for GARDANIX 2000.txt"), Path.Combine(Root, "App_Data", "DataFile", "Solder Paste Specs for GARDANIX 2000.txt"));
             foreach (var file in new[] { "Web.config", "Global.asax" })
             {
                 File.Copy(Path.Combine(src, "src", file), Path.Combine(Root, file));

@@ -16,6 +16,7 @@ using GARDANIX.Web.Models.Business;
 using GARDANIX.Web.Models.JSONCore;
 using GARDANIXUtility;
 using GARDANIXFileIO;
+using Log = GARDANIXFileIO.Log;
 
 namespace GARDANIX.Web.Controllers.Taltatia
 {
