@@ -44,5 +44,31 @@ namespace GARDANIXDataBusiness.BusinessLogic
                 "WHERE o.OvenName = @p0 AND r.VPDataName = @p1 ORDER BY r.VPStartTime DESC LIMIT 1", ovenIDForDisplay, vpDataName).FirstOrDefault();
             return productionRunID == null ? null : GetSingleLiveDataDetail(new Guid(productionRunID));
         }
+
+        /// <summary>The stored ovens that hold profiles or production runs, by name.</summary>
+        public IEnumerable<OvenDataManagement> GetOvenDataManagements()
+        {
+            return db.Database.SqlQuery<OvenDataManagement>("SELECT OvenID, OvenName FROM Oven o WHERE EXISTS (SELECT 1 FROM ProfileHeader p WHERE p.OvenID = o.OvenID) " +
+                "OR EXISTS (SELECT 1 FROM ProductionRun r WHERE r.OvenID = o.OvenID) ORDER BY OvenName, LaneID").ToList();
+        }
+
+        /// <summary>Deletes the profiles and the production runs (VP data, boards and events) of the ovens.</summary>
+        public void DeleteDatasOfOvens(List<string> ovenIDs)
+        {
+            using (var transaction = db.Database.BeginTransaction())
+            {
+                foreach (var ovenID in ovenIDs)
+                {
+                    foreach (var table in new[] { "VPEvent", "VPBoard", "VPData" })
+                    {
+                        db.Database.ExecuteSqlCommand("DELETE FROM " + table + " WHERE ProductionRunID IN (SELECT ProductionRunID FROM ProductionRun WHERE OvenID = @p0)", ovenID);
+                    }
+                    db.Database.ExecuteSqlCommand("DELETE FROM ProductionRun WHERE OvenID = @p0", ovenID);
+                    db.Database.ExecuteSqlCommand("DELETE FROM ProfileData WHERE ProfileID IN (SELECT ProfileID FROM ProfileHeader WHERE OvenID = @p0)", ovenID);
+                    db.Database.ExecuteSqlCommand("DELETE FROM ProfileHeader WHERE OvenID = @p0", ovenID);
+                }
+                transaction.Commit();
+            }
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace GARDANIX.Web.Tests
     public class VirtualProfileTests
     {
         /// <summary>A VP data file; each board is "index:barcode:PWI".</summary>
-        private static string VPXml(string vpName, string product, string lotID, long start, int startBoardIndex, params string[] boards)
+        internal static string VPXml(string vpName, string product, string lotID, long start, int startBoardIndex, params string[] boards)
         {
             return "<VPDataHeaderStruct><vpDataName>" + vpName + "</vpDataName><productName>" + product + "</productName><ovenName>VP oven</ovenName><processSpecName>PW VP</processSpecName>" +
                 "<lotID>" + lotID + "</lotID><vpStartTime>" + start + "</vpStartTime><lastUpdatedTime>" + (start + 600) + "</lastUpdatedTime><startBoardIndexForContinuedVP>" + startBoardIndex +
