@@ -33,8 +33,8 @@ namespace GARDANIX.Web.Tests
             Assert.Equal((100 - mean) / (3 * sigma), (double)result["cpk"], 4);
             Assert.Equal(20, (int)result["numberOfValidBoards"]);
             var timer = result["ovenStateTimer"];
-            Assert.Equal(2400, (long)timer["grayTime"] + (long)timer["greenTime"] + (long)timer["yellowTime"] + (long)timer["redTime"]);
-            Assert.True((long)timer["grayTime"] >= 1800);
+            // The run lasts 600 s without events (normal); the rest of the span has no run
+            Assert.Equal(new long[] { 1800, 600, 0, 0 }, new[] { "grayTime", "greenTime", "yellowTime", "redTime" }.Select(t => (long)timer[t]));
         }
 
         [Fact]
