@@ -102,5 +102,21 @@ namespace GARDANIX.Web.Tests
             // getProcessWindowTemplate answers this exception with CreateError, so no spec is returned
             Assert.Throws<KeyNotFoundException>(() => Template("No such paste"));
         }
+
+        [Fact]
+        public void EditingTheCachedSpecTakesTheNamesAndFlagsOfTheEditedSpec()
+        {
+            ProcessWindowSpecInterface spec = Template("Sn63Pb37");
+            var edited = Newtonsoft.Json.Linq.JObject.FromObject(spec).ToObject<GARDANIX.Web.Models.JSONCore.JSONProcessWindowSpec>();
+            edited.processSpecName = "Line 3 lead";
+            edited.processSpecTCForSections[0][4].checkedFlag = !spec.processSpecTCForSections[0][4].checkedFlag;
+            using (var model = new ProcessWindowModel())
+            {
+                Assert.True(model.PutProcessWindowSpecToProfileFromJSON(ref spec, edited));
+            }
+            Assert.Equal("Line 3 lead", spec.processSpecName);
+            Assert.NotEqual(spec.processSpecTCForSections[0][3].checkedFlag, spec.processSpecTCForSections[0][4].checkedFlag);
+            Assert.Equal(4, spec.processSpecTCForSections[0][4].numberOfSpecEntry);
+        }
     }
 }
