@@ -36,12 +36,21 @@ namespace GARDANIX.Web.Tests
         /// and 260 °C and 30 in/min, sampled every 2 s for 200 s; spec per TC: peak 230..250 °C, time above
         /// 217 °C 45..90 s.
         /// </summary>
-        private static Guid ImportRecordedProfile(string product, string processWindow = "PW Prediction", eSpecType peak = eSpecType.ePeakTemperature, float lastZone = 260)
+        internal static Guid ImportRecordedProfile(string product, string processWindow = "PW Prediction", eSpecType peak = eSpecType.ePeakTemperature, float lastZone = 260, long start = 1650000000)
+        {
+            MainProfileInterface read = new XMLReader().GetMainProfileStructureFromXML(XElement.Parse(RecordedProfileXml(processWindow, peak, lastZone, start)));
+            read.productName = product;
+            read.profileName = product + ".kic";
+            return BaseApiController.migrateManager.MigrateProfileFromMainProfileInterface(read, new UserInformation(), new ComputerInfor { ComputerID = "pc" }, product, "", 0, true).ProfileHeaderId;
+        }
+
+        /// <summary>The XML form of the recorded profile.</summary>
+        internal static string RecordedProfileXml(string processWindow = "PW Prediction", eSpecType peak = eSpecType.ePeakTemperature, float lastZone = 260, long start = 1650000000)
         {
             var setpoints = new float[] { 150, 180, 230, lastZone };
             var px = new CMainProfileStructure
             {
-                ovenName = "Prediction oven", profileStartTime = 1650000000, numberOfProductTCs = 2, numberOfZone = 4, productTCLabels = new[] { "TC1", "TC2" },
+                ovenName = "Prediction oven", profileStartTime = start, numberOfProductTCs = 2, numberOfZone = 4, productTCLabels = new[] { "TC1", "TC2" },
                 tcUsed = new[] { 1, 1 }, tcValid = new[] { 1, 1 },
                 originalConveyorSpeed = 30, zoneSetpointsTop = setpoints, zoneSetpointsBottom = setpoints, zoneSetpoints = new[] { setpoints, setpoints },
                 zoneLengths = new float[] { 20, 20, 20, 20 },
@@ -69,10 +78,7 @@ namespace GARDANIX.Web.Tests
 
             var xml = new StringWriter();
             new XmlSerializer(typeof(CMainProfileStructure)).Serialize(xml, px);
-            MainProfileInterface read = new XMLReader().GetMainProfileStructureFromXML(XElement.Parse(xml.ToString()));
-            read.productName = product;
-            read.profileName = product + ".kic";
-            return BaseApiController.migrateManager.MigrateProfileFromMainProfileInterface(read, new UserInformation(), new ComputerInfor { ComputerID = "pc" }, product, "", 0, true).ProfileHeaderId;
+            return xml.ToString();
         }
 
         private static void Entry(CPFProcessSpecTC tc, eSpecType type, float low, float high, float temperature1)

@@ -30,6 +30,8 @@ namespace GARDANIX.Web.Tests
             File.Copy(Path.Combine(src, "src", "Log", "Language.kiccfg"), Path.Combine(Root, "Log", "Language.kiccfg"));
             Directory.CreateDirectory(Path.Combine(Root, "Translations"));
             File.Copy(Path.Combine(src, "src", "Translations", "lang-en-US.json"), Path.Combine(Root, "Translations", "lang-en-US.json"));
+            Directory.CreateDirectory(Path.Combine(Root, "App_Data", "DataFile"));
+            File.Copy(Path.Combine(src, "src", "App_Data", "DataFile", "ProcessSpecName-en-US.txt"), Path.Combine(Root, "App_Data", "DataFile", "ProcessSpecName-en-US.txt"));
             foreach (var file in new[] { "Web.config", "Global.asax" })
             {
                 File.Copy(Path.Combine(src, "src", file), Path.Combine(Root, file));
@@ -52,6 +54,12 @@ namespace GARDANIX.Web.Tests
             return host.Send(method, path, body, headers);
         }
 
+        /// <summary>Runs a static method in the site's application domain, for example to write into the site's database as its own code does.</summary>
+        public void Run(CrossAppDomainDelegate action)
+        {
+            host.Run(action);
+        }
+
         public void Dispose()
         {
             host.Stop();
@@ -62,6 +70,7 @@ namespace GARDANIX.Web.Tests
         {
             public int Status;
             public string Body;
+            public byte[] Bytes;
         }
 
         public class Host : MarshalByRefObject
@@ -71,7 +80,12 @@ namespace GARDANIX.Web.Tests
                 var output = new StringWriter();
                 var request = new Request(method, path, body, headers, output);
                 HttpRuntime.ProcessRequest(request);
-                return new Response { Status = request.Status, Body = output.ToString() };
+                return new Response { Status = request.Status, Body = output.ToString(), Bytes = request.Bytes.ToArray() };
+            }
+
+            public void Run(CrossAppDomainDelegate action)
+            {
+                action();
             }
 
             public void Stop()
@@ -91,6 +105,7 @@ namespace GARDANIX.Web.Tests
             private readonly byte[] body;
             private readonly Dictionary<string, string> headers;
             public int Status;
+            public readonly MemoryStream Bytes = new MemoryStream();
 
             public Request(string method, string path, string body, string[] headers, TextWriter output)
                 : base(path.Split('?')[0].TrimStart('/'), path.Contains("?") ? path.Substring(path.IndexOf('?') + 1) : "", output)
@@ -110,6 +125,7 @@ namespace GARDANIX.Web.Tests
             public override int GetPreloadedEntityBodyLength() { return body.Length; }
             public override int GetTotalEntityBodyLength() { return body.Length; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override void SendResponseFromMemory(byte[] data, int length) { Bytes.Write(data, 0, length); base.SendResponseFromMemory(data, length); }
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; base.SendStatus(statusCode, statusDescription); }
 
             public override string GetKnownRequestHeader(int index)

@@ -44,9 +44,9 @@ namespace GARDANIX.Web.Controllers.MES.JsonClass
         {
             var obj = JObject.FromObject(vpData);
 
-            var pxStructure = obj["vpData"]["pxStructure"];
+            var pxStructure = obj["headerData"]["pxStructure"];
 
-            Barcode = (string)obj["vpData"]["boardInfoList"][0]["barcode"];
+            Barcode = (string)obj["headerData"]["boardInfoList"][0]["barcode"];
 
             this.Recipe = (string)pxStructure["ovenRecipeName"];
             this.ConveyorSpeed = (float)pxStructure["predictedConveyorSpeed"];

@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace GARDANIX.Web.Tests
+{
+    /// <summary>Profiles and VP data imported into the site's database by the site's own importers, then asked for through the site.</summary>
+    [Collection("Site")]
+    public class SiteDataTests
+    {
+        private readonly SiteHost site;
+        private static bool imported;
+
+        public SiteDataTests(SiteHost site)
+        {
+            this.site = site;
+            if (!imported)
+            {
+                site.Send("GET", "/api/nothing"); // the site starts and creates its database
+                site.Run(Import);
+                imported = true;
+            }
+        }
+
+        /// <summary>Runs in the site's domain: five recorded profiles, the newest of all, one with its VP enabled, and a VP run of the MES oven.</summary>
+        private static void Import()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                PredictionTests.ImportRecordedProfile("site-" + i, start: 4200000000L + i * 3600);
+            }
+            var vpProfile = XElement.Parse(PredictionTests.RecordedProfileXml());
+            vpProfile.Element("prophetEnabled").Value = "true";
+            vpProfile.Element("vpCreationStatus").Value = "1";
+            ProfileTests.Import(vpProfile.ToString(), "Site MES board", "site-mes.kic");
+            var px = string.Concat(XElement.Parse(PredictionTests.RecordedProfileXml()).Elements());
+            VirtualProfileTests.Import("<VPDataHeaderStruct><vpDataName>Site run</vpDataName><productName>Site VP board</productName><ovenName>MES oven</ovenName><lotID>L</lotID>" +
+                "<vpStartTime>1710000000</vpStartTime><lastUpdatedTime>1710000600</lastUpdatedTime><pxStructure>" + px + "</pxStructure><boardInfoList>" +
+                string.Concat(new[] { "1:S-0001:35.5", "2:S-0002:80" }.Select(b => b.Split(':')).Select(b => "<BoardInfo><boardIndex>" + b[0] + "</boardIndex><barcode>" + b[1] +
+                    "</barcode><timeBoardEnteredOven>" + (1710000000 + 60 * int.Parse(b[0])) + "</timeBoardEnteredOven><displayHighestPWI>" + b[2] + "</displayHighestPWI></BoardInfo>")) +
+                "</boardInfoList></VPDataHeaderStruct>");
+        }
+
+        private string SignIn()
+        {
+            return "Authorization: Bearer " + (string)JObject.Parse(site.Send("POST", "/token", "grant_type=password&username=admin&password=" + Uri.EscapeDataString("<default-admin-password>") + "&client_id=webApp",
+                "Content-Type: application/x-www-form-urlencoded").Body)["access_token"];
+        }
+
+        /// <summary>The body of a [DeflateCompression] action.</summary>
+        private static string Inflate(SiteHost.Response response)
+        {
+            using (var reader = new StreamReader(new DeflateStream(new MemoryStream(response.Bytes), CompressionMode.Decompress)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        private JObject Mes(string path)
+        {
+            var response = site.Send("GET", path);
+            Assert.Equal(200, response.Status);
+            var message = JObject.Parse(response.Body);
+            Assert.Matches(@"^\d{17}[+-]\d\d:?\d\d$", (string)message["msgEnvelope"]["dateTime"]);
+            return message;
+        }
+
+        private static string MesTime(long unixSeconds)
+        {
+            return DateTimeOffset.FromUnixTimeSeconds(unixSeconds).LocalDateTime.ToString("yyyyMMddHHmmssfffzzz").Replace("+", "%2B");
+        }
+
+        [Fact]
+        public void ProfileXmlIsAnEmptyProfileAndTheImportStopsAtTheLicence()
+        {
+            var xml = site.Send("GET", "/api/vtprofiles/getProfileXML");
+            Assert.Equal(200, xml.Status);
+            Assert.Equal("CMainProfileStructure", XElement.Parse(xml.Body.Substring(xml.Body.IndexOf('<', 1))).Name.LocalName);
+
+            var migrate = site.Send("POST", "/api/vtprofiles/migrateProcess", "{\"kicfile\":\"<CMainProfileStructure/>\"}");
+            Assert.Equal(401, migrate.Status);
+            Assert.Equal("NO_DONGLE", (string)JObject.Parse(migrate.Body)["errorCode"]);
+        }
+
+        [Fact]
+        public void SignedInUserGetsTheNewestFourProfilesAndPastAuthorizationOfTheSearchFilters()
+        {
+            var admin = SignIn();
+            var recent = site.Send("GET", "/api/DashBoard/GetRecentProfiles", null, admin);
+            Assert.Equal(200, recent.Status);
+            Assert.Equal(new[] { "site-4.kic", "site-3.kic", "site-2.kic", "site-1.kic" }, JArray.Parse(Inflate(recent)).Select(p => (string)p["mainProfile"]["profileName"]));
+
+            Assert.Equal(401, site.Send("POST", "/api/SearchFilters/getSearchFilters", "{}").Status);
+            var filters = site.Send("POST", "/api/SearchFilters/getSearchFilters", "{}", admin);
+            Assert.Equal(401, filters.Status);
+            Assert.Equal("NO_DONGLE", (string)JObject.Parse(Inflate(filters))["errorCode"]);
+        }
+
+        [Fact]
+        public void BarcodeLookupAnswersTheViewerUrlOfTheBoard()
+        {
+            var board = JObject.Parse(site.Send("GET", "/api/BarcodeLookup?barcode=S-0002").Body)["msgBody"];
+            Assert.Equal("Success", (string)board["status"]);
+            Assert.Matches(@"^http://[^/]+/ViewVpProfile\?VpID=[0-9a-f-]{36}&BoardIndex=2&IsShowNextBoard=0$", (string)board["url"]);
+
+            var unknown = JObject.Parse(site.Send("GET", "/api/BarcodeLookup?barcode=S-9999").Body)["msgBody"];
+            Assert.Equal("", (string)unknown["url"]);
+            Assert.Equal("Fail", (string)unknown["status"]);
+        }
+
+        [Fact]
+        public void MesBoardQueriesAnswerTheBoardThatEnteredByThatTime()
+        {
+            var pwi = Mes("/api/PWIOfBoard?product=Site%20VP%20board&ovenID=MES%20oven&dateTime=" + MesTime(1710000150));
+            Assert.Equal("Success", (string)pwi["msgBody"]["status"]);
+            Assert.Equal("S-0002", (string)pwi["msgBody"]["pwiOfBoard"]["barcode"]);
+
+            var data = Mes("/api/ProductionData?product=Site%20VP%20board&ovenID=MES%20oven&dateTime=" + MesTime(1710000150));
+            Assert.Equal("Success", (string)data["msgBody"]["status"]);
+            Assert.Contains("S-0002", data["msgBody"]["productionData"].ToString());
+
+            var unknownOven = Mes("/api/PWIOfBoard?product=Site%20VP%20board&ovenID=Nowhere&dateTime=" + MesTime(1710000150));
+            Assert.Equal("Fail", (string)unknownOven["msgBody"]["status"]);
+            Assert.Null((string)unknownOven["msgBody"]["pwiOfBoard"]);
+            var malformed = Mes("/api/ProductionData?product=Site%20VP%20board&ovenID=MES%20oven&dateTime=yesterday");
+            Assert.Equal("Fail", (string)malformed["msgBody"]["status"]);
+        }
+
+        [Fact]
+        public void MesStatusOfAnUnknownOvenFailsAndProductSetUpComesFromTheLastProfile()
+        {
+            foreach (var path in new[] { "/api/OvenStatus?ovenID=Nowhere", "/api/OvenStatus?computerName=Nowhere&laneID=0", "/api/VPProcessStatus?ovenID=Nowhere", "/api/VPProcessStatus?computerName=Nowhere&laneID=1" })
+            {
+                Assert.Equal("Fail", (string)Mes(path)["msgBody"]["status"]);
+            }
+
+            var window = Mes("/api/ProcessWindow?product=Site%20MES%20board");
+            Assert.Equal("Success", (string)window["msgBody"]["status"]);
+            Assert.Equal("PW Prediction", (string)window["msgBody"]["processWindow"]["processSpecName"]);
+            Assert.Equal("Fail", (string)Mes("/api/ProcessWindow?product=Nothing")["msgBody"]["status"]);
+
+            var statistics = Mes("/api/ProfileStatistics?productName=Site%20MES%20board&ovenID=Prediction%20oven&dateTime=" + MesTime(1640000000));
+            Assert.Equal("Success", (string)statistics["msgBody"]["status"]);
+            Assert.Equal(2, ((JArray)statistics["msgBody"]["profileStatistic"]["processSpecTCForSections"][0]).Count);
+        }
+    }
+}
