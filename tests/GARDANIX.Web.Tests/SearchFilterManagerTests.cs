@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using GARDANIX.Web.Controllers.Taltatia;
+using GARDANIX.Web.Models.Business;
 using GARDANIX.Web.Models.DataClasses;
 using GARDANIXDataStructure;
 using Newtonsoft.Json.Linq;
@@ -51,6 +52,22 @@ namespace GARDANIX.Web.Tests
             Assert.Equal(GARDANIXErrorManager.SearchFilterError.DUPLICATE_FILTER_NAME, taken.Message);
             var sharedName = await Assert.ThrowsAsync<GARDANIXException>(() => manager.ChangeVPSearchFilterShareName(Filter("filter-user", "Oven 1", "Shared oven 2")));
             Assert.Equal(GARDANIXErrorManager.SearchFilterError.DUPLICATE_SHARE_FILTER_NAME, sharedName.Message);
+        }
+
+        [Fact]
+        public async Task FavouriteFilterMovesToTheFavouritesAndAnUnsharedFilterIsNoLongerShared()
+        {
+            var model = new SearchFilterManagerModel(BaseApiController.searchFilterManager);
+            await model.SaveSearchFilter(Filter("favourite-user", "Oven 3", "Shared oven 3"));
+            var favourite = Filter("favourite-user", "Oven 3");
+            favourite.IsFavorite = true;
+            Assert.True(await model.ChangeSearchFilterFavorite(favourite));
+            var filters = JObject.FromObject(model.GetSearchFilters("favourite-user", FilterType.PROFILE_SEARCH));
+            Assert.Empty(filters["filternolist"]);
+            Assert.Equal("Oven 3", (string)filters["favoriteFilterList"].Single()["filterName"]);
+
+            Assert.True(await model.ChangeSearchFilterShareName(Filter("favourite-user", "Oven 3", ""))); // as deleteSharedSearchFilter does
+            Assert.DoesNotContain(Filters("favourite-user")["shareFilterList"], f => (string)f["filterName"] == "Shared oven 3");
         }
     }
 }

@@ -3,6 +3,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
+using GARDANIX.Web.Utility;
+using KICARMViewerDll.LiveOvenManager;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -26,7 +28,7 @@ namespace GARDANIX.Web.Tests
             }
         }
 
-        /// <summary>Runs in the site's domain: five recorded profiles, the newest of all, one with its VP enabled, and a VP run of the MES oven.</summary>
+        /// <summary>Runs in the site's domain: five recorded profiles, the newest of all, one with its VP enabled, a VP run of the MES oven and a live oven in the registry.</summary>
         private static void Import()
         {
             for (int i = 0; i < 5; i++)
@@ -43,6 +45,9 @@ namespace GARDANIX.Web.Tests
                 string.Concat(new[] { "1:S-0001:35.5", "2:S-0002:80" }.Select(b => b.Split(':')).Select(b => "<BoardInfo><boardIndex>" + b[0] + "</boardIndex><barcode>" + b[1] +
                     "</barcode><timeBoardEnteredOven>" + (1710000000 + 60 * int.Parse(b[0])) + "</timeBoardEnteredOven><displayHighestPWI>" + b[2] + "</displayHighestPWI></BoardInfo>")) +
                 "</boardInfoList></VPDataHeaderStruct>");
+            var liveOven = new GARDANIXLiveOven("site-pc", "Site live oven", "Site PC", "", 1) { isVPRunning = true, currentPWI = 60, cpk = 1.1f, boardCount = 3, productName = "Site VP board" };
+            liveOven.CreateMessageAndStatus();
+            MyStatic.MyLiveOvenManager.AddOven(liveOven, 0);
         }
 
         private string SignIn()
@@ -118,10 +123,12 @@ namespace GARDANIX.Web.Tests
             var pwi = Mes("/api/PWIOfBoard?product=Site%20VP%20board&ovenID=MES%20oven&dateTime=" + MesTime(1710000150));
             Assert.Equal("Success", (string)pwi["msgBody"]["status"]);
             Assert.Equal("S-0002", (string)pwi["msgBody"]["pwiOfBoard"]["barcode"]);
+            Assert.Equal(80f, (float)pwi["msgBody"]["pwiOfBoard"]["pwi"]);
 
             var data = Mes("/api/ProductionData?product=Site%20VP%20board&ovenID=MES%20oven&dateTime=" + MesTime(1710000150));
             Assert.Equal("Success", (string)data["msgBody"]["status"]);
-            Assert.Contains("S-0002", data["msgBody"]["productionData"].ToString());
+            var board = data["msgBody"]["productionData"];
+            Assert.Equal(new object[] { "S-0002", 30f, 260f }, new object[] { (string)board["barcode"], (float)board["conveyorSpeed"], (float)board["setPointValues"][3]["top"] });
 
             var unknownOven = Mes("/api/PWIOfBoard?product=Site%20VP%20board&ovenID=Nowhere&dateTime=" + MesTime(1710000150));
             Assert.Equal("Fail", (string)unknownOven["msgBody"]["status"]);
@@ -131,12 +138,16 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void MesStatusOfAnUnknownOvenFailsAndProductSetUpComesFromTheLastProfile()
+        public void MesStatusComesFromTheLiveOvenAndProductSetUpFromTheLastProfile()
         {
             foreach (var path in new[] { "/api/OvenStatus?ovenID=Nowhere", "/api/OvenStatus?computerName=Nowhere&laneID=0", "/api/VPProcessStatus?ovenID=Nowhere", "/api/VPProcessStatus?computerName=Nowhere&laneID=1" })
             {
                 Assert.Equal("Fail", (string)Mes(path)["msgBody"]["status"]);
             }
+            var oven = Mes("/api/OvenStatus?computerName=Site%20PC&laneID=1")["msgBody"];
+            Assert.Equal(new object[] { "Success", "Site live oven", 60f }, new object[] { (string)oven["status"], (string)oven["latestStatus"]["ovenId"], (float)oven["latestStatus"]["currentPWI"] });
+            var vp = Mes("/api/VPProcessStatus?ovenID=Site%20live%20oven")["msgBody"]["vpProcessStatus"];
+            Assert.Equal(new object[] { "Site VP board", 3 }, new object[] { (string)vp["productName"], (int)vp["boardCount"] });
 
             var window = Mes("/api/ProcessWindow?product=Site%20MES%20board");
             Assert.Equal("Success", (string)window["msgBody"]["status"]);
