@@ -50,6 +50,19 @@ namespace GARDANIX.Web.Tests
             MyStatic.MyLiveOvenManager.AddOven(liveOven, 0);
         }
 
+        private static MeasureUnit siteUnits;
+
+        private static void Fahrenheit()
+        {
+            siteUnits = MyStatic.GlobalMeasureUnits;
+            MyStatic.GlobalMeasureUnits = new MeasureUnit { Temperature = 1 };
+        }
+
+        private static void RestoreUnits()
+        {
+            MyStatic.GlobalMeasureUnits = siteUnits;
+        }
+
         private string SignIn()
         {
             return "Authorization: Bearer " + (string)JObject.Parse(site.Send("POST", "/token", "grant_type=password&username=admin&password=" + Uri.EscapeDataString("<default-admin-password>") + "&client_id=webApp",
@@ -80,24 +93,35 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void ProfileXmlIsAnEmptyProfileAndTheImportStopsAtTheLicence()
+        public void ProfileXmlIsAnEmptyProfileAndTheImportsStopAtTheLicence()
         {
             var xml = site.Send("GET", "/api/vtprofiles/getProfileXML");
             Assert.Equal(200, xml.Status);
             Assert.Equal("CMainProfileStructure", XElement.Parse(xml.Body.Substring(xml.Body.IndexOf('<', 1))).Name.LocalName);
 
-            var migrate = site.Send("POST", "/api/vtprofiles/migrateProcess", "{\"kicfile\":\"<CMainProfileStructure/>\"}");
-            Assert.Equal(401, migrate.Status);
-            Assert.Equal("NO_DONGLE", (string)JObject.Parse(migrate.Body)["errorCode"]);
+            foreach (var migrate in new[] { site.Send("POST", "/api/vtprofiles/migrateProcess", "{\"kicfile\":\"<CMainProfileStructure/>\"}"), site.Send("POST", "/api/vtVirtualProfiles/migrateVP", "{}") })
+            {
+                Assert.Equal(401, migrate.Status);
+                Assert.Equal("NO_DONGLE", (string)JObject.Parse(migrate.Body)["errorCode"]);
+            }
         }
 
         [Fact]
-        public void SignedInUserGetsTheNewestFourProfilesAndPastAuthorizationOfTheSearchFilters()
+        public void SignedInUserGetsTheNewestFourProfilesInTheUnitsSetAndPastAuthorizationOfTheSearchFilters()
         {
             var admin = SignIn();
             var recent = site.Send("GET", "/api/DashBoard/GetRecentProfiles", null, admin);
             Assert.Equal(200, recent.Status);
             Assert.Equal(new[] { "site-4.kic", "site-3.kic", "site-2.kic", "site-1.kic" }, JArray.Parse(Inflate(recent)).Select(p => (string)p["mainProfile"]["profileName"]));
+            site.Run(Fahrenheit);
+            try
+            {
+                Assert.Equal(500f, (float)JArray.Parse(Inflate(site.Send("GET", "/api/DashBoard/GetRecentProfiles", null, admin)))[0]["mainProfile"]["zoneSetpointsTop"][3]); // 260 °C
+            }
+            finally
+            {
+                site.Run(RestoreUnits);
+            }
 
             Assert.Equal(401, site.Send("POST", "/api/SearchFilters/getSearchFilters", "{}").Status);
             var filters = site.Send("POST", "/api/SearchFilters/getSearchFilters", "{}", admin);
