@@ -182,5 +182,15 @@ namespace GARDANIX.Web.Tests
             Assert.Equal("Success", (string)statistics["msgBody"]["status"]);
             Assert.Equal(2, ((JArray)statistics["msgBody"]["profileStatistic"]["processSpecTCForSections"][0]).Count);
         }
+
+        [Fact]
+        public void AllOvenDataAnswersTheLiveOvenAndNothingForAnUnknownOne()
+        {
+            var live = JObject.Parse(Inflate(site.Send("POST", "/api/ovensLiveData/GetAllOvenData", "{\"ovenIDForDisplay\":\"Site live oven\"}")));
+            Assert.Equal("Site live oven", (string)live["OvenInfo"]["ovenIDForDisplay"]);
+            var unknown = JObject.Parse(Inflate(site.Send("POST", "/api/ovensLiveData/GetAllOvenData", "{\"ovenIDForDisplay\":\"Nowhere\"}")));
+            Assert.Equal(JTokenType.Null, unknown["OvenInfo"].Type);
+            Assert.Empty(unknown["LiveData"]["ReturnBoardInfos"]);
+        }
     }
 }
