@@ -45,7 +45,6 @@ namespace GARDANIX.Web.ViewModels.DataLayer { }
 namespace GARDANIX.Web.SignalR.Context { }
 namespace GARDANIX.Web.SignalR.Hubs { }
 namespace GARDANIX.Web.Models.Business.ManualReport { }
-namespace GARDANIX.Web.Controllers.MES.JsonClass { }
 namespace GARDANIXDataStructure.PWISetting { }
 namespace GARDANIXDataStructure.MESData { }
 namespace GARDANIXDataStructure.KICMES.RestApi { }
@@ -61,7 +60,6 @@ namespace GARDANIXFileIO.Models.DataClasses { }
 namespace GARDANIXErrorManager.BLogic { }
 namespace GARDANIXDatabaseModels.Exceptions { }
 namespace GARDANIXDatabaseModels.DataModelsMES.OperationProcessing { }
-namespace GARDANIXDatabaseModels.DatabaseModel { }
 namespace GardanixDatabaseModelSQLServer { }
 namespace GARDANIXDatabaseModelSQLServer.DataAccessBusiness { }
 namespace GARDANIXPredictionCrossPlatform.ReturnPack { }
@@ -70,9 +68,5 @@ namespace MigrationData.App_Start { }
 namespace SqlConnectionConfigHelper { }
 namespace Ocp.Utility.Security { }
 namespace Microsoft.Owin { }
-namespace GARDANIXDatabaseModels.Exceptions { }
-namespace GARDANIXDataBusiness.BusinessLogic { }
-namespace GARDANIXUtility { }
-namespace GARDANIXDataStructure { }
 namespace Microsoft.AspNet.Identity.Owin { }
 namespace GARDANIX.Web.Models.Database { }

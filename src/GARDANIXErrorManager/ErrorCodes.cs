@@ -45,8 +45,3 @@ namespace GARDANIXErrorManager
         public const string DUPLICATE_SHARE_FILTER_NAME = "DUPLICATE_SHARE_FILTER_NAME";
     }
 }
-
-// Imported by OvensHub; no type of it is used.
-namespace GARDANIXErrorManager.BLogic
-{
-}

@@ -26,11 +26,6 @@ namespace GARDANIX.Web.Tests
         private const int PEAK = 0, TIME_ABOVE_LIQUIDUS = 1;
         private const string User = "prediction user";
 
-        public PredictionTests()
-        {
-            WebApiApplication.LoadGlobalSettings(); // as the start does
-        }
-
         /// <summary>
         /// A recorded profile: two TCs (time constants 30 s and 45 s) through four 20-inch zones at 150, 180, 230
         /// and 260 °C and 30 in/min, sampled every 2 s for 200 s; spec per TC: peak 230..250 °C, time above
