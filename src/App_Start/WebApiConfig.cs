@@ -8,7 +8,6 @@ namespace GARDANIX.Web
         public static void Register(HttpConfiguration config)
         {
             config.MapHttpAttributeRoutes();
-            config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
             config.MessageHandlers.Add(new ApiLogHandler());
         }
     }

@@ -78,13 +78,22 @@ namespace GARDANIX.Web.Tests
         {
             var accessToken = (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
 
-            site.Send("GET", "/api/nothing?signedIn", null, "Authorization: Bearer " + accessToken);
-            site.Send("GET", "/api/nothing?altered", null, "Authorization: Bearer " + (accessToken[0] == 'A' ? "B" : "A") + accessToken.Substring(1));
+            site.Send("POST", "/api/DashBoard/Ping?signedIn", "{}", "Authorization: Bearer " + accessToken);
+            site.Send("POST", "/api/DashBoard/Ping?altered", "{}", "Authorization: Bearer " + (accessToken[0] == 'A' ? "B" : "A") + accessToken.Substring(1));
 
             var adminLog = File.ReadAllText(Path.Combine(site.Root, "Log", "HttpResponse", "admin.log"));
-            Assert.Contains("/api/nothing?signedIn", adminLog);
+            Assert.Contains("/api/DashBoard/Ping?signedIn", adminLog);
             Assert.DoesNotContain("altered", adminLog);
-            Assert.Contains("/api/nothing?altered", File.ReadAllText(Path.Combine(site.Root, "Log", "HttpResponse", "Anonymous.log")));
+            Assert.Contains("/api/DashBoard/Ping?altered", File.ReadAllText(Path.Combine(site.Root, "Log", "HttpResponse", "Anonymous.log")));
+        }
+
+        [Fact]
+        public void OnlyTheDeclaredRoutesReachAController()
+        {
+            var admin = "Authorization: Bearer " + (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
+            var response = site.Send("GET", "/api/VTProfileAdminTool", null, admin);
+            Assert.Equal(404, response.Status);
+            Assert.DoesNotContain("Database", response.Body);
         }
 
         [Fact]

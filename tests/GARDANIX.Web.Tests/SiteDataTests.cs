@@ -22,7 +22,7 @@ namespace GARDANIX.Web.Tests
             this.site = site;
             if (!imported)
             {
-                site.Send("GET", "/api/nothing"); // the site starts and creates its database
+                site.Send("POST", "/api/DashBoard/Ping", "{}"); // the site starts and creates its database
                 site.Run(Import);
                 imported = true;
             }
@@ -70,7 +70,7 @@ namespace GARDANIX.Web.Tests
         }
 
         /// <summary>The body of a [DeflateCompression] action.</summary>
-        private static string Inflate(SiteHost.Response response)
+        internal static string Inflate(SiteHost.Response response)
         {
             using (var reader = new StreamReader(new DeflateStream(new MemoryStream(response.Bytes), CompressionMode.Decompress)))
             {

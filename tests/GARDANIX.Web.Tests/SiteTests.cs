@@ -22,11 +22,11 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void SiteStartsOnANewDatabaseAndLogsEachApiCall()
         {
-            var response = site.Send("GET", "/api/nothing");
-            Assert.Equal(404, response.Status);
-            Assert.Contains("No type was found that matches the controller named 'nothing'", response.Body);
+            var response = site.Send("POST", "/api/DashBoard/Ping", "{}");
+            Assert.Equal(200, response.Status);
+            Assert.Equal("\"Ok\"", SiteDataTests.Inflate(response));
             Assert.True(File.Exists(Path.Combine(site.Root, "App_Data", "GardanixDB.sqlite")));
-            Assert.Contains("/api/nothing", File.ReadAllText(Path.Combine(site.Root, "Log", "HttpResponse", "Anonymous.log")));
+            Assert.Contains("/api/DashBoard/Ping", File.ReadAllText(Path.Combine(site.Root, "Log", "HttpResponse", "Anonymous.log")));
         }
 
         [Fact]
