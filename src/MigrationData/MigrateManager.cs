@@ -18,7 +18,7 @@ namespace MigrationData.Migration
         private static readonly XmlSerializer BoardSerializer = new XmlSerializer(typeof(BoardInfo));
 
         /// <summary>
-        /// Stores a profile and its header under productName; its oven is created when it is new (OvenCreatedResult 1).
+        /// Stores a profile and its header under productName; its oven lane is created when it is new (OvenCreatedResult 1).
         /// A profile already stored (same product, oven, name and start time) is replaced when allowOverride is set,
         /// otherwise it is left as it is.
         /// </summary>
@@ -33,13 +33,7 @@ namespace MigrationData.Migration
                 using (var db = new KICHUBDbContext())
                 using (var transaction = db.Database.BeginTransaction())
                 {
-                    var ovenID = db.Database.SqlQuery<string>("SELECT OvenID FROM Oven WHERE OvenName = @p0", px.ovenName).FirstOrDefault();
-                    if (ovenID == null)
-                    {
-                        ovenID = Guid.NewGuid().ToString();
-                        db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, CreatedDate) VALUES (@p0, @p1, @p2)", ovenID, px.ovenName, DateTime.Now);
-                        result.OvenCreatedResult = 1;
-                    }
+                    var ovenID = FindOrCreateOven(db, px.ovenName, laneID, computer, result);
 
                     var existingID = db.Database.SqlQuery<string>("SELECT ProfileID FROM ProfileHeader WHERE OvenID = @p0 AND ProductName IS @p1 AND ProfileName IS @p2 AND StartTime = @p3",
                         ovenID, productName, px.profileName, px.profileStartTime).FirstOrDefault();
@@ -73,6 +67,23 @@ namespace MigrationData.Migration
             return result;
         }
 
+        /// <summary>The oven lane of an import (name and lane), created with its oven PC when it is new (OvenCreatedResult 1); a stored one gets the oven PC when it has none.</summary>
+        private static string FindOrCreateOven(KICHUBDbContext db, string ovenName, int laneID, ComputerInfor computer, InsertdbReturnValue result)
+        {
+            var ovenID = db.Database.SqlQuery<string>("SELECT OvenID FROM Oven WHERE OvenName = @p0 AND LaneID = @p1", ovenName, laneID).FirstOrDefault();
+            if (ovenID == null)
+            {
+                ovenID = Guid.NewGuid().ToString();
+                db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, ComputerID, LaneID, CreatedDate) VALUES (@p0, @p1, @p2, @p3, @p4)", ovenID, ovenName, computer.ComputerID, laneID, DateTime.Now);
+                result.OvenCreatedResult = (int)OvenOperationResult.IS_CREATED_SUCCESSFULLY;
+            }
+            else
+            {
+                db.Database.ExecuteSqlCommand("UPDATE Oven SET ComputerID = @p0 WHERE OvenID = @p1 AND ComputerID IS NULL", computer.ComputerID, ovenID);
+            }
+            return ovenID;
+        }
+
         /// <summary>
         /// Stores a VP data file with its events in the production run of its VP (name, product, oven PC and lane); the run, and its
         /// oven lane, are created when they are new (OvenCreatedResult 1). A file continuing a stored VP (startBoardIndexForContinuedVP
@@ -95,13 +106,7 @@ namespace MigrationData.Migration
                 using (var db = new KICHUBDbContext())
                 using (var transaction = db.Database.BeginTransaction())
                 {
-                    var ovenID = db.Database.SqlQuery<string>("SELECT OvenID FROM Oven WHERE OvenName = @p0 AND LaneID = @p1", vp.ovenName, laneID).FirstOrDefault();
-                    if (ovenID == null)
-                    {
-                        ovenID = Guid.NewGuid().ToString();
-                        db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, LaneID, CreatedDate) VALUES (@p0, @p1, @p2, @p3)", ovenID, vp.ovenName, laneID, DateTime.Now);
-                        result.OvenCreatedResult = (int)OvenOperationResult.IS_CREATED_SUCCESSFULLY;
-                    }
+                    var ovenID = FindOrCreateOven(db, vp.ovenName, laneID, computer, result);
 
                     var runID = db.Database.SqlQuery<string>("SELECT ProductionRunID FROM ProductionRun WHERE VPDataName = @p0 AND ProductName IS @p1 AND ComputerID IS @p2 AND LaneID = @p3",
                         vp.vpDataName, vp.productName, computer.ComputerID, laneID).FirstOrDefault();
@@ -179,15 +184,15 @@ namespace MigrationData.Migration
             return result;
         }
 
-        /// <summary>Whether this profile (same product, oven, name and start time) is stored (IsDuplicatedProfile, with its id).</summary>
+        /// <summary>Whether this profile (same product, oven lane, name and start time) is stored (IsDuplicatedProfile, with its id).</summary>
         public InsertdbReturnValue CheclExitsProfileData(ProfileHeaderInfo profile, int laneID)
         {
             var result = new InsertdbReturnValue();
             using (var db = new KICHUBDbContext())
             {
                 var profileID = db.Database.SqlQuery<string>("SELECT p.ProfileID FROM ProfileHeader p JOIN Oven o ON o.OvenID = p.OvenID " +
-                    "WHERE o.OvenName = @p0 AND p.ProductName IS @p1 AND p.ProfileName IS @p2 AND p.StartTime = @p3",
-                    profile.ovenName, profile.productName, profile.profileName, profile.startTime).FirstOrDefault();
+                    "WHERE o.OvenName = @p0 AND o.LaneID = @p4 AND p.ProductName IS @p1 AND p.ProfileName IS @p2 AND p.StartTime = @p3",
+                    profile.ovenName, profile.productName, profile.profileName, profile.startTime, laneID).FirstOrDefault();
                 if (profileID != null)
                 {
                     result.IsDuplicatedProfile = true;

@@ -3,9 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
+using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Models.Business;
 using GARDANIX.Web.Models.DataClasses;
+using GARDANIXDataStructure;
+using GARDANIXPredictionCrossPlatform;
+using KICXMLReader;
 using LiveOutputDll;
 using Xunit;
 
@@ -134,18 +139,21 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public async Task OvenListHasTheLanesOfTheOvenPCsWithTheirSetting()
+        public async Task OvenListHasTheImportedOvenLanesWithTheirOvenPCAndSetting()
         {
-            await SaveSetting("pc-list", "Oven 7", "{\"prefix\":\"L\"}");
-            using (var context = new GardanixContext())
-            {
-                context.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, ComputerID, LaneID) VALUES ('o6', 'Oven 6', 'pc-list', 1), ('o7', 'Oven 7', 'pc-list', 0), ('o8', 'Oven 8', NULL, 0)");
-            }
+            await SaveSetting("pcD1", "LDO oven 1", "{\"prefix\":\"L\"}");
+            var profile = new XMLReader().GetMainProfileStructureFromXML(XElement.Parse(PredictionTests.RecordedProfileXml()));
+            profile.ovenName = "LDO oven 1";
+            BaseApiController.migrateManager.MigrateProfileFromMainProfileInterface(profile, new UserInformation(), new ComputerInfor { ComputerID = "pcD1" }, "LDO board", "", 0, true);
+            var vp = new VPDataHeaderStruct { vpDataName = "LDO run", ovenName = "LDO oven 2", pxStructure = new CMainProfileStructure() };
+            Assert.Equal(1, BaseApiController.migrateManager.AddVPData(vp, null, new ComputerInfor { ComputerID = "pcD2" }, "", 1, new UserInformation(), false).OvenCreatedResult);
+            profile.ovenName = "LDO oven 2";
+            Assert.Equal(0, BaseApiController.migrateManager.MigrateProfileFromMainProfileInterface(profile, new UserInformation(), new ComputerInfor { ComputerID = "pcD2" }, "LDO board", "", 1, true).OvenCreatedResult);
+
             using (var ldoModel = new LDOModel(GardanixContext.GetLoginDBConnectionString()))
             {
-                var ovens = ldoModel.GetAllOfOven();
-                Assert.Equal(new[] { "Oven 6/1/", "Oven 7/0/{\"prefix\":\"L\"}" }, ovens.Select(o => o.ovenName + "/" + o.laneID + "/" + o.settingData));
-                Assert.All(ovens, o => Assert.Equal("pc-list", o.pcID));
+                Assert.Equal(new[] { "pcD1/LDO oven 1/0/{\"prefix\":\"L\"}", "pcD2/LDO oven 2/1/" },
+                    ldoModel.GetAllOfOven().Where(o => o.ovenName.StartsWith("LDO oven")).Select(o => o.pcID + "/" + o.ovenName + "/" + o.laneID + "/" + o.settingData));
             }
         }
     }
