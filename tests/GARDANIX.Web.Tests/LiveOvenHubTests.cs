@@ -6,6 +6,7 @@ using System.Threading;
 using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIX.Web.Hubs;
 using GARDANIX.Web.Models.Business;
+using GARDANIX.Web.Utility;
 using GARDANIXDataBusiness.BusinessLogic;
 using GARDANIXUtility;
 using KICARMViewerDll.Data;
@@ -67,11 +68,49 @@ namespace GARDANIX.Web.Tests
                     Assert.Equal("Board oven", SupportDualLane.GetOvenIDFromCurrentOvenInfo(locations.GetAllComputer().Single(c => c.ComputerID == "pcB").CurrentOvenInfo, 1));
                 }
 
+                var viewer = new BlockingCollection<object[]>();
+                var connection = Connect<OvensHub>(Anonymous, viewer);
+                HubConnections.Invoke<OvensHub>(connection, "JoinOven", "Board oven");
                 Assert.True(model.UpdateBoardInfo(JObject.Parse("{welcomePackDualRail:{isOnline:false,ovenName:'Board oven',computerID:'pcB',laneID:1}}"), out pcOven, out isPCSyncUp));
+                OvensHub.SendLiveOvenData(pcOven.ovenID); // as updateBoardInfo hands it on
+                object[] message;
+                Assert.True(viewer.TryTake(out message, 10000));
+                HubConnections.Disconnect<OvensHub>(connection);
                 oven = VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.Single(o => o.pcID == "pcB" && o.LaneID == 1);
                 Assert.False(oven.isVPRunning);
                 Assert.NotEqual(enLiveOvenStatus.RUNNING, oven.liveOvenStatus);
+                Assert.Equal(OvenSingleLiveType.DATA_OVEN, message[0]);
+                Assert.False((bool)JObject.FromObject(message[1])["result"]["isVPRunning"]);
             }
+        }
+
+        [Fact]
+        public void AStoredProfileReachesTheSignedInDashboardsInTheUnitsSet()
+        {
+            DashBoardController.CalculateAndGetRecentProfiles();
+            var profileID = PredictionTests.ImportRecordedProfile("Recent push board", start: 4300000000L);
+            var signedIn = new BlockingCollection<object[]>();
+            var dashboard = Connect<DashboardHub>(SignedIn, signedIn);
+            MyStatic.GlobalMeasureUnits = new MeasureUnit { Temperature = 1 };
+            object[] message;
+            try
+            {
+                DashboardHub.SendRecentProfile(profileID, 4300000000L, ResponseType.IS_SUCCESS_INSERT);
+                do
+                {
+                    Assert.True(signedIn.TryTake(out message, 10000));
+                }
+                while (!DashBoardTypeHub.RECENT_PROFILE.Equals(message[0]));
+            }
+            finally
+            {
+                MyStatic.GlobalMeasureUnits = new MeasureUnit();
+                HubConnections.Disconnect<DashboardHub>(dashboard);
+            }
+            var pushed = JObject.FromObject(message[1]);
+            Assert.Equal(profileID, (Guid)pushed["profileID"]);
+            Assert.Equal("Recent push board.kic", (string)pushed["mainProfile"]["profileName"]);
+            Assert.Equal(500f, (float)pushed["mainProfile"]["zoneSetpointsTop"][3]); // 260 °C
         }
 
         [Fact]

@@ -142,8 +142,8 @@ namespace GARDANIX.Web.Controllers.Taltatia
 							VTCalculation.AutoPrediction(theProfile, false, true, null);
 							using (ProfileModel prof = new ProfileModel())
 							{
-								prof.LimitTheMaxPWIValue(recentPrifile.mainProfile);
-								obj = prof.ConvertProfileUnit(recentPrifile.mainProfile,null);
+								prof.LimitTheMaxPWIValue(theProfile);
+								obj = prof.ConvertProfileUnit(theProfile,null);
 								RecentProfile recentProfile = new RecentProfile { startTime = theProfile.profileStartTime, mainProfile = obj, profileID = recentPrifile.profileID };
 								RecentProfiles.Add(recentProfile);
 								RecentProfiles = RecentProfiles.OrderByDescending(x => x.startTime).ToList();

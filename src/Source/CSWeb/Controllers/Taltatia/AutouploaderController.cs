@@ -276,6 +276,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                                     if (uploadData.IsVPRunning == true && !string.IsNullOrEmpty(returnValue.OvenIDForDisplay))
                                     {
                                         OvensLiveDataController.AddLiveData(returnValue.ProductionRunID, returnValue.OvenIDForDisplay, returnValue.BoardTotalRecordCount);
+                                        OvensHub.SendDetailLiveOvenData(returnValue.ProductionRunID, returnValue.OvenIDForDisplay);
                                     }
                                 }
 
@@ -364,6 +365,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                         }
 
                         OvensLiveDataController.OvenChangeStatus(pcOven);
+                        OvensHub.SendLiveOvenData(pcOven.ovenID);
                     }
 
                     returnObject = OK_TEXT;
