@@ -34,6 +34,7 @@ namespace GARDANIX.Web.Tests
             Assert.Equal("Line A", (string)own["filternolist"].Single()["filterName"]);
             var shared = Filters("someone-else")["shareFilterList"].Single(f => (string)f["filterName"] == "Shared line A");
             Assert.False((bool)shared["canEdit"]);
+            Assert.Equal("filter-owner", (string)shared["ownerName"]);
 
             Assert.True(await manager.DeleteVPFilter(Filter("filter-owner", "Line A")));
             Assert.Empty(Filters("filter-owner")["filternolist"]);

@@ -55,6 +55,9 @@ namespace GARDANIX.Web.Tests
             var databases = site.Send("POST", "/api/vtIntallationHelper/getAllDatabaseName", InstallerRequest("install-secret")).Body;
             Assert.StartsWith("\"Version: 0034 (", databases);
             Assert.Contains("Database: GardanixDB|", databases);
+            var created = site.Send("POST", "/api/vtIntallationHelper/createO2Database", InstallerRequest("install-secret"));
+            Assert.Equal(200, created.Status);
+            Assert.Equal("\"Ok\"", created.Body);
         }
 
         [Fact]

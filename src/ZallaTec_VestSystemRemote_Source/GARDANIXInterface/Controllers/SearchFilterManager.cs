@@ -126,7 +126,7 @@ namespace GARDANIX.Web.Models.Business
                             {
                                 FilterData = searchFilter.filterData,
                                 FilterName = searchFilter.shareName,
-                                OwnerName = userName,
+                                OwnerName = searchFilter.userName,
                                 OwnerFilterName = searchFilter.filterName, 
                                 CanEdit = userName==searchFilter.userName,
                                 FilterType = searchFilter.FilterType
