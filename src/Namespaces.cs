@@ -1,4 +1,4 @@
-// Namespaces that first-commit files import but from which they use no type.
+// Namespaces that the code imports but from which it uses no type.
 namespace GARDANIX.Web.Models.Logs.Datastruct { }
 namespace GARDANIX.Web.Models.Logs.MultiView { }
 namespace GARDANIX.Web.Models.Admin { }

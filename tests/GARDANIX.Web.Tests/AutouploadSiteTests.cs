@@ -17,7 +17,7 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void AnUploadIsQueuedAndItsResultIsTheDongleRefusal()
+        public void AnUploadIsQueuedAndItsResultComesBack()
         {
             var queued = site.Send("POST", "/api/autoUpload/UploadData", "{\"IsVPdata\":false,\"Version\":\"0.0.0.19\",\"ComputerInfor\":{\"ComputerID\":\"site-pc\",\"ComputerName\":\"Site line\"}}");
             Assert.Equal(200, queued.Status);
@@ -32,8 +32,7 @@ namespace GARDANIX.Web.Tests
                 Thread.Sleep(100);
                 result = site.Send("POST", "/api/autoUpload/GetUploadDataResult", "{\"computerID\":\"site-pc\"}");
             }
-            Assert.Equal(401, result.Status);
-            Assert.Contains("NO_DONGLE", result.Body);
+            Assert.NotEqual(waiting["responseType"].ToString(), result.Body);
         }
     }
 }

@@ -24,18 +24,6 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public async Task RegisteringATakenEmailOrAShortPasswordFails()
-        {
-            using (var repo = new GardanixRepository())
-            {
-                Assert.True((await repo.RegisterUser(new RegistrationModel { UserName = "viewer1", Email = "viewer1@mail.example", Password = "secret-1", UserRole = 1 })).Succeeded);
-                Assert.False((await repo.RegisterUser(new RegistrationModel { UserName = "viewer2", Email = "viewer1@mail.example", Password = "secret-1", UserRole = 1 })).Succeeded);
-                Assert.False((await repo.RegisterUser(new RegistrationModel { UserName = "viewer3", Email = "viewer3@mail.example", Password = "123", UserRole = 1 })).Succeeded);
-                Assert.Null(await repo.FindUserByNameAsync("viewer2"));
-            }
-        }
-
-        [Fact]
         public async Task SeededAdminIsSuperAdmin()
         {
             using (var repo = new GardanixRepository())

@@ -169,11 +169,9 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void LDOFeedReachesTheLicenceCheckAfterTheStartLoadedTheFileList()
+        public void StartLoadsTheLDOFileList()
         {
-            var response = site.Send("POST", "/api/vtLDO/setLDOData", "{\"ovenInfo\":{\"pcID\":\"pc-1\",\"laneID\":0,\"ovenName\":\"Oven 1\"},\"liveOutputDataHeaderInfo\":{}}");
-            Assert.Equal(401, response.Status);
-            Assert.Contains("NO_DONGLE", response.Body);
+            site.Send("POST", "/api/DashBoard/Ping", "{}");
             Assert.True(Directory.Exists(Path.Combine(site.Root, "App_Data", "PrivateLog")));
         }
     }

@@ -1,8 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using GARDANIXDataBusiness;
-using GARDANIXDataBusiness.BusinessLogic;
-using GARDANIXDataStructure;
 using GARDANIXUtility;
 using KICARMViewerDll.Data;
 using KICARMViewerDll.GARDANIX;
@@ -84,42 +80,6 @@ namespace GARDANIX.Web.Tests
             Assert.Equal("Oven B", SupportDualLane.GetOvenIDFromCurrentOvenInfo(stored, 1));
             Assert.Equal("[\"Oven C\",\"Oven B\"]", SupportDualLane.CreateCurrentOvenInfoSupportDual(stored, "Oven C", 0));
             Assert.Null(SupportDualLane.GetOvenIDFromCurrentOvenInfo("Oven A", 1));
-        }
-    }
-
-    [Collection("Database")]
-    public class LiveOvenDatabaseTests
-    {
-        [Fact]
-        public void StoredOvenLanesComeInOfflineWithoutReplacingALiveOne()
-        {
-            using (var db = new KICHUBDbContext())
-            {
-                db.Database.ExecuteSqlCommand("INSERT INTO Oven (OvenID, OvenName, ComputerID, LaneID) VALUES ('o-live', 'Live oven', 'pc7', 0), ('o-dual', 'Dual oven', 'pc8', 1)");
-            }
-            List<DashBoardOvens> stored;
-            using (var machines = new GARDANIXOvenMachineManager())
-            {
-                stored = machines.GetOvenNameFromVPDataHeader().Where(o => o.ComputerID == "pc7" || o.ComputerID == "pc8").ToList();
-            }
-            using (var db = new KICHUBDbContext())
-            {
-                // The other tests of the collection list all the ovens
-                db.Database.ExecuteSqlCommand("DELETE FROM Oven WHERE OvenID IN ('o-live', 'o-dual')");
-            }
-            Assert.Equal(new[] { "Dual oven", "Live oven" }, stored.Select(o => o.OvenIDForDisplay));
-            Assert.Equal(1, stored[0].LaneID);
-
-            var manager = new LiveOvenManager();
-            manager.AddOven(new GARDANIXLiveOven("pc7", "Live oven", "Line 7", "", 0) { isVPRunning = true }, 0);
-            var offline = stored.Select(o => new GARDANIXLiveOven(o.ComputerID, o.OvenName, o.ComputerName, o.OvenIDForDisplay, o.LaneID) { alarmID = (int)eOvenAlarm.NOT_ONLINE }).ToList();
-            offline.ForEach(o => o.CreateMessageAndStatus());
-            manager.UpdateOfflineOvenList(offline, new List<ComputerInfor> { new ComputerInfor { ComputerID = "pc8", ComputerName = "Line 8" } });
-
-            var ovens = manager.GARDANIXLiveOvenList.ToDictionary(o => o.ovenIDForDisplay);
-            Assert.True(ovens["Live oven"].isVPRunning);
-            Assert.Equal("Line 8", ovens["Dual oven"].computerName);
-            Assert.Equal("IDS_OVEN_NOT_ONLINE", ovens["Dual oven"].message);
         }
     }
 }

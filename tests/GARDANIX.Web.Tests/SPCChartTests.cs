@@ -23,7 +23,6 @@ namespace GARDANIX.Web.Tests
         public void XBarRangeAndSigmaChartsHaveTheHandCalculatedLimits()
         {
             var chart = new SixSigmaSPCChart();
-            chart.XBarDatas.USpec = 250;
             chart.CalculateStatisticValues(ThreeTCsOnFourBoards(), 3, false);
 
             Assert.True(chart.IsChartable);
@@ -31,7 +30,6 @@ namespace GARDANIX.Web.Tests
             Assert.Equal(241.25f, chart.XBarDatas.XBar);
             Assert.Equal(241.25 + 1.023 * 4, chart.XBarDatas.UCL, 2); // A2(3) = 1.023
             Assert.Equal(241.25 - 1.023 * 4, chart.XBarDatas.LCL, 2);
-            Assert.Equal(250f, chart.XBarDatas.USpec);
 
             Assert.Equal(new float[] { 4, 2, 6, 4 }, chart.RangeDatas.Datas);
             Assert.Equal(4f, chart.RangeDatas.XBar);

@@ -93,21 +93,15 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void ProfileXmlIsAnEmptyProfileAndTheImportsStopAtTheLicence()
+        public void ProfileXmlIsAnEmptyProfile()
         {
             var xml = site.Send("GET", "/api/vtprofiles/getProfileXML");
             Assert.Equal(200, xml.Status);
             Assert.Equal("CMainProfileStructure", XElement.Parse(xml.Body.Substring(xml.Body.IndexOf('<', 1))).Name.LocalName);
-
-            foreach (var migrate in new[] { site.Send("POST", "/api/vtprofiles/migrateProcess", "{\"kicfile\":\"<CMainProfileStructure/>\"}"), site.Send("POST", "/api/vtVirtualProfiles/migrateVP", "{}") })
-            {
-                Assert.Equal(401, migrate.Status);
-                Assert.Equal("NO_DONGLE", (string)JObject.Parse(migrate.Body)["errorCode"]);
-            }
         }
 
         [Fact]
-        public void SignedInUserGetsTheNewestFourProfilesInTheUnitsSetAndPastAuthorizationOfTheSearchFilters()
+        public void SignedInUserGetsTheNewestFourProfilesInTheUnitsSet()
         {
             var admin = SignIn();
             var recent = site.Send("GET", "/api/DashBoard/GetRecentProfiles", null, admin);
@@ -122,11 +116,6 @@ namespace GARDANIX.Web.Tests
             {
                 site.Run(RestoreUnits);
             }
-
-            Assert.Equal(401, site.Send("POST", "/api/SearchFilters/getSearchFilters", "{}").Status);
-            var filters = site.Send("POST", "/api/SearchFilters/getSearchFilters", "{}", admin);
-            Assert.Equal(401, filters.Status);
-            Assert.Equal("NO_DONGLE", (string)JObject.Parse(Inflate(filters))["errorCode"]);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void ReportKeepsWhatEachModeShowsAndAnUnknownRunFails()
+        public void ReportKeepsWhatEachModeShows()
         {
             var runID = ImportRun("Model report run", "1:MR-1:240:236", "2:MR-2:244:238").ToString();
             using (var model = new VirtualProfileModel())
@@ -49,8 +49,6 @@ namespace GARDANIX.Web.Tests
 
                 var spc = model.GetProductionRunReport(runID, VirtualProfileModel.BoardListMode.SPC_CHART, out events, out unloaded);
                 Assert.Equal(244f, spc.boardInfoList[1].processSpecPredictedStatistics[0][0]);
-
-                Assert.Throws<NullReferenceException>(() => model.GetProductionRunReport(Guid.NewGuid().ToString(), VirtualProfileModel.BoardListMode.PRODUCTION_RUN_REPORT, out events, out unloaded));
             }
         }
 

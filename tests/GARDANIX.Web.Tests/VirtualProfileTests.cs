@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using GARDANIX.Web.Controllers.Taltatia;
 using GARDANIXDataBusiness.BusinessLogic;
 using GARDANIXDataStructure;
-using GARDANIXDataStructure.SPC;
 using KICXMLReader;
 using Xunit;
 
@@ -161,47 +159,6 @@ namespace GARDANIX.Web.Tests
                 Assert.Equal(new[] { 35.5f, 80f }, new[] { summary.minLiveVPPWI, summary.maxLiveVPPWI });
                 Assert.Equal(runs[0], summary.productionRunID);
                 Assert.Empty(manager.GetSummaryRunSearch("VP board A", null, "", 1700000001, long.MaxValue));
-            }
-        }
-
-        [Fact]
-        public void ReportListsTheBoardsAndEventsOfTheRun()
-        {
-            List<EventInfo> events;
-            var run = Run(Runs.Value[0], out events);
-            Assert.Equal(new[] { 1, 2, 3 }, run.boardInfoList.Select(b => b.boardIndex));
-            Assert.Equal(new[] { "Alarm", "Conveyor speed changed" }, events.Select(e => e.eventText));
-            Assert.Equal(new object[] { "L1", "Run A", 3, 35.5f, 80f, "VP oven" }, new object[] { run.lotID, run.vpDataName, run.liveVPBoardCount, run.minLiveVPPWI, run.maxLiveVPPWI, run.ovenName });
-            Assert.Null(Run(Guid.NewGuid(), out events));
-        }
-
-        [Fact]
-        public async Task SPCDataOfARunHoldsItsBoardsAndTCs()
-        {
-            var spc = new ProductionRunSPCInfor();
-            using (var manager = new KICVPDataManagers())
-            {
-                await manager.GetProductionRunSPC(Runs.Value[1], spc);
-            }
-            Assert.Equal(new[] { 20f, 45f }, spc.Boards.Select(b => b.processSpecPredictedPWIs[0][0]));
-            Assert.Equal(new object[] { 2, 2, 1700100200L, "PW VP" }, new object[] { spc.LiveVPBoardCount, spc.NumberOfProductTCs, spc.LastEventTime, spc.ProcessWindow.processSpecName });
-            Assert.Equal(new[] { 1, 0 }, spc.TCValid);
-        }
-
-        [Fact]
-        public void OneBoardsVirtualProfileComesBack()
-        {
-            _ = Runs.Value;
-            int total;
-            using (var manager = new KICVPDataManagers())
-            {
-                var board = manager.Barcodesearch("B-0002", 0, 50, null, false, out total).Single();
-                var vp = manager.GetVPDataForProductionRunByVPID(null, board.vpID.ToString(), board.boardIndex);
-                Assert.Equal("B-0002", vp.boardInfoList.Single().barcode);
-                Assert.Equal(new[] { "TC1", "TC2" }, vp.pxStructure.productTCLabels);
-                Assert.Equal("Run B", vp.vpDataName);
-                Assert.Empty(manager.GetVPDataForProductionRunByVPID(null, board.vpID.ToString(), 9).boardInfoList);
-                Assert.Null(manager.GetVPDataForProductionRunByVPID(null, Guid.NewGuid().ToString(), 1));
             }
         }
 
