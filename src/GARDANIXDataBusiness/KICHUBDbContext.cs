@@ -5,7 +5,7 @@ using System.Reflection;
 namespace GARDANIXDataBusiness
 {
     /// <summary>
-    /// The KICHUB tables, kept in the application's SQLite database and reached with SQL through the application's "GardanixContext" database.
+    /// The KICHUB tables, kept in the application's SQLite database ("GardanixContext") and reached with SQL.
     /// </summary>
     public class KICHUBDbContext : DbContext
     {
