@@ -279,10 +279,10 @@ namespace GARDANIX.Web.Utility
             DateTime dtTimeOfDay;
             DateTime.TryParseExact(timeOfDayString, TimeFormat, null, DateTimeStyles.None, out dtTimeOfDay);
             TimeOfDay = dtTimeOfDay;
-            int maxNumberOfKeepBackup = 5;
+            int maxNumberOfKeepBackup;
             var strMaxNumberOfKeepBackup = autoBackupIni.IniReadValue(AutoBackupSession, "MaxNumberOfKeepBackup");
-            if (!string.IsNullOrEmpty(strMaxNumberOfKeepBackup))
-                int.TryParse(strMaxNumberOfKeepBackup, out maxNumberOfKeepBackup);
+            if (!int.TryParse(strMaxNumberOfKeepBackup, out maxNumberOfKeepBackup))
+                maxNumberOfKeepBackup = 5;
             MaxNumberOfKeepBackup = maxNumberOfKeepBackup;
             BackupFolder = autoBackupIni.IniReadValue(AutoBackupSession, "BackupFolder");
             int isUseDefaultBackupFolder;

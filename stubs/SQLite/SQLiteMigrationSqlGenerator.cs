@@ -1,6 +1,7 @@
 // Replacement for SQL Server: System.Data.SQLite.EF6 has no migration SQL generator, so EF6's automatic
 // migrations of GardanixContext are turned into SQLite DDL here. Only the operations that the model's
 // migrations produce are written: tables (with their foreign keys), indexes, added columns, the history rows and raw SQL.
+// A column whose declared length alone changes needs nothing, as SQLite does not enforce lengths.
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -49,6 +50,8 @@ namespace GARDANIX.Stubs.SQLite
                     var index = (DropIndexOperation)operation;
                     sql = "DROP INDEX IF EXISTS " + Quote(IndexName(index.Table, index.Name));
                 }
+                else if (operation is AlterColumnOperation && LengthOnly((AlterColumnOperation)operation))
+                    continue;
                 else if (operation is AddColumnOperation)
                 {
                     var column = (AddColumnOperation)operation;
@@ -101,6 +104,12 @@ namespace GARDANIX.Stubs.SQLite
         {
             var storeType = column.StoreType ?? manifest.GetStoreType(column.TypeUsage).EdmType.Name;
             return column.MaxLength.HasValue && column.Type == PrimitiveTypeKind.String ? storeType + "(" + column.MaxLength + ")" : storeType;
+        }
+
+        private static bool LengthOnly(AlterColumnOperation alter)
+        {
+            var old = alter.Inverse is AlterColumnOperation ? ((AlterColumnOperation)alter.Inverse).Column : null;
+            return old != null && old.Type == alter.Column.Type && old.IsNullable == alter.Column.IsNullable;
         }
 
         private static bool IsInteger(ColumnModel column)

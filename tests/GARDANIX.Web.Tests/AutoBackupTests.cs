@@ -61,6 +61,10 @@ namespace GARDANIX.Web.Tests
                 new AutoBackupJob().Execute();
                 Assert.Equal(2, Directory.GetFiles(folder, "*.zip").Length);
                 Assert.False(File.Exists(backup));
+
+                new IniFile(AppDomain.CurrentDomain.BaseDirectory + "/Log/KICHUB.setting").IniWriteValue("AutoBackup", "MaxNumberOfKeepBackup", "many");
+                saved.LoadSetting();
+                Assert.Equal(5, saved.MaxNumberOfKeepBackup);
             }
             using (var model = new AutoBackupRestoreModel(BackupRestoreModel.GetBackupFolder()))
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Models;
@@ -31,6 +32,22 @@ namespace GARDANIX.Web.Tests
                 var admin = await repo.FindUserByNameAsync("admin");
                 Assert.Equal(new[] { "SuperAdmin" }, await repo.GetUserRole(admin.Id));
                 Assert.NotNull(repo.FindClient("webApp"));
+            }
+        }
+
+        [Fact]
+        public async Task RememberMeTokenOfAnIPv6ClientIsStoredAndFound()
+        {
+            using (var repo = new GardanixRepository())
+            {
+                var admin = await repo.FindUserByNameAsync("admin");
+                var token = repo.CreateRememberMeToken();
+                token.UserId = admin.Id;
+                token.IpAddress = "2001:db8:85a3:8d3:1319:8a2e:370:7348";
+                token.Token = "remembered";
+                token.TimeModified = DateTime.UtcNow;
+                repo.AddOrUpdateRememberMeToken(token);
+                Assert.Equal("remembered", repo.FindRememberMeTokenBy(admin.Id, "2001:db8:85a3:8d3:1319:8a2e:370:7348").Token);
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Models;
@@ -29,6 +30,21 @@ namespace GARDANIX.Web.Tests
         private SiteHost.Response SignIn(string password, string client = "client_id=webApp")
         {
             return Token("grant_type=password&username=admin&password=" + Uri.EscapeDataString(password), client);
+        }
+
+        private string Database
+        {
+            get { return "data source=" + Path.Combine(site.Root, "App_Data", "GardanixDB.sqlite"); }
+        }
+
+        /// <summary>Registers a user in the site's database, in the role of the user code 1, with the password "name-secret".</summary>
+        private async Task RegisterReadOnlyUser(string name)
+        {
+            using (var context = new GardanixContext(Database))
+            using (var repo = new GardanixRepository(context, new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(context))))
+            {
+                await repo.RegisterUser(new RegistrationModel { UserName = name, Email = name + "@mail.example", Password = name + "-secret", UserRole = 1 });
+            }
         }
 
         [Fact]
@@ -99,12 +115,7 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public async Task PermissionAdmitsTheRolesOfTheEntryPointAndSuperAdminUpToTheLicence()
         {
-            var database = "data source=" + Path.Combine(site.Root, "App_Data", "GardanixDB.sqlite");
-            using (var context = new GardanixContext(database))
-            using (var repo = new GardanixRepository(context, new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(context))))
-            {
-                await repo.RegisterUser(new RegistrationModel { UserName = "viewer", Email = "viewer@mail.example", Password = "viewer-secret", UserRole = 1 });
-            }
+            await RegisterReadOnlyUser("viewer");
             var admin = "Authorization: Bearer " + (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
             var viewer = "Authorization: Bearer " + (string)JObject.Parse(Token("grant_type=password&username=viewer&password=viewer-secret").Body)["access_token"];
 
@@ -115,6 +126,26 @@ namespace GARDANIX.Web.Tests
                 Assert.Equal(401, allowed.Status);
                 Assert.Equal("NO_DONGLE", (string)JObject.Parse(allowed.Body)["errorCode"]);
             }
+        }
+
+        [Fact]
+        public async Task SignInPastItsLoginTimeoutOnEveryClientIsRefusedBeforeTheLicence()
+        {
+            await RegisterReadOnlyUser("late");
+            var late = "Authorization: Bearer " + (string)JObject.Parse(Token("grant_type=password&username=late&password=late-secret").Body)["access_token"];
+            Token("grant_type=password&username=late&password=late-secret", "client_id=iOSApp&client_secret=" + Uri.EscapeDataString("<ios-app-client-secret>"));
+            Func<string, string> expireThenAsk = client =>
+            {
+                using (var context = new GardanixContext(Database))
+                {
+                    context.RefreshTokens.Single(t => t.Subject == "late" && t.ClientId == client).ExpiresUtc = DateTime.UtcNow.AddMinutes(-1);
+                    context.SaveChanges();
+                }
+                return (string)JObject.Parse(site.Send("POST", "/api/vtconfigs/getUserSetting", "{}", late).Body)["errorCode"];
+            };
+
+            Assert.Equal("NO_DONGLE", expireThenAsk("iOSApp"));
+            Assert.Equal("AUT001", expireThenAsk("webApp"));
         }
     }
 }

@@ -63,12 +63,6 @@ namespace GARDANIX.Web.Tests
             MyStatic.GlobalMeasureUnits = siteUnits;
         }
 
-        private string SignIn()
-        {
-            return "Authorization: Bearer " + (string)JObject.Parse(site.Send("POST", "/token", "grant_type=password&username=admin&password=" + Uri.EscapeDataString("<default-admin-password>") + "&client_id=webApp",
-                "Content-Type: application/x-www-form-urlencoded").Body)["access_token"];
-        }
-
         /// <summary>The body of a [DeflateCompression] action.</summary>
         internal static string Inflate(SiteHost.Response response)
         {
@@ -103,7 +97,7 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void SignedInUserGetsTheNewestFourProfilesInTheUnitsSet()
         {
-            var admin = SignIn();
+            var admin = site.SignIn();
             var recent = site.Send("GET", "/api/DashBoard/GetRecentProfiles", null, admin);
             Assert.Equal(200, recent.Status);
             Assert.Equal(new[] { "site-4.kic", "site-3.kic", "site-2.kic", "site-1.kic" }, JArray.Parse(Inflate(recent)).Select(p => (string)p["mainProfile"]["profileName"]));

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
+using Newtonsoft.Json.Linq;
 
 namespace GARDANIX.Web.Tests
 {
@@ -53,6 +54,13 @@ namespace GARDANIX.Web.Tests
         public Response Send(string method, string path, string body = null, params string[] headers)
         {
             return host.Send(method, path, body, headers);
+        }
+
+        /// <summary>The header that signs a request in as the seeded admin.</summary>
+        public string SignIn()
+        {
+            return "Authorization: Bearer " + (string)JObject.Parse(Send("POST", "/token", "grant_type=password&username=admin&password=" + Uri.EscapeDataString("<default-admin-password>") + "&client_id=webApp",
+                "Content-Type: application/x-www-form-urlencoded").Body)["access_token"];
         }
 
         /// <summary>Runs a static method in the site's application domain, for example to write into the site's database as its own code does.</summary>

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Entities;
+using GARDANIX.Web.Models;
 using GARDANIX.Web.Models.Business;
 using Xunit;
 
@@ -27,12 +28,18 @@ namespace GARDANIX.Web.Tests
         }
 
         [Fact]
-        public void EntryPointIsGrantedToTheSeededRoles()
+        public async Task EntryPointIsGrantedToTheSeededRoles()
         {
+            using (var repo = new GardanixRepository())
+            {
+                await repo.RegisterUser(new RegistrationModel { UserName = "entryuser", Email = "entryuser@mail.example", Password = "entry-secret", UserRole = 1 });
+            }
             using (var manager = new UserSettingManager(new GardanixContext()))
             {
                 Assert.Equal(new[] { "Admin", "ReadOnlyUser", "User" }, manager.GetRoleListWithEntryPoint("SaveUserSetting").OrderBy(r => r));
                 Assert.Empty(manager.GetRoleListWithEntryPoint("NoSuchEntryPoint"));
+                Assert.Contains("SaveUserSetting", manager.GetEntryPointList("entryuser"));
+                Assert.DoesNotContain("SaveGlobalSetting", manager.GetEntryPointList("entryuser"));
             }
         }
     }

@@ -24,12 +24,14 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void SingleDashboardSettingIsSetAndReadBack()
         {
-            var set = site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{\"globalSettingData\":{\"singleDashboard\":\"oven-2\"}}");
+            var admin = site.SignIn();
+            Assert.Equal(401, site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{\"globalSettingData\":{\"singleDashboard\":\"anyone\"}}").Status);
+            var set = site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{\"globalSettingData\":{\"singleDashboard\":\"oven-2\"}}", admin);
             Assert.Equal(200, set.Status);
             var get = site.Send("POST", "/api/vtconfigs/getSingleDashboardSetting", "{}");
             Assert.Equal("oven-2", (string)JObject.Parse(get.Body)["globalSettingData"]["singleDashboard"]);
 
-            var missing = site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{}");
+            var missing = site.Send("POST", "/api/vtconfigs/setSingleDashboardSetting", "{}", admin);
             Assert.Equal(400, missing.Status);
             Assert.Contains("UNKNOWN_ERROR", missing.Body);
         }

@@ -269,13 +269,14 @@ namespace GARDANIX.Web.Controllers.Taltatia
 						.Where(r => r.Subject == User.Identity.Name).ToList();
 					if (findRefreshTokens.Count > 0)
 					{
-						RefreshToken refreshToken = findRefreshTokens.FirstOrDefault();
+						RefreshToken refreshToken = findRefreshTokens.OrderByDescending(r => r.ExpiresUtc).FirstOrDefault();
 
 						if (DateTime.UtcNow > refreshToken.ExpiresUtc)
 						{
 							responseContent = CreateError("AUT001");
 							responseObject = CreateResponseObject(HttpStatusCode.Unauthorized, responseContent);
 							isValid = false;
+							return isValid;
 						}
 					}
 				}

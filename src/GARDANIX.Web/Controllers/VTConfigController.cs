@@ -226,7 +226,7 @@ namespace GARDANIX.Web.Controllers.Taltatia {
 
         [HttpPost]
         [Route("setSingleDashboardSetting")]
-        [AllowAnonymous]
+        [AccessPermission("SaveGlobalSetting")]
         public IHttpActionResult SetSingleDashboardSetting(JObject obj) {
             try {
                 string singleDashboard = obj["globalSettingData"]["singleDashboard"].ToString();
@@ -344,13 +344,11 @@ namespace GARDANIX.Web.Controllers.Taltatia {
                         int temperautureUnit = Int32.Parse((string)obj["global"]["unit"]["temperature"]);
                         int conveyorSpeedUnit = Int32.Parse((string)obj["global"]["unit"]["conveyorSpeed"]);
                         int weightUnit = Int32.Parse((string)obj["global"]["unit"]["weight"]);
-                        if (!isNeedRestart) {
-                            //this check to improve for continue apply variable change
-                            isNeedRestart = isUnitSettingChange(distanceUnit, temperautureUnit, conveyorSpeedUnit, weightUnit);
-                            if (isNeedRestart) {
-                                CM.SetMeasureUnits(distanceUnit, temperautureUnit, conveyorSpeedUnit, weightUnit);
-                                CM.ApplyMeasureUnits();
-                            }
+                        //this check to improve for continue apply variable change
+                        if (isUnitSettingChange(distanceUnit, temperautureUnit, conveyorSpeedUnit, weightUnit)) {
+                            isNeedRestart = true;
+                            CM.SetMeasureUnits(distanceUnit, temperautureUnit, conveyorSpeedUnit, weightUnit);
+                            CM.ApplyMeasureUnits();
                         }
                     }
                     returnObject = new {

@@ -221,7 +221,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 using (var userManager = new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(_ctx)))
                 {
-                    var user = userManager.FindByName(HttpContext.Current.User.Identity.Name);
+                    var user = userManager.FindByName(userName);
                     if (user != null)
                         foreach (var roleString in userManager.GetRoles(user.Id))
                         {

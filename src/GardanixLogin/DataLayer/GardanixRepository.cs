@@ -295,7 +295,7 @@ namespace GARDANIX.Web.DataLayer
     {
         public Guid Id { get; set; }
 
-        [MaxLength(20)]
+        [MaxLength(45)]
         [Index("Index_UserID_IpAddress", 2, IsUnique = true)]
         public string IpAddress { get; set; }
 

@@ -61,7 +61,7 @@ namespace GARDANIX.Web.Migrations
                 if (user == null)
                 {
                     user = new ApplicationUser { UserName = userName, Email = $"{userName.ToLower()}@mail.example", FullName = $"{userName} User", EmailConfirmed = true };
-                    userManager.Create(user, "<default-admin-password>"); // password
+                    userManager.Create(user, System.Configuration.ConfigurationManager.AppSettings["DefaultAdminPassword"]); // password
                 }
 
                 var user2 = userManager.FindByName(userName);
@@ -72,6 +72,7 @@ namespace GARDANIX.Web.Migrations
                 {
                     userManager.RemoveFromRoles(user2.Id, userRoles);
                     userManager.AddToRole(user2.Id, adminRole);
+                    roles = userManager.GetRoles(user2.Id);
                 }
 
                 var superAdminRole = BaseApiController.ROLE_TEXT_LIST[0];

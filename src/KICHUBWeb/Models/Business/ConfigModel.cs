@@ -150,13 +150,14 @@ namespace GARDANIX.Web.Models.Business
         {
             if (lstLanguage == null)
             {
-                lstLanguage = new List<string>();
+                var languages = new List<string>();
                 int numberOfLanguage = int.Parse(this.languageSetting.IniReadValue("Language", "NumberLanguages"));
                 for (int i = 1; i <= numberOfLanguage; i++)
                 {
                     string language = this.languageSetting.IniReadValue("Language", "Language" + i);
-                    lstLanguage.Add(language);
+                    languages.Add(language);
                 }
+                lstLanguage = languages;
             }
 
             return lstLanguage;

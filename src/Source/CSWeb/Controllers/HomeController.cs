@@ -64,7 +64,7 @@ namespace GARDANIX.Web.Controllers
 
         public void ReadConfig(out string detailDBName, out string summaryDBName)
         {
-            var gardanixConfigPath = System.IO.Path.Combine(HttpContext.Server.MapPath("..\\"), "Log", "GARDANIXConfig.kiccfg");
+            var gardanixConfigPath = System.IO.Path.Combine(HttpContext.Server.MapPath("~/"), "Log", "GARDANIXConfig.kiccfg");
 
             GARDANIXFileIO.Config.XMLConfig XmlConfig = new XMLConfig(gardanixConfigPath, GARDANIXFileIO.Properties.IOResource.TAG_KICCONFIG);
 

@@ -159,12 +159,12 @@ namespace GARDANIX.Web.Models.Business
                     if (retVal!=null)
                     {
                         retVal.filterData = vpSearchFilter.filterData;
-                        retVal.LastModified = (long)DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+                        retVal.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
                     }
                     else
                     {
                         vpSearchFilter.Id = Guid.NewGuid();
-                        vpSearchFilter.LastModified = (long)DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+                        vpSearchFilter.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
                         Db.VPSearchFilters.Add(vpSearchFilter);
                     }
 
@@ -197,12 +197,12 @@ namespace GARDANIX.Web.Models.Business
                     if (retVal != null)
                     {
                         retVal.IsFavorite = vpSearchFilter.IsFavorite;
-                        retVal.LastModified = (long)DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+                        retVal.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
                     }
                     else
                     {
                         vpSearchFilter.Id = Guid.NewGuid();
-                        vpSearchFilter.LastModified = (long)DateTime.Now.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+                        vpSearchFilter.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
                         Db.VPSearchFilters.Add(vpSearchFilter);
                     }
                     return await Db.SaveChangesAsync() > 0;
