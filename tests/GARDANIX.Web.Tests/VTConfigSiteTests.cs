@@ -41,6 +41,7 @@ namespace GARDANIX.Web.Tests
         {
             Assert.Equal(401, site.Send("POST", "/api/vtconfigs/getGlobalSetting", "{}").Status);
             Assert.Equal(401, site.Send("POST", "/api/General/UploadPdfFile", "{}").Status);
+            Assert.Contains("Authorization has been denied", site.Send("POST", "/api/vtVirtualProfiles/deleteRun", "{\"runID\":\"" + System.Guid.NewGuid() + "\"}").Body);
         }
     }
 }

@@ -17,7 +17,13 @@ namespace GARDANIX.Web.Tests
         /// <summary>A run on the recorded profile with its TCs checked for the RPI chart; each board is "index:barcode:peak TC1:peak TC2", 60 s apart, time above liquidus 60 s on each TC.</summary>
         private static Guid ImportRun(string vpName, params string[] boards)
         {
-            var px = XElement.Parse(PredictionTests.RecordedProfileXml("PW RPI", eSpecType.MaximumPeakTemperature));
+            return ImportRun(eSpecType.MaximumPeakTemperature, vpName, boards);
+        }
+
+        /// <summary>The same with another spec than the peak temperature checked, its values in the place of the peaks.</summary>
+        private static Guid ImportRun(eSpecType checkedSpec, string vpName, params string[] boards)
+        {
+            var px = XElement.Parse(PredictionTests.RecordedProfileXml("PW RPI", checkedSpec));
             foreach (var tc in px.Descendants("CPFProcessSpecTC"))
             {
                 tc.Element("checkedFlag").Value = "true";
@@ -62,6 +68,10 @@ namespace GARDANIX.Web.Tests
                 Assert.Equal(new[] { 238.0, 241.0, 237.5 }, chart.XBarDatas.Datas.Select(d => Math.Round((double)d, 3)));
                 Assert.Equal((238 + 241 + 237.5) / 3, chart.XBarDatas.XBar, 3);
                 Assert.Equal((4 + 6 + 1) / 3.0, chart.RangeDatas.XBar, 3);
+
+                var coolingRunID = ImportRun(eSpecType.MinimumCoolingRate, "Model cooling run", "1:MC-1:2:3", "2:MC-2:4:3", "3:MC-3:1:2").ToString();
+                var cooling = (await model.GetSPCChart(coolingRunID, "vp model user")).SpecForSPCChartList.Single(s => s.SpecType == eSpecType.MinimumCoolingRate).SixSigmaSPCChart;
+                Assert.Equal(new[] { 2.5, 3.5, 1.5 }, cooling.XBarDatas.Datas.Select(d => Math.Round((double)d, 3)));
             }
         }
 

@@ -370,6 +370,18 @@ namespace GARDANIX.Web.Controllers.Taltatia
 			return isValid;
 		}
 
+		/// <summary>The path of the file or folder name directly inside folder; a name that is empty or leaves the folder is refused.</summary>
+		protected static string PathInFolder(string folder, string name)
+		{
+			char[] separators = { System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar };
+			string path = System.IO.Path.GetFullPath(System.IO.Path.Combine(folder, name)).TrimEnd(separators);
+			if (System.IO.Path.GetDirectoryName(path) != System.IO.Path.GetFullPath(folder).TrimEnd(separators))
+			{
+				throw new ArgumentException("The name must stay inside its folder: " + name);
+			}
+			return path;
+		}
+
 		public static void ReloadDBConnectionConfig()
 		{
 			migrateManager = new MigrationData.Migration.MigrateManager();

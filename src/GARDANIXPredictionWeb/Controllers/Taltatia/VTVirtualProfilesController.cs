@@ -110,8 +110,8 @@ namespace GARDANIX.Web.Controllers.Taltatia
             {
                 string eventDir = "eventFolder";
                 string migrateUUID = (string)obj["migrateUUID"];
-                tmpDirWithUUID = AppDomain.CurrentDomain.BaseDirectory + "App_Data/tmp/" +
-                                                migrateUUID;
+                tmpDirWithUUID = PathInFolder(AppDomain.CurrentDomain.BaseDirectory + "App_Data/tmp/",
+                                                migrateUUID);
                 string eventFolder = tmpDirWithUUID + "/" + eventDir + "/";
 
                 if (!Directory.Exists(eventFolder))
@@ -122,7 +122,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 var lsEventFile = (JArray)obj["lsEventFile"];
                 foreach (JObject jObjEventFile in lsEventFile)
                 {
-                    File.WriteAllText(Path.Combine(eventFolder + (string)jObjEventFile["eventFileName"]), (string)jObjEventFile["eventData"]);
+                    File.WriteAllText(PathInFolder(eventFolder, (string)jObjEventFile["eventFileName"]), (string)jObjEventFile["eventData"]);
                 }
 
                 // Get current event info dictionary
@@ -208,8 +208,8 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     userInfo = obj["userInfo"].ToObject<UserInformation>();
                 }
 
-                tmpFolder = AppDomain.CurrentDomain.BaseDirectory + "App_Data/tmp/" +
-                                                    migrateUUID + "/";
+                tmpFolder = PathInFolder(AppDomain.CurrentDomain.BaseDirectory + "App_Data/tmp/",
+                                                    migrateUUID) + "/";
 
                 if (!Directory.Exists(tmpFolder))
                 {
@@ -225,7 +225,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                 fileName = obj["vpFileName"].ToString();
 
-                tmpDirWithFileName = tmpFolder + fileName;
+                tmpDirWithFileName = PathInFolder(tmpFolder, fileName);
 
                 File.WriteAllText(Path.Combine(tmpDirWithFileName), (string)obj["vpData"]);
 
@@ -255,7 +255,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                     // Extract event dictionary
                     var cacheEvents = (Dictionary<string, Dictionary<string, VPEventSummaryInfo>>)cache["VPEvents_" + migrateUUID];
-                    if (cacheEvents.ContainsKey(vpHeader.vpDataName))
+                    if (cacheEvents != null && cacheEvents.ContainsKey(vpHeader.vpDataName))
                     {
                         eventInfos = cacheEvents[vpHeader.vpDataName];
                     }
@@ -587,7 +587,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
             return CreateActionResult();
         }
 
-        [AllowAnonymous]
+        [AccessPermission("DeleteRun")]
         [HttpPost]
         [Route("deleteRun")]
         public IHttpActionResult DeleteRun(JObject obj)
@@ -1035,7 +1035,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     {
                         var profileID = vpModel.GetVPIDForQA(vpName, productName);
                         var vpDataMaxVoltageInfo = vpModel.GetVPData(profileID, boardIndex);
-                        vpModel.CreateReturnVPData(vpDataMaxVoltageInfo);
+                        returnObject = vpModel.CreateReturnVPData(vpDataMaxVoltageInfo);
                     }
                 }
                 catch (GARDANIXException ex)

@@ -683,14 +683,14 @@ namespace GARDANIX.Web.Models.Business
             if (gardanix2000ReadOnlyIni == null)
                 return -1;
 
-            Int64 fLowerSpecLimit = 20;
+            Int64 fLowerSpecLimit;
 
             // load setting from gardanix.ini
             string checkValue = gardanix2000ReadOnlyIni.IniReadValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MIN_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK);
 
-            if (!string.IsNullOrEmpty(checkValue))
+            if (!Int64.TryParse(checkValue, out fLowerSpecLimit))
             {
-                Int64.TryParse(checkValue, out fLowerSpecLimit);
+                fLowerSpecLimit = 20;
             }
             gardanix2000ReadOnlyIni.IniWriteValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MIN_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK, $"{fLowerSpecLimit}");
             return fLowerSpecLimit;
@@ -701,14 +701,14 @@ namespace GARDANIX.Web.Models.Business
             if (gardanix2000ReadOnlyIni == null)
                 return -1;
 
-            Int64 fLowerSpecLimit = 30;
+            Int64 fLowerSpecLimit;
 
             // load setting from gardanix.ini
             string checkValue = gardanix2000ReadOnlyIni.IniReadValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MAX_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK);
 
-            if (!string.IsNullOrEmpty(checkValue))
+            if (!Int64.TryParse(checkValue, out fLowerSpecLimit))
             {
-                Int64.TryParse(checkValue, out fLowerSpecLimit);
+                fLowerSpecLimit = 30;
             }
             gardanix2000ReadOnlyIni.IniWriteValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MAX_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK, $"{fLowerSpecLimit}");
             return fLowerSpecLimit;

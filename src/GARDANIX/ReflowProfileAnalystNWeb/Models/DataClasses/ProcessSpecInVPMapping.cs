@@ -57,8 +57,6 @@ namespace GARDANIX.Web.Models.DataClasses {
             new SimpleSpec(eSpecType.TSoakAboveSlopeViolation,0),
             new SimpleSpec(eSpecType.TSoakBelowSlopeViolation,0),
             new SimpleSpec(eSpecType.TLSlopeViolation,0),      //LiquiduSlopeAbove
-            new SimpleSpec(eSpecType.MinimumCoolingRate,0),
-            new SimpleSpec(eSpecType.MinimumCoolingRate,1),
             new SimpleSpec(eSpecType.BelowLiquidusSlopeViolation,0),
             new SimpleSpec(eSpecType.WeldabilityTimeViolation,0),
             new SimpleSpec(eSpecType.TotalTimePreHTCSlopeViolation,0),
@@ -113,7 +111,7 @@ namespace GARDANIX.Web.Models.DataClasses {
             new SimpleSpec(eSpecType.CoolingSlopeViolation,3),
         };
         public void Init(ProcessWindowSpecInterface processWindow) {
-            statisticDisplayOrder = StatisticDisplayOrderForRPI.ToList();
+            statisticDisplayOrder = StatisticDisplayOrderForRPI.Select(s => new SimpleSpec(s.SpecType, s.SpecTypeIndex)).ToList();
             foreach (var specInOrder in statisticDisplayOrder) {
                 var entryList = processWindow.processSpecTCForSections[0][0].processSpecEntrys;
                 var statisticEntry = entryList.FirstOrDefault(s => s.specType == (int)specInOrder.SpecType && s.specTypeIndex == specInOrder.SpecTypeIndex);
@@ -133,7 +131,7 @@ namespace GARDANIX.Web.Models.DataClasses {
                         List<string> tcNameList, int tc, BoardInfo board, GARDANIXUnitConvertor gardanixUnitConvertor) {
             var specEntryList = specForTC.processSpecEntrys;
             #region Lọc các spec của TC được sử dụng rồi bỏ vào specForSPCChartList
-            foreach (var spec in ProcessSpecInVPMapping.StatisticDisplayOrderForRPI) {
+            foreach (var spec in statisticDisplayOrder) {
                 if (specForTC.checkedFlag && spec.IndexInList >= 0) {
                     var specEntry = specEntryList[spec.IndexInList];
                     if ((specEntry != null) && (specEntry.checkedFlag == true)) {
