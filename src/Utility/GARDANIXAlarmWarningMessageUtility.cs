@@ -80,7 +80,7 @@ namespace GARDANIX.Web.Utility
                 }
             }
 
-            return message;
+            return message ?? "";
         }
 
         public static string GetPredictionErrorMessageText(Dictionary<string, string> textDictionary, string messageID)
@@ -90,7 +90,7 @@ namespace GARDANIX.Web.Utility
             {
                 textDictionary.TryGetValue(messageID, out message);
             }
-            return message;
+            return message ?? "";
         }
     }
 }

@@ -97,6 +97,7 @@ namespace GARDANIX.Web.Tests
             using (var manager = new MigrateDataManager())
             {
                 Assert.Throws<GARDANIXException>(() => manager.MigrateProfileData(new AutoUploadData { FileData = new byte[] { 1, 2, 3 }, ComputerInfor = new ComputerInfor() }));
+                Assert.Throws<GARDANIXException>(() => manager.MigrateProfileData(new AutoUploadData { FileData = Binary(new System.Text.StringBuilder("no profile")), ComputerInfor = new ComputerInfor() }));
                 var ex = Assert.Throws<Exception>(() => manager.MigrateProfileData(new AutoUploadData { FileData = Binary(new ProfileHeaderInfo()), ComputerInfor = new ComputerInfor() }));
                 Assert.Equal("MainProfile is Null", ex.Message);
             }

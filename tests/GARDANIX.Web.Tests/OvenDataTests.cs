@@ -21,11 +21,12 @@ namespace GARDANIX.Web.Tests
             var pwis = Enumerable.Range(1, 20).Select(i => 40.0 + i).ToList();
             VirtualProfileTests.Import(VirtualProfileTests.VPXml("Cpk run", "Cpk board", "LC", start, 0, pwis.Select((p, i) => (i + 1) + ":C-" + i + ":" + p).ToArray())
                 .Replace(">VP oven<", ">Cpk oven<"));
-            JObject result;
+            JObject result, endingMidRun;
             using (var model = new OvenFactoryModel(VTARMViewerController.liveOvenManager))
             {
                 model.GARDANIX2000ReadOnlyIni = new GARDANIXFileIO.Config.GARDANIX2000ReadOnlyIni(GARDANIXFileIO.Config.GARDANIX2000ReadOnlyIni.GARDANIX2000ReadOnlyDefaultPath());
                 result = JObject.FromObject(model.CreateOvenCpkAndStateTimestamp("Cpk oven", start - 600, start + 1800));
+                endingMidRun = JObject.FromObject(model.CreateOvenCpkAndStateTimestamp("Cpk oven", start - 600, start + 300));
             }
 
             var mean = pwis.Average();
@@ -35,6 +36,8 @@ namespace GARDANIX.Web.Tests
             var timer = result["ovenStateTimer"];
             // The run lasts 600 s without events (normal); the rest of the span has no run
             Assert.Equal(new long[] { 1800, 600, 0, 0 }, new[] { "grayTime", "greenTime", "yellowTime", "redTime" }.Select(t => (long)timer[t]));
+            // A span that ends 300 s into the run counts those 300 s only
+            Assert.Equal(new long[] { 600, 300, 0, 0 }, new[] { "grayTime", "greenTime", "yellowTime", "redTime" }.Select(t => (long)endingMidRun["ovenStateTimer"][t]));
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace GARDANIX.Web.Controllers.Taltatia {
                 List<string> tempOvens = null;
                 List<string> tempMakes = null;
                 List<string> tempModels = null;
-                _getOvenFilters(ref tempModels, ref tempOvens, ref tempMakes);
+                _getOvenFilters(ref tempOvens, ref tempMakes, ref tempModels);
                 returnObject = new {
                     listOvens = listOvensCount,
                     filterList = new {

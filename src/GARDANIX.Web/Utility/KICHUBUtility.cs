@@ -49,12 +49,39 @@ namespace GARDANIX.Web.Utility
             return new { pageIndex, totalPage, countInPage, total };
         }
 
-        /// <summary>The object a BinaryFormatter wrote into these bytes.</summary>
+        /// <summary>The object a BinaryFormatter wrote into these bytes, when it is made of the uploaders' data types only.</summary>
         public static object ByteArrayToObject(byte[] data)
         {
             using (var stream = new System.IO.MemoryStream(data))
             {
-                return new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
+                return new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new UploadDataBinder() }.Deserialize(stream);
+            }
+        }
+
+        /// <summary>Binds the types of the profile and VP data structures, and the values and collections they are made of; refuses any other.</summary>
+        private class UploadDataBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly string[] Collections = { "System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2", "System.Collections.Generic.KeyValuePair`2",
+                "System.Collections.Generic.GenericEqualityComparer`1", "System.Collections.Generic.ObjectEqualityComparer`1", "System.Collections.Generic.EnumEqualityComparer`1", "System.Nullable`1" };
+
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                var type = System.Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsDataType(type))
+                {
+                    throw new System.Runtime.Serialization.SerializationException("Not a type of uploaded data: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsDataType(System.Type type)
+            {
+                if (type.IsArray)
+                    return IsDataType(type.GetElementType());
+                if (type.IsGenericType)
+                    return System.Array.IndexOf(Collections, type.GetGenericTypeDefinition().FullName) >= 0 && System.Linq.Enumerable.All(type.GetGenericArguments(), IsDataType);
+                return type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(System.DateTime) || type == typeof(System.TimeSpan) || type == typeof(System.Guid)
+                    || type.Namespace != null && (type.Namespace.StartsWith("GARDANIXDataStructure") || type.Namespace.StartsWith("GARDANIXPredictionCrossPlatform"));
             }
         }
     }

@@ -35,9 +35,10 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 }
                 if (obj["filter"]["ovenIDs"] != null)
                 {
-                    ovenNames.AddRange(obj["filter"]["ovenIds"].Children().Select(ovenId => (string) ovenId["text"]));
+                    ovenNames.AddRange(obj["filter"]["ovenIDs"].Children().Select(ovenId => (string) ovenId["text"]));
                 }
                 List<RecipeModel> listRecipe = _searchRecipes(productNames, ovenNames, searchText);
+                returnObject = listRecipe;
             }
             catch (Exception ex)
             {

@@ -54,9 +54,12 @@ namespace GARDANIX.Web.Hubs
         public IEnumerable<string> GetConnections(T key)
         {
             HashSet<string> connections;
-            if (_connections.TryGetValue(key, out connections))
+            lock (_connections)
             {
-                return connections;
+                if (_connections.TryGetValue(key, out connections))
+                {
+                    return connections.ToList();
+                }
             }
 
             return Enumerable.Empty<string>();
@@ -110,7 +113,10 @@ namespace GARDANIX.Web.Hubs
         /// <returns></returns>
         public bool ContainsKey(T key)
         {
-            return _connections.ContainsKey(key);
+            lock (_connections)
+            {
+                return _connections.ContainsKey(key);
+            }
         }
     }
 }

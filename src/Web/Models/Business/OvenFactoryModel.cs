@@ -569,7 +569,7 @@ namespace GARDANIX.Web.Models.Business
             EventInfo eventUnknownBegin = new EventInfo { currentTime = productionRun.vpStartTime, eventType = (int)GARDANIXEventType.THERMOCOUPLE_DATA_DETECTED };
             eventList.Insert(0, eventUnknownBegin);
 
-            EventInfo eventUnknownEnd = new EventInfo { currentTime = productionRun.lastUpdatedTime, eventType = (int)GARDANIXEventType.VPDATA_SAMPLING_ENDED };
+            EventInfo eventUnknownEnd = new EventInfo { currentTime = Math.Min(productionRun.lastUpdatedTime, endTimestamp), eventType = (int)GARDANIXEventType.VPDATA_SAMPLING_ENDED };
             eventList.Add(eventUnknownEnd);
 
             eventList[0].currentTime = Math.Max(eventList[0].currentTime, beginTimestamp);

@@ -134,11 +134,11 @@ namespace GARDANIX.Web.Controllers.Taltatia
                         List<BoardInfo> listBoard = OvensLiveData[ovenIDForDisplay].BoardInfos;
                         if (listBoard == null)
                         {
-                            OvensLiveData[ovenIDForDisplay].BoardInfos = new List<BoardInfo>();
+                            listBoard = OvensLiveData[ovenIDForDisplay].BoardInfos = new List<BoardInfo>();
                         }
                         if (listBoard != null)
                         {
-                            listBoard.AddRange(newData.BoardInfos);
+                            listBoard = listBoard.Concat(newData.BoardInfos).ToList();
                             OvensLiveData[ovenIDForDisplay].BoardInfos =
                                 listBoard.OrderBy(bo => bo.timeBoardEnteredOven).ToList();
                         }

@@ -171,7 +171,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
             {
                 try
                 {
-                    string networkID = (string)JObject.Parse(clientRequest.ldo.settingData)["outputNetwork"];
+                    string networkID = clientRequest.ldo.useGlobalDefault ? null : (string)JObject.Parse(clientRequest.ldo.settingData)["outputNetwork"];
                    
                     using(LDOModel ldoModel = new LDOModel(GardanixContext.GetLoginDBConnectionString()))
                     {
@@ -321,12 +321,12 @@ namespace GARDANIX.Web.Controllers.Taltatia
                         ldoModel.LDOLock = _sysLock;
                         ldoModel.CurrentLDOSettingList = CurrentLDOSettingList;
 
-                        LDOSetting oldLdoSetting = CurrentLDOSettingList.FirstOrDefault(s => s.PCID == pcID && s.LaneID == laneID && s.OvenName == ovenName);
-                        if (oldLdoSetting == null)
-                            oldLdoSetting = new LDOSetting(); // create fake empty
                         bool isSilverChanged;
                         lock (_sysLock)
                         {
+                          LDOSetting oldLdoSetting = CurrentLDOSettingList.FirstOrDefault(s => s.PCID == pcID && s.LaneID == laneID && s.OvenName == ovenName);
+                          if (oldLdoSetting == null)
+                              oldLdoSetting = new LDOSetting(); // create fake empty
                           string result = ldoModel.ProcessLDOData(oldLdoSetting, liveOutputDataHeaderInfo, liveOutputDataInfo, pcID, laneID, ovenName, out isSilverChanged);
                           if (!String.IsNullOrEmpty(result))
                           {
