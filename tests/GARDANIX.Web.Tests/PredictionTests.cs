@@ -251,9 +251,9 @@ namespace GARDANIX.Web.Tests
             var other = new ProfileHeaderInfo { profileID = ImportRecordedProfile("SPC board 4", "PW Other") };
             using (var model = new ProfileModel())
             {
-                Assert.True(await model.CheckIfChartable(new List<string> { "SPC board" }, same, null));
-                Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Take(1).ToList(), null));
-                Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Concat(new[] { other }).ToList(), null));
+                Assert.True(await model.CheckIfChartable(new List<string> { "SPC board" }, same, new System.Text.StringBuilder()));
+                Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Take(1).ToList(), new System.Text.StringBuilder()));
+                Assert.False(await model.CheckIfChartable(new List<string> { "SPC board" }, same.Concat(new[] { other }).ToList(), new System.Text.StringBuilder()));
             }
         }
 

@@ -118,5 +118,28 @@ namespace GARDANIX.Web.Tests
             Assert.NotEqual(spec.processSpecTCForSections[0][3].checkedFlag, spec.processSpecTCForSections[0][4].checkedFlag);
             Assert.Equal(4, spec.processSpecTCForSections[0][4].numberOfSpecEntry);
         }
+
+        [Fact]
+        public void SpecNamesAreInTheConvertersOwnLanguageWhenAnotherLanguageIsLoadedAfterIt()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "DataFile");
+            var texts = JObject.Parse(File.ReadAllText(Path.Combine(folder, "ProcessSpecName-en-US.txt")));
+            foreach (var text in texts.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.String))
+            {
+                text.Value = "xx " + text.Value;
+            }
+            File.WriteAllText(Path.Combine(folder, "ProcessSpecName-xx-XX.txt"), texts.ToString());
+
+            Func<GARDANIXUnitConvertor, string> names = convertor =>
+            {
+                var window = JObject.FromObject(Template("Sn63Pb37"));
+                convertor.ConvertProcessWindowUnit(window, true);
+                return window["processSpecTCForSections"][0][0].ToString();
+            };
+            var english = names(new GARDANIXUnitConvertor("en-US"));
+            var englishConvertor = new GARDANIXUnitConvertor("en-US");
+            Assert.Contains("xx ", names(new GARDANIXUnitConvertor("xx-XX")));
+            Assert.Equal(english, names(englishConvertor));
+        }
     }
 }

@@ -163,8 +163,11 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
 		public static List<RecentProfile> CalculateAndGetRecentProfiles()
 		{
-			SetRecentProfileList(true);
-			return RecentProfiles;
+			lock (lockObj)
+			{
+				SetRecentProfileList(true);
+				return RecentProfiles?.ToList();
+			}
 		}
 
 		/// <summary>
@@ -177,17 +180,22 @@ namespace GARDANIX.Web.Controllers.Taltatia
 		{
 			try
 			{
-				SetRecentProfileList(false);
-				if (RecentProfiles == null)
+				List<RecentProfile> recentProfiles;
+				lock (lockObj)
 				{
-					RecentProfiles = new List<RecentProfile>();
+					SetRecentProfileList(false);
+					if (RecentProfiles == null)
+					{
+						RecentProfiles = new List<RecentProfile>();
+					}
+					recentProfiles = RecentProfiles.ToList();
 				}
 				
 				List<RecentProfile> newRecentProfiles = new List<RecentProfile>();
 				using (GARDANIX.Web.Models.Business.ProfileModel prof = new GARDANIX.Web.Models.Business.ProfileModel())
 				{
 					prof.InitUserSetting(User.Identity.Name);
-					foreach (var item in RecentProfiles)
+					foreach (var item in recentProfiles)
 					{
 						if (item.mainProfile.GetType() == typeof(CMainProfileStructure))
 						{

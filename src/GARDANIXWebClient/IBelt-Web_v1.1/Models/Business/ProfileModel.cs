@@ -619,7 +619,7 @@ namespace GARDANIX.Web.Models.Business
             };
         }
 
-        public async Task<Boolean> CheckIfChartable(List<String> productList, List<ProfileHeaderInfo> profileHeaderInfoList,  String message)
+        public async Task<Boolean> CheckIfChartable(List<String> productList, List<ProfileHeaderInfo> profileHeaderInfoList,  System.Text.StringBuilder message)
         {
             ProfileSPCInfor mainProfile = null;
             ProfileSPCInfor rootMainProfile = null;
@@ -659,7 +659,7 @@ namespace GARDANIX.Web.Models.Business
             }
 
             var isChartable = spcChartableChecking.IsChartable();
-            message = spcChartableChecking.GetMessage();
+            message.Append(spcChartableChecking.GetMessage());
 
             return isChartable;
         }

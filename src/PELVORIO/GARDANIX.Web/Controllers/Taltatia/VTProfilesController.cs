@@ -111,7 +111,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                     ProfileSearch profileSearch;
                     bool isChartable = false;
-                    string spcChartableMessage = "";
+                    StringBuilder spcChartableMessage = new StringBuilder();
                     using (var profileManager = new GARDANIXProfileManagers())
                     {
                         var pageIndexExtended = (clientRequest.extraOption.forPrint) ? int.MaxValue : 50;
@@ -203,7 +203,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                             Four = summaryOfSearchData,
                             Five = new { 
                                 item1 = isChartable,
-                                item2 = spcChartableMessage,
+                                item2 = spcChartableMessage.ToString(),
                             }
                         };
 
@@ -654,9 +654,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
             try
             {
                 var token = obj["token"].ToString();
-                var conveyerSpeed = obj["predictedConveyorSpeed"].ToString();
-                var zoneSetpointsTop = obj["predictedZoneSetpointsTop"].ToObject<float[]>();
-                var zoneSetpointsBottom = obj["predictedZoneSetpointsBottom"].ToObject<float[]>();
+                var conveyerSpeed = (string)obj["predictedConveyorSpeed"];
+                var zoneSetpointsTop = obj["predictedZoneSetpointsTop"]?.ToObject<float[]>();
+                var zoneSetpointsBottom = obj["predictedZoneSetpointsBottom"]?.ToObject<float[]>();
 
                 var mainProfile = (MainProfileInterface)HttpContext.Current.Cache[token];
                 if (mainProfile != null)
@@ -1199,15 +1199,23 @@ namespace GARDANIX.Web.Controllers.Taltatia
         {
             if (ExportXMLForDebugLog.IsWriteLog)
             {
-                ExPortXMLFile exPortXMLFile = new ExPortXMLFile();
-                XElement x = exPortXMLFile.GetElementForProfile(mainProfile);
-                string localPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"DebugLog\\Profiles",mainProfile.productName);
-                if (!Directory.Exists(localPath))
+                try
                 {
-                    Directory.CreateDirectory(localPath);
+                    ExPortXMLFile exPortXMLFile = new ExPortXMLFile();
+                    XElement x = exPortXMLFile.GetElementForProfile(mainProfile);
+                    string localPath = PathInFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"DebugLog\\Profiles"),mainProfile.productName);
+                    if (!Directory.Exists(localPath))
+                    {
+                        Directory.CreateDirectory(localPath);
+                    }
+                    localPath = PathInFolder(localPath, mainProfile.profileName);
+                    x.Save(localPath); 
                 }
-                localPath = Path.Combine(localPath, mainProfile.profileName);
-                x.Save(localPath); 
+                catch (Exception ex)
+                {
+                    // a profile whose names make no file in the debug folder is not exported, and still loads
+                    LogFile.WriteLog("Export XML profile: " + ex.Message, AppDomain.CurrentDomain.BaseDirectory + WEB_API_TRACE_LOG);
+                }
             }
         }
     }

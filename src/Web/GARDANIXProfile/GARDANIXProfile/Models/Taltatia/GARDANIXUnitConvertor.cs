@@ -88,7 +88,7 @@ namespace GARDANIX.Web.Models.Taltatia
         private static readonly string[] UNIT_TYPE_DEG_PER_SECONDS = { "Degree Celsius/Seconds", "Degree Fahrenheit/Seconds" , "Degree/Seconds"};
         private static readonly string[] UNIT_TYPE_DEG = { "Degree Celsius", "Degree Fahrenheit" };
         private static readonly string[] UNIT_TYPE_DEG_SHORT = { "Short Celsius", "Short Fahrenheit" };
-        private static Dictionary<string, string> UNIT_TEXT_DICTIONARY = null;
+        private Dictionary<string, string> UNIT_TEXT_DICTIONARY = null;
         private static readonly int UNIT_DEG_PER_SEC_INDEX = 2;
 
         private ConveyorSpeedUnits conveyorSpeedUnit;
@@ -198,10 +198,10 @@ namespace GARDANIX.Web.Models.Taltatia
         private const string FULL_MaxRisingSlope = "Maximum Rising Slope";
         private const string FULL_MaxFallingSlope = "Maximum Falling Slope";
 
-        private static Dictionary<string, string> SPEC_FULL_NAME_DICTIONARY = null;
-        private static Dictionary<string, string> SPEC_NAME_DICTIONARY = null;
-        private static Dictionary<string, string> SPEC_SHORT_NAME_DICTIONARY = null;
-        private static Dictionary<string, string> SPEC_ATOM_NAME_DICTIONARY = null;
+        private Dictionary<string, string> SPEC_FULL_NAME_DICTIONARY = null;
+        private Dictionary<string, string> SPEC_NAME_DICTIONARY = null;
+        private Dictionary<string, string> SPEC_SHORT_NAME_DICTIONARY = null;
+        private Dictionary<string, string> SPEC_ATOM_NAME_DICTIONARY = null;
         private Dictionary<string, string> SPEC_REDUCE_NAME_DICTIONARY;
         private Dictionary<string, string> MEASUREMENT_TYPE_DICTIONARY;
 
@@ -1020,7 +1020,7 @@ namespace GARDANIX.Web.Models.Taltatia
                     }
                      
                     valueFormat = 1;
-                    sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS]; 
+                    sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS]; 
                     break;
                 case eSpecType.eTotalTimeAbove1PlusFallingTime23:
                     sGlobalSpecEntryName[4] = sSpecShortEntryName[4] = String.Format("{0}", specTypeIndex + 1 - 3);
