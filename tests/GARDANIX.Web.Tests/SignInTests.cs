@@ -106,7 +106,7 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void OnlyTheDeclaredRoutesReachAController()
         {
-            var admin = "Authorization: Bearer " + (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
+            var admin = site.SignIn();
             var response = site.Send("GET", "/api/VTProfileAdminTool", null, admin);
             Assert.Equal(404, response.Status);
             Assert.DoesNotContain("Database", response.Body);
@@ -116,7 +116,7 @@ namespace GARDANIX.Web.Tests
         public async Task PermissionAdmitsTheRolesOfTheEntryPointAndSuperAdminUpToTheLicence()
         {
             await RegisterReadOnlyUser("viewer");
-            var admin = "Authorization: Bearer " + (string)JObject.Parse(SignIn("<default-admin-password>").Body)["access_token"];
+            var admin = site.SignIn();
             var viewer = "Authorization: Bearer " + (string)JObject.Parse(Token("grant_type=password&username=viewer&password=viewer-secret").Body)["access_token"];
 
             Assert.Contains("Authorization has been denied", site.Send("POST", "/api/vtconfigs/getUserSetting", "{}").Body);
