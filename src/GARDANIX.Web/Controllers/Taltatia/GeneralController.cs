@@ -16,7 +16,6 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Http.Headers;
 using System.ServiceProcess;
 using System.Web;
 using System.Web.Http;
