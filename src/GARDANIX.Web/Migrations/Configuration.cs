@@ -64,24 +64,24 @@ namespace GARDANIX.Web.Migrations
                     userManager.Create(user, System.Configuration.ConfigurationManager.AppSettings["DefaultAdminPassword"]); // password
                 }
 
-                var user2 = userManager.FindByName(userName);
-                var roles = userManager.GetRoles(user2.Id);
+                var storedUser = userManager.FindByName(userName);
+                var roles = userManager.GetRoles(storedUser.Id);
                 string[] userRoles = roles.ToArray();
-                var adminRole = BaseApiController.ROLE_TEXT_LIST[3];
-                if (!roles.Contains(adminRole) || roles.Count > 1)
+                var superAdminRole = BaseApiController.ROLE_TEXT_LIST[BaseApiController.SUPERADMIN_LV];
+                if (!roles.Contains(superAdminRole) || roles.Count > 1)
                 {
-                    userManager.RemoveFromRoles(user2.Id, userRoles);
-                    userManager.AddToRole(user2.Id, adminRole);
-                    roles = userManager.GetRoles(user2.Id);
+                    userManager.RemoveFromRoles(storedUser.Id, userRoles);
+                    userManager.AddToRole(storedUser.Id, superAdminRole);
+                    roles = userManager.GetRoles(storedUser.Id);
                 }
 
-                var superAdminRole = BaseApiController.ROLE_TEXT_LIST[0];
-                var normalAdminRole = BaseApiController.ROLE_TEXT_LIST[1];
+                var readOnlyUserRole = BaseApiController.ROLE_TEXT_LIST[BaseApiController.READONLY_USER_LV];
+                var userRole = BaseApiController.ROLE_TEXT_LIST[BaseApiController.USER_LV];
 
-                if (roles.Contains(superAdminRole))
+                if (roles.Contains(readOnlyUserRole))
                 {
-                    userManager.RemoveFromRoles(user2.Id, userRoles);
-                    userManager.AddToRole(user2.Id, normalAdminRole);
+                    userManager.RemoveFromRoles(storedUser.Id, userRoles);
+                    userManager.AddToRole(storedUser.Id, userRole);
                 }
             }
 
@@ -135,10 +135,10 @@ namespace GARDANIX.Web.Migrations
         {
             return new List<IdentityRole>
             {
-                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[3]),
-                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[2]),
-                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[1]),
-                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[0])
+                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[BaseApiController.SUPERADMIN_LV]),
+                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[BaseApiController.ADMIN_LV]),
+                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[BaseApiController.USER_LV]),
+                new IdentityRole(BaseApiController.ROLE_TEXT_LIST[BaseApiController.READONLY_USER_LV])
             };
         }
 
@@ -247,135 +247,135 @@ namespace GARDANIX.Web.Migrations
 
         private static IEnumerable<RoleEntryPoint> BuildRoleEntryPoints()
         {
-            string developerRole = BaseApiController.ROLE_TEXT_LIST[2];
-            string superAdminRole = BaseApiController.ROLE_TEXT_LIST[1];
-            string normalAdminRole = BaseApiController.ROLE_TEXT_LIST[0];
+            string adminRole = BaseApiController.ROLE_TEXT_LIST[BaseApiController.ADMIN_LV];
+            string userRole = BaseApiController.ROLE_TEXT_LIST[BaseApiController.USER_LV];
+            string readOnlyUserRole = BaseApiController.ROLE_TEXT_LIST[BaseApiController.READONLY_USER_LV];
             return new List<RoleEntryPoint>
             {
-                new RoleEntryPoint(developerRole, "GetTopProfile"),
-                new RoleEntryPoint(developerRole, "GetOvenCpk"),
-                new RoleEntryPoint(developerRole, "GetUserTaskNote"),
-                new RoleEntryPoint(developerRole, "SaveUserTaskNote"),
-                new RoleEntryPoint(developerRole, "GetUserSetting"),
-                new RoleEntryPoint(developerRole, "SaveUserSetting"),
-                new RoleEntryPoint(developerRole, "GetGlobalSetting"),
-                new RoleEntryPoint(developerRole, "SaveGlobalSetting"),
-                new RoleEntryPoint(developerRole, "RestartAndCleanServer"),
-                new RoleEntryPoint(developerRole, "GetUnitSetting"),
-                new RoleEntryPoint(developerRole, "GetUserList"),
-                new RoleEntryPoint(developerRole, "GetYourselfInfo"),
-                new RoleEntryPoint(developerRole, "Register"),
-                new RoleEntryPoint(developerRole, "DeleteUserList"),
-                new RoleEntryPoint(developerRole, "EditUserInfo2"),
-                new RoleEntryPoint(developerRole, "BackupDatabase"),
-                new RoleEntryPoint(developerRole, "RestoreDatabase"),
-                new RoleEntryPoint(developerRole, "GetListBackupDatabase"),
-                new RoleEntryPoint(developerRole, "DownloadBackupDatabase"),
-                new RoleEntryPoint(developerRole, "DeleteBackupDatabase"),
-                new RoleEntryPoint(developerRole, "UploadBackupFile"),
-                new RoleEntryPoint(developerRole, "UploadFileCheckExist"),
-                new RoleEntryPoint(developerRole, "GetRestoreWarning"),
-                new RoleEntryPoint(developerRole, "SearchProfiles"),
-                new RoleEntryPoint(developerRole, "GetSearchFilters"),
-                new RoleEntryPoint(developerRole, "SaveSearchFilter"),
-                new RoleEntryPoint(developerRole, "ChangeSearchFilterFavorite"),
-                new RoleEntryPoint(developerRole, "DeleteSearchFilter"),
-                new RoleEntryPoint(developerRole, "ChangeSearchFilterName"),
-                new RoleEntryPoint(developerRole, "ChangeSearchFilterShareName"),
-                new RoleEntryPoint(developerRole, "DeleteSharedSearchFilter"),
-                new RoleEntryPoint(developerRole, "GetMainProfileByID"),
-                new RoleEntryPoint(developerRole, "UpdateManualPrediction"),
-                new RoleEntryPoint(developerRole, "UpdateTCsUsing"),
-                new RoleEntryPoint(developerRole, "SaveDescription"),
-                new RoleEntryPoint(developerRole, "GetMultipleManualProfilesSPCChart"),
-                new RoleEntryPoint(developerRole, "SearchVPByBarcode"),
-                new RoleEntryPoint(developerRole, "SearchProductionRuns"),
-                new RoleEntryPoint(developerRole, "GetVPSearchFilters"),
-                new RoleEntryPoint(developerRole, "SaveVPSearchFilter"),
-                new RoleEntryPoint(developerRole, "ChangeVPSearchFilterFavorite"),
-                new RoleEntryPoint(developerRole, "DeleteVPSearchFilter"),
-                new RoleEntryPoint(developerRole, "ChangeVPSearchFilterName"),
-                new RoleEntryPoint(developerRole, "ChangeVPSearchFilterShareName"),
-                new RoleEntryPoint(developerRole, "DeleteSharedVPSearchFilter"),
-                new RoleEntryPoint(developerRole, "RunSearchStepProduct"),
-                new RoleEntryPoint(developerRole, "RunSearchStepLotID"),
-                new RoleEntryPoint(developerRole, "GetSummaryRunSearch"),
-                new RoleEntryPoint(developerRole, "GetProductionRunReport"),
-                new RoleEntryPoint(developerRole, "GetProductionRunSPCChart"),
-                new RoleEntryPoint(developerRole, "GetVirtualProfile_3"),
-                new RoleEntryPoint(developerRole, "GetAutoBackupSetting"),
-                new RoleEntryPoint(developerRole, "SetAutoBackupSetting"),
-                new RoleEntryPoint(developerRole, "GetAutoBackupError"),
-                new RoleEntryPoint(developerRole, "AckAutoBackupError"),
-                new RoleEntryPoint(developerRole, "GetOvenList"),
-                new RoleEntryPoint(developerRole, "GetLDOSetting"),
-                new RoleEntryPoint(developerRole, "SetLDOSetting"),
-                new RoleEntryPoint(developerRole, "SetGlobalLDOSetting"),
-                new RoleEntryPoint(developerRole, "SetLDOData"),
-                new RoleEntryPoint(developerRole, "GetSystemStatusReport"),
+                new RoleEntryPoint(adminRole, "GetTopProfile"),
+                new RoleEntryPoint(adminRole, "GetOvenCpk"),
+                new RoleEntryPoint(adminRole, "GetUserTaskNote"),
+                new RoleEntryPoint(adminRole, "SaveUserTaskNote"),
+                new RoleEntryPoint(adminRole, "GetUserSetting"),
+                new RoleEntryPoint(adminRole, "SaveUserSetting"),
+                new RoleEntryPoint(adminRole, "GetGlobalSetting"),
+                new RoleEntryPoint(adminRole, "SaveGlobalSetting"),
+                new RoleEntryPoint(adminRole, "RestartAndCleanServer"),
+                new RoleEntryPoint(adminRole, "GetUnitSetting"),
+                new RoleEntryPoint(adminRole, "GetUserList"),
+                new RoleEntryPoint(adminRole, "GetYourselfInfo"),
+                new RoleEntryPoint(adminRole, "Register"),
+                new RoleEntryPoint(adminRole, "DeleteUserList"),
+                new RoleEntryPoint(adminRole, "EditUserInfo2"),
+                new RoleEntryPoint(adminRole, "BackupDatabase"),
+                new RoleEntryPoint(adminRole, "RestoreDatabase"),
+                new RoleEntryPoint(adminRole, "GetListBackupDatabase"),
+                new RoleEntryPoint(adminRole, "DownloadBackupDatabase"),
+                new RoleEntryPoint(adminRole, "DeleteBackupDatabase"),
+                new RoleEntryPoint(adminRole, "UploadBackupFile"),
+                new RoleEntryPoint(adminRole, "UploadFileCheckExist"),
+                new RoleEntryPoint(adminRole, "GetRestoreWarning"),
+                new RoleEntryPoint(adminRole, "SearchProfiles"),
+                new RoleEntryPoint(adminRole, "GetSearchFilters"),
+                new RoleEntryPoint(adminRole, "SaveSearchFilter"),
+                new RoleEntryPoint(adminRole, "ChangeSearchFilterFavorite"),
+                new RoleEntryPoint(adminRole, "DeleteSearchFilter"),
+                new RoleEntryPoint(adminRole, "ChangeSearchFilterName"),
+                new RoleEntryPoint(adminRole, "ChangeSearchFilterShareName"),
+                new RoleEntryPoint(adminRole, "DeleteSharedSearchFilter"),
+                new RoleEntryPoint(adminRole, "GetMainProfileByID"),
+                new RoleEntryPoint(adminRole, "UpdateManualPrediction"),
+                new RoleEntryPoint(adminRole, "UpdateTCsUsing"),
+                new RoleEntryPoint(adminRole, "SaveDescription"),
+                new RoleEntryPoint(adminRole, "GetMultipleManualProfilesSPCChart"),
+                new RoleEntryPoint(adminRole, "SearchVPByBarcode"),
+                new RoleEntryPoint(adminRole, "SearchProductionRuns"),
+                new RoleEntryPoint(adminRole, "GetVPSearchFilters"),
+                new RoleEntryPoint(adminRole, "SaveVPSearchFilter"),
+                new RoleEntryPoint(adminRole, "ChangeVPSearchFilterFavorite"),
+                new RoleEntryPoint(adminRole, "DeleteVPSearchFilter"),
+                new RoleEntryPoint(adminRole, "ChangeVPSearchFilterName"),
+                new RoleEntryPoint(adminRole, "ChangeVPSearchFilterShareName"),
+                new RoleEntryPoint(adminRole, "DeleteSharedVPSearchFilter"),
+                new RoleEntryPoint(adminRole, "RunSearchStepProduct"),
+                new RoleEntryPoint(adminRole, "RunSearchStepLotID"),
+                new RoleEntryPoint(adminRole, "GetSummaryRunSearch"),
+                new RoleEntryPoint(adminRole, "GetProductionRunReport"),
+                new RoleEntryPoint(adminRole, "GetProductionRunSPCChart"),
+                new RoleEntryPoint(adminRole, "GetVirtualProfile_3"),
+                new RoleEntryPoint(adminRole, "GetAutoBackupSetting"),
+                new RoleEntryPoint(adminRole, "SetAutoBackupSetting"),
+                new RoleEntryPoint(adminRole, "GetAutoBackupError"),
+                new RoleEntryPoint(adminRole, "AckAutoBackupError"),
+                new RoleEntryPoint(adminRole, "GetOvenList"),
+                new RoleEntryPoint(adminRole, "GetLDOSetting"),
+                new RoleEntryPoint(adminRole, "SetLDOSetting"),
+                new RoleEntryPoint(adminRole, "SetGlobalLDOSetting"),
+                new RoleEntryPoint(adminRole, "SetLDOData"),
+                new RoleEntryPoint(adminRole, "GetSystemStatusReport"),
                 
-                new RoleEntryPoint(superAdminRole, "GetTopProfile"),
-                new RoleEntryPoint(superAdminRole, "GetOvenCpk"),
-                new RoleEntryPoint(superAdminRole, "GetUserTaskNote"),
-                new RoleEntryPoint(superAdminRole, "SaveUserTaskNote"),
-                new RoleEntryPoint(superAdminRole, "GetUserSetting"),
-                new RoleEntryPoint(superAdminRole, "SaveUserSetting"),
-                new RoleEntryPoint(superAdminRole, "GetUnitSetting"),
-                new RoleEntryPoint(superAdminRole, "GetYourselfInfo"),
-                new RoleEntryPoint(superAdminRole, "EditUserInfo2"),
-                new RoleEntryPoint(superAdminRole, "SearchProfiles"),
-                new RoleEntryPoint(superAdminRole, "GetSearchFilters"),
-                new RoleEntryPoint(superAdminRole, "SaveSearchFilter"),
-                new RoleEntryPoint(superAdminRole, "ChangeSearchFilterFavorite"),
-                new RoleEntryPoint(superAdminRole, "DeleteSearchFilter"),
-                new RoleEntryPoint(superAdminRole, "ChangeSearchFilterName"),
-                new RoleEntryPoint(superAdminRole, "ChangeSearchFilterShareName"),
-                new RoleEntryPoint(superAdminRole, "DeleteSharedSearchFilter"),
-                new RoleEntryPoint(superAdminRole, "GetMainProfileByID"),
-                new RoleEntryPoint(superAdminRole, "UpdateManualPrediction"),
-                new RoleEntryPoint(superAdminRole, "UpdateTCsUsing"),
-                new RoleEntryPoint(superAdminRole, "SaveDescription"),
-                new RoleEntryPoint(superAdminRole, "GetMultipleManualProfilesSPCChart"),
-                new RoleEntryPoint(superAdminRole, "SearchVPByBarcode"),
-                new RoleEntryPoint(superAdminRole, "SearchProductionRuns"),
-                new RoleEntryPoint(superAdminRole, "GetVPSearchFilters"),
-                new RoleEntryPoint(superAdminRole, "SaveVPSearchFilter"),
-                new RoleEntryPoint(superAdminRole, "ChangeVPSearchFilterFavorite"),
-                new RoleEntryPoint(superAdminRole, "DeleteVPSearchFilter"),
-                new RoleEntryPoint(superAdminRole, "ChangeVPSearchFilterName"),
-                new RoleEntryPoint(superAdminRole, "ChangeVPSearchFilterShareName"),
-                new RoleEntryPoint(superAdminRole, "DeleteSharedVPSearchFilter"),
-                new RoleEntryPoint(superAdminRole, "RunSearchStepProduct"),
-                new RoleEntryPoint(superAdminRole, "RunSearchStepLotID"),
-                new RoleEntryPoint(superAdminRole, "GetSummaryRunSearch"),
-                new RoleEntryPoint(superAdminRole, "GetProductionRunReport"),
-                new RoleEntryPoint(superAdminRole, "GetProductionRunSPCChart"),
-                new RoleEntryPoint(superAdminRole, "GetVirtualProfile_3"),
+                new RoleEntryPoint(userRole, "GetTopProfile"),
+                new RoleEntryPoint(userRole, "GetOvenCpk"),
+                new RoleEntryPoint(userRole, "GetUserTaskNote"),
+                new RoleEntryPoint(userRole, "SaveUserTaskNote"),
+                new RoleEntryPoint(userRole, "GetUserSetting"),
+                new RoleEntryPoint(userRole, "SaveUserSetting"),
+                new RoleEntryPoint(userRole, "GetUnitSetting"),
+                new RoleEntryPoint(userRole, "GetYourselfInfo"),
+                new RoleEntryPoint(userRole, "EditUserInfo2"),
+                new RoleEntryPoint(userRole, "SearchProfiles"),
+                new RoleEntryPoint(userRole, "GetSearchFilters"),
+                new RoleEntryPoint(userRole, "SaveSearchFilter"),
+                new RoleEntryPoint(userRole, "ChangeSearchFilterFavorite"),
+                new RoleEntryPoint(userRole, "DeleteSearchFilter"),
+                new RoleEntryPoint(userRole, "ChangeSearchFilterName"),
+                new RoleEntryPoint(userRole, "ChangeSearchFilterShareName"),
+                new RoleEntryPoint(userRole, "DeleteSharedSearchFilter"),
+                new RoleEntryPoint(userRole, "GetMainProfileByID"),
+                new RoleEntryPoint(userRole, "UpdateManualPrediction"),
+                new RoleEntryPoint(userRole, "UpdateTCsUsing"),
+                new RoleEntryPoint(userRole, "SaveDescription"),
+                new RoleEntryPoint(userRole, "GetMultipleManualProfilesSPCChart"),
+                new RoleEntryPoint(userRole, "SearchVPByBarcode"),
+                new RoleEntryPoint(userRole, "SearchProductionRuns"),
+                new RoleEntryPoint(userRole, "GetVPSearchFilters"),
+                new RoleEntryPoint(userRole, "SaveVPSearchFilter"),
+                new RoleEntryPoint(userRole, "ChangeVPSearchFilterFavorite"),
+                new RoleEntryPoint(userRole, "DeleteVPSearchFilter"),
+                new RoleEntryPoint(userRole, "ChangeVPSearchFilterName"),
+                new RoleEntryPoint(userRole, "ChangeVPSearchFilterShareName"),
+                new RoleEntryPoint(userRole, "DeleteSharedVPSearchFilter"),
+                new RoleEntryPoint(userRole, "RunSearchStepProduct"),
+                new RoleEntryPoint(userRole, "RunSearchStepLotID"),
+                new RoleEntryPoint(userRole, "GetSummaryRunSearch"),
+                new RoleEntryPoint(userRole, "GetProductionRunReport"),
+                new RoleEntryPoint(userRole, "GetProductionRunSPCChart"),
+                new RoleEntryPoint(userRole, "GetVirtualProfile_3"),
 
-                new RoleEntryPoint(normalAdminRole, "GetTopProfile"),
-                new RoleEntryPoint(normalAdminRole, "GetOvenCpk"),
-                new RoleEntryPoint(normalAdminRole, "GetUserTaskNote"),
-                new RoleEntryPoint(normalAdminRole, "SaveUserTaskNote"),
-                new RoleEntryPoint(normalAdminRole, "GetUserSetting"),
-                new RoleEntryPoint(normalAdminRole, "SaveUserSetting"),
-                new RoleEntryPoint(normalAdminRole, "GetUnitSetting"),
-                new RoleEntryPoint(normalAdminRole, "GetYourselfInfo"),
-                new RoleEntryPoint(normalAdminRole, "EditUserInfo2"),
-                new RoleEntryPoint(normalAdminRole, "SearchProfiles"),
-                new RoleEntryPoint(normalAdminRole, "GetSearchFilters"),
-                new RoleEntryPoint(normalAdminRole, "GetMainProfileByID"),
-                new RoleEntryPoint(normalAdminRole, "UpdateManualPrediction"),
-                new RoleEntryPoint(normalAdminRole, "UpdateTCsUsing"),
-                new RoleEntryPoint(normalAdminRole, "GetMultipleManualProfilesSPCChart"),
-                new RoleEntryPoint(normalAdminRole, "SearchVPByBarcode"),
-                new RoleEntryPoint(normalAdminRole, "SearchProductionRuns"),
-                new RoleEntryPoint(normalAdminRole, "GetVPSearchFilters"),
-                new RoleEntryPoint(normalAdminRole, "RunSearchStepProduct"),
-                new RoleEntryPoint(normalAdminRole, "RunSearchStepLotID"),
-                new RoleEntryPoint(normalAdminRole, "GetSummaryRunSearch"),
-                new RoleEntryPoint(normalAdminRole, "GetProductionRunReport"),
-                new RoleEntryPoint(normalAdminRole, "GetProductionRunSPCChart"),
-                new RoleEntryPoint(normalAdminRole, "GetVirtualProfile_3")
+                new RoleEntryPoint(readOnlyUserRole, "GetTopProfile"),
+                new RoleEntryPoint(readOnlyUserRole, "GetOvenCpk"),
+                new RoleEntryPoint(readOnlyUserRole, "GetUserTaskNote"),
+                new RoleEntryPoint(readOnlyUserRole, "SaveUserTaskNote"),
+                new RoleEntryPoint(readOnlyUserRole, "GetUserSetting"),
+                new RoleEntryPoint(readOnlyUserRole, "SaveUserSetting"),
+                new RoleEntryPoint(readOnlyUserRole, "GetUnitSetting"),
+                new RoleEntryPoint(readOnlyUserRole, "GetYourselfInfo"),
+                new RoleEntryPoint(readOnlyUserRole, "EditUserInfo2"),
+                new RoleEntryPoint(readOnlyUserRole, "SearchProfiles"),
+                new RoleEntryPoint(readOnlyUserRole, "GetSearchFilters"),
+                new RoleEntryPoint(readOnlyUserRole, "GetMainProfileByID"),
+                new RoleEntryPoint(readOnlyUserRole, "UpdateManualPrediction"),
+                new RoleEntryPoint(readOnlyUserRole, "UpdateTCsUsing"),
+                new RoleEntryPoint(readOnlyUserRole, "GetMultipleManualProfilesSPCChart"),
+                new RoleEntryPoint(readOnlyUserRole, "SearchVPByBarcode"),
+                new RoleEntryPoint(readOnlyUserRole, "SearchProductionRuns"),
+                new RoleEntryPoint(readOnlyUserRole, "GetVPSearchFilters"),
+                new RoleEntryPoint(readOnlyUserRole, "RunSearchStepProduct"),
+                new RoleEntryPoint(readOnlyUserRole, "RunSearchStepLotID"),
+                new RoleEntryPoint(readOnlyUserRole, "GetSummaryRunSearch"),
+                new RoleEntryPoint(readOnlyUserRole, "GetProductionRunReport"),
+                new RoleEntryPoint(readOnlyUserRole, "GetProductionRunSPCChart"),
+                new RoleEntryPoint(readOnlyUserRole, "GetVirtualProfile_3")
             };
         }
     }
