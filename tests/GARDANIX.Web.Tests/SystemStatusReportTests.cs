@@ -14,7 +14,7 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void ReportListsThisMachinesNetworkCardsDisksAndDatabase()
         {
-            var report = JObject.FromObject(new VTProfileAdminToolController().GetSystemStatusReport2());
+            var report = JObject.FromObject(new VTProfileAdminToolController().GenerateSystemStatusReport());
 
             var macs = report["macAddress"].Select(m => (string)m["MACAddress"]).ToList();
             foreach (var card in NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.GetPhysicalAddress().GetAddressBytes().Length > 0))

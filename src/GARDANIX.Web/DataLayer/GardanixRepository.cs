@@ -67,13 +67,13 @@ namespace GARDANIX.Web.DataLayer
                 int pos = Array.IndexOf<int>(BaseApiController.ROLE_TYPE_LIST, userModel.UserRole);
                 if (pos < 0)
                 {
-                    pos = 1;
+                    pos = BaseApiController.USER_LV;
                 }
                 else
                 {
-                    if (pos == 3)
+                    if (pos == BaseApiController.SUPERADMIN_LV)
                     {
-                        pos = 2;
+                        pos = BaseApiController.ADMIN_LV;
                     }
 
                 }
@@ -102,9 +102,9 @@ namespace GARDANIX.Web.DataLayer
             return await _userManager.FindAsync(userName, password);
         }
 
-        public async Task<ApplicationUser> ValidateUserUserByUsernameOrEmailAsync(string userNameOrEmail, string password)
+        public async Task<ApplicationUser> ValidateUserByUsernameOrEmailAsync(string userNameOrEmail, string password)
         {
-			return await IdentityExtensions.ValidateUserUserByUsernameOrEmailAsync(_userManager, userNameOrEmail, password);
+			return await IdentityExtensions.ValidateUserByUsernameOrEmailAsync(_userManager, userNameOrEmail, password);
         }
 
         public async Task<ApplicationUser> FindUserByExternalLoginInfoAsync(UserLoginInfo loginInfo)
@@ -143,9 +143,7 @@ namespace GARDANIX.Web.DataLayer
 
         public Client FindClient(string clientId)
         {
-            var client = _ctx.Clients.Find(clientId);
-
-            return client;
+            return _ctx.Clients.Find(clientId);
         }
 
         public async Task<bool> AddRefreshToken(RefreshToken token)
@@ -190,9 +188,7 @@ namespace GARDANIX.Web.DataLayer
 
         public async Task<RefreshToken> FindRefreshToken(string refreshTokenId)
         {
-            var refreshToken = await _ctx.RefreshTokens.FindAsync(refreshTokenId);
-
-            return refreshToken;
+            return await _ctx.RefreshTokens.FindAsync(refreshTokenId);
         }
 
         public List<RefreshToken> GetAllRefreshTokens()

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using GARDANIX.Web.Models.Business;
+using GARDANIXDataBusiness.BusinessLogic;
 using Newtonsoft.Json.Linq;
 using GARDANIXFileIO;
 using GARDANIXFileIO.Helper;
@@ -125,7 +126,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 using (DatabaseUtilityModel server = new DatabaseUtilityModel())
                 {
                     int currentVersion = int.Parse(server.GetCurrentDatabaseVersion().version);
-                    int upgradeVersion = int.Parse("0034");
+                    int upgradeVersion = int.Parse(GARDANIXDatabaseManagers.CURRENT_DATABASE_VERSION);
 
                     if (currentVersion >= 18 && currentVersion < upgradeVersion)
                     {
@@ -157,7 +158,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
         [HttpPost]
         [Route("getAllDatabaseName")]
-        public IHttpActionResult getAllDatabaseName2FromInstallation(JObject obj)
+        public IHttpActionResult getAllDatabaseNameFromInstallation(JObject obj)
         {
             if (!CheckPassword(obj))
             {

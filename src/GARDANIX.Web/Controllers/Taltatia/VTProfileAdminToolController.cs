@@ -119,7 +119,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 {
                     lastUpdate = lastUpdateDateTime,
                     version = version,
-                    report = GetSystemStatusReport2()
+                    report = GenerateSystemStatusReport()
                 };
             }
             catch (GARDANIXException ex)
@@ -137,7 +137,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         /// Generate the system status report, with some SYSTEM information to assit troubleshooting
         /// </summary>
         /// <returns></returns>
-        public object GetSystemStatusReport2()
+        public object GenerateSystemStatusReport()
         {
             List<AdminToolModel.SimpleMACAddress> macAddressList = new List<AdminToolModel.SimpleMACAddress>();
             string nucSN;
@@ -181,7 +181,6 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     // server start time
                     serverStart = BaseApiController.ServerStartTime.ToString();
 
-                    var h = adminToolModel.GetHardwareStatus();
                     hardwareStatus = adminToolModel.GetHardwareStatus();
 
                     // Database type

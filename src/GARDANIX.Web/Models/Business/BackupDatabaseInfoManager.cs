@@ -209,9 +209,7 @@ namespace GARDANIX.Web.Models.Business
                     _oldCtx.DatabaseHistories.Remove(DatabaseHistory);
                 }
                 WriteBackupDatabaseInfoData();
-                var isCreateNew = true;
                 ret = (await _oldCtx.SaveChangesAsync() > 0);
-                ret = isCreateNew && ret;
             }
             catch (Exception ex)
             {

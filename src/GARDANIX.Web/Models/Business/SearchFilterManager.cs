@@ -49,8 +49,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 using (var Db = new GardanixContext())
                 {
-                    var ant = Db.VPSearchFilters.ToList();
-                    return ant;
+                    return Db.VPSearchFilters.ToList();
                 }
             }
             catch (Exception ex)
@@ -67,13 +66,11 @@ namespace GARDANIX.Web.Models.Business
                 {
                     if (isFavorite == null)
                     {
-                        var ant = Db.VPSearchFilters.Where(x => x.userName == userName).OrderByDescending(h => h.LastModified).ToList();
-                        return ant;
+                        return Db.VPSearchFilters.Where(x => x.userName == userName).OrderByDescending(h => h.LastModified).ToList();
                     }
                     else
                     {
-                        var ant = Db.VPSearchFilters.Where(x => x.userName == userName && x.IsFavorite == isFavorite).OrderByDescending(h => h.LastModified).ToList();
-                        return ant;
+                        return Db.VPSearchFilters.Where(x => x.userName == userName && x.IsFavorite == isFavorite).OrderByDescending(h => h.LastModified).ToList();
                     }
                 }
             }
@@ -155,11 +152,11 @@ namespace GARDANIX.Web.Models.Business
                 }
                 using (var Db = new GardanixContext())
                 {
-                    var retVal = Db.VPSearchFilters.FirstOrDefault(x =>x.userName == vpSearchFilter.userName && x.FilterType== vpSearchFilter.FilterType && x.filterName == vpSearchFilter.filterName );
-                    if (retVal!=null)
+                    var existingFilter = Db.VPSearchFilters.FirstOrDefault(x =>x.userName == vpSearchFilter.userName && x.FilterType== vpSearchFilter.FilterType && x.filterName == vpSearchFilter.filterName );
+                    if (existingFilter!=null)
                     {
-                        retVal.filterData = vpSearchFilter.filterData;
-                        retVal.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+                        existingFilter.filterData = vpSearchFilter.filterData;
+                        existingFilter.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
                     }
                     else
                     {
@@ -193,11 +190,11 @@ namespace GARDANIX.Web.Models.Business
                 }
                 using (var Db = new GardanixContext())
                 {
-                    var retVal = Db.VPSearchFilters.FirstOrDefault(x => x.userName == vpSearchFilter.userName && x.FilterType == vpSearchFilter.FilterType && x.filterName == vpSearchFilter.filterName);
-                    if (retVal != null)
+                    var existingFilter = Db.VPSearchFilters.FirstOrDefault(x => x.userName == vpSearchFilter.userName && x.FilterType == vpSearchFilter.FilterType && x.filterName == vpSearchFilter.filterName);
+                    if (existingFilter != null)
                     {
-                        retVal.IsFavorite = vpSearchFilter.IsFavorite;
-                        retVal.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
+                        existingFilter.IsFavorite = vpSearchFilter.IsFavorite;
+                        existingFilter.LastModified = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0)).TotalSeconds;
                     }
                     else
                     {
@@ -224,21 +221,21 @@ namespace GARDANIX.Web.Models.Business
             {
                 using (var Db = new GardanixContext())
                 {
-                    var retVal = Db.VPSearchFilters.FirstOrDefault(x => x.userName == userName && x.FilterType == (int) filterType && x.filterName == filterName);
-                    var retVal2 =
+                    var filter = Db.VPSearchFilters.FirstOrDefault(x => x.userName == userName && x.FilterType == (int) filterType && x.filterName == filterName);
+                    var filterWithNewName =
                         Db.VPSearchFilters.FirstOrDefault(
                             x =>
                                 x.userName == userName && x.FilterType == (int) filterType &&
                                 x.filterName == newFilterName);
-                    if (retVal == null)
+                    if (filter == null)
                     {
                         throw new GARDANIXException(new Exception(GARDANIXErrorManager.SearchFilterError.FILTER_NOT_EXIST));
                     }
-                    if (retVal2 != null)
+                    if (filterWithNewName != null)
                     {
                         throw new GARDANIXException(new Exception(GARDANIXErrorManager.SearchFilterError.DUPLICATE_FILTER_NAME));
                     }
-                    retVal.filterName = newFilterName;
+                    filter.filterName = newFilterName;
                     await Db.SaveChangesAsync();
                     return true;
                 }
@@ -255,28 +252,28 @@ namespace GARDANIX.Web.Models.Business
             {
                 using (var db = new GardanixContext())
                 {
-                    var retVal = db.VPSearchFilters.FirstOrDefault(x => x.userName == searchFilter.userName && x.FilterType == searchFilter.FilterType && x.filterName == searchFilter.filterName);
-                    VPSearchFilter retVal2 = null;
+                    var filter = db.VPSearchFilters.FirstOrDefault(x => x.userName == searchFilter.userName && x.FilterType == searchFilter.FilterType && x.filterName == searchFilter.filterName);
+                    VPSearchFilter filterWithShareName = null;
                     if (!string.IsNullOrEmpty(searchFilter.shareName))
                     {
-                        retVal2 =
+                        filterWithShareName =
                             db.VPSearchFilters.FirstOrDefault(
                                 x => x.shareName == searchFilter.shareName);
                     }
-                    if (retVal == null)
+                    if (filter == null)
                     {
                         throw new GARDANIXException(new Exception(GARDANIXErrorManager.SearchFilterError.FILTER_NOT_EXIST));
                     }
-                    if (retVal2 != null)
+                    if (filterWithShareName != null)
                     {
-                        if (searchFilter.userName == retVal2.userName && searchFilter.filterName == retVal2.filterName && searchFilter.shareName == retVal2.shareName)
+                        if (searchFilter.userName == filterWithShareName.userName && searchFilter.filterName == filterWithShareName.filterName && searchFilter.shareName == filterWithShareName.shareName)
                         {
                             //no need to change
                             return true;
                         }
                         throw new GARDANIXException(new Exception(GARDANIXErrorManager.SearchFilterError.DUPLICATE_SHARE_FILTER_NAME));
                     }
-                    retVal.shareName = searchFilter.shareName;
+                    filter.shareName = searchFilter.shareName;
                     await db.SaveChangesAsync();
                     return true;
                 }
@@ -293,7 +290,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 using (GardanixContext Db = new GardanixContext())
                 {
-                    bool retVall = false;
+                    bool retVal = false;
 
                     var filterToDelete = Db.VPSearchFilters.FirstOrDefault(
                         x =>
@@ -302,9 +299,9 @@ namespace GARDANIX.Web.Models.Business
                     if (filterToDelete != null)
                     {
                         Db.VPSearchFilters.Remove(filterToDelete);
-                        retVall = await Db.SaveChangesAsync() > 0;
+                        retVal = await Db.SaveChangesAsync() > 0;
                     }
-                    return retVall;
+                    return retVal;
                 }
             }
             catch (Exception ex)
