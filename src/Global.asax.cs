@@ -25,7 +25,7 @@ namespace GARDANIX.Web
             RememberMeManager.Instance.RepositoryFactory = () => new GardanixRepository();
             using (var autoBackup = new AutoBackupRestoreModel(BackupRestoreModel.GetBackupFolder()))
             {
-                autoBackup.StartAutoBackupJob2();
+                autoBackup.StartAutoBackupThread();
             }
             VTLDOController.LoadCurrentLDOSetting();
             AuthConfig.Register();

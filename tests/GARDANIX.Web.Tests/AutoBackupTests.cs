@@ -38,12 +38,12 @@ namespace GARDANIX.Web.Tests
                 Assert.Equal(folder, saved.BackupFolder);
                 Assert.Equal(2, saved.MaxNumberOfKeepBackup);
 
-                model.StartAutoBackupJob2();
+                model.StartAutoBackupThread();
                 for (var i = 0; i < 40 && !Directory.Exists(folder) || !Directory.GetFiles(folder, "*.zip").Any(); i++)
                 {
                     Thread.Sleep(250);
                 }
-                model.StopAutoBackupJob2();
+                model.StopAutoBackupThread();
 
                 var backup = Directory.GetFiles(folder, "*.zip").Single();
                 var restored = Path.Combine(folder, "restored.sqlite");
@@ -81,7 +81,7 @@ namespace GARDANIX.Web.Tests
                 var setting = Schedule(blocker + "/backups/", DateTime.Now.AddHours(-1));
                 setting.IsUse = false;
                 model.SetAutoBackupSetting(setting);
-                model.StartAutoBackupJob2();
+                model.StartAutoBackupThread();
 
                 new AutoBackupJob().Execute();
                 var error = model.GetLastAutoBackupError();

@@ -5,7 +5,7 @@ namespace GARDANIX.Web.DataLayer
 {
     public class GARDANIXLocalSQLUtility
     {
-        public string excuteCmd(string sCmd)
+        public string executeCmd(string sCmd)
         {
             Process p = new Process();
             p.StartInfo.FileName = System.Environment.ExpandEnvironmentVariables("%SystemRoot%") + "\\System32\\cmd.exe";

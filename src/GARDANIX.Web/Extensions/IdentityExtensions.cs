@@ -6,7 +6,7 @@ namespace GARDANIX.Web.Extensions
 {
     public static class IdentityExtensions
     {
-        public static async Task<ApplicationUser> ValidateUserUserByUsernameOrEmailAsync(this UserManager<ApplicationUser> userManager, string usernameOrEmail, string password)
+        public static async Task<ApplicationUser> ValidateUserByUsernameOrEmailAsync(this UserManager<ApplicationUser> userManager, string usernameOrEmail, string password)
         {
             var username = usernameOrEmail;
             var user = await userManager.FindByEmailAsync(usernameOrEmail);

@@ -77,7 +77,7 @@ namespace GARDANIX.Web.Utility
             int onLoop = 0;
             while (!job.IsStop)
             {
-                if (job.IsTimeToExcute())
+                if (job.IsTimeToExecute())
                 {
                     job.Execute();
                     DateTime wakeupTime = DateTime.Now.AddMilliseconds(MIN_ACTION_TIME);
@@ -98,7 +98,7 @@ namespace GARDANIX.Web.Utility
             GARDANIXFileIO.Log.LogFile.WriteLog("Stop auto backup thread", AppDomain.CurrentDomain.BaseDirectory + AUTO_BACKUP_LOG);
         }
 
-        private bool IsTimeToExcute()
+        private bool IsTimeToExecute()
         {
             var result = false;
             DateTime now = DateTime.Now;
@@ -202,7 +202,7 @@ namespace GARDANIX.Web.Utility
         [Newtonsoft.Json.JsonProperty(PropertyName = "backupFolder")]
         public string BackupFolder { get; set; }
 
-        private readonly string AutoBackupSession = "AutoBackup";
+        private readonly string AutoBackupSection = "AutoBackup";
         private readonly string TimeFormat = "HHmmss";
 
         public AutoBackupSetting()
@@ -257,11 +257,11 @@ namespace GARDANIX.Web.Utility
         {
             // Use auto backup
             int isUse;
-            if (!int.TryParse(autoBackupIni.IniReadValue(AutoBackupSession, "UseAutoBackup"), out isUse))
+            if (!int.TryParse(autoBackupIni.IniReadValue(AutoBackupSection, "UseAutoBackup"), out isUse))
                 isUse = 0;
             IsUse = (isUse == 1);
             string daysOfWeekString = "0111110";
-            var strDaysOfWeekString = autoBackupIni.IniReadValue(AutoBackupSession, "DaysOfWeek");
+            var strDaysOfWeekString = autoBackupIni.IniReadValue(AutoBackupSection, "DaysOfWeek");
             if (!string.IsNullOrEmpty(strDaysOfWeekString))
                 daysOfWeekString = strDaysOfWeekString;
             DaysOfWeek = new MyDaysOfWeek();
@@ -273,27 +273,27 @@ namespace GARDANIX.Web.Utility
             DaysOfWeek.Friday = daysOfWeekString[5] == '1';
             DaysOfWeek.Saturday = daysOfWeekString[6] == '1';
             string timeOfDayString = "020000";
-            var strTimeOfDayString = autoBackupIni.IniReadValue(AutoBackupSession, "TimeOfDay");
+            var strTimeOfDayString = autoBackupIni.IniReadValue(AutoBackupSection, "TimeOfDay");
             if (!string.IsNullOrEmpty(strTimeOfDayString))
                 timeOfDayString = strTimeOfDayString;
             DateTime dtTimeOfDay;
             DateTime.TryParseExact(timeOfDayString, TimeFormat, null, DateTimeStyles.None, out dtTimeOfDay);
             TimeOfDay = dtTimeOfDay;
             int maxNumberOfKeepBackup;
-            var strMaxNumberOfKeepBackup = autoBackupIni.IniReadValue(AutoBackupSession, "MaxNumberOfKeepBackup");
+            var strMaxNumberOfKeepBackup = autoBackupIni.IniReadValue(AutoBackupSection, "MaxNumberOfKeepBackup");
             if (!int.TryParse(strMaxNumberOfKeepBackup, out maxNumberOfKeepBackup))
                 maxNumberOfKeepBackup = 5;
             MaxNumberOfKeepBackup = maxNumberOfKeepBackup;
-            BackupFolder = autoBackupIni.IniReadValue(AutoBackupSession, "BackupFolder");
+            BackupFolder = autoBackupIni.IniReadValue(AutoBackupSection, "BackupFolder");
             int isUseDefaultBackupFolder;
-            if (!int.TryParse(autoBackupIni.IniReadValue(AutoBackupSession, "UseDefaultBackupFolder"), out isUseDefaultBackupFolder))
+            if (!int.TryParse(autoBackupIni.IniReadValue(AutoBackupSection, "UseDefaultBackupFolder"), out isUseDefaultBackupFolder))
                 isUseDefaultBackupFolder = 1;
             IsUseDefaultBackupFolder = (isUseDefaultBackupFolder == 1);
         }
 
         public void SaveSetting()
         {
-            autoBackupIni.IniWriteValue(AutoBackupSession, "UseAutoBackup", IsUse ? "1" : "0");
+            autoBackupIni.IniWriteValue(AutoBackupSection, "UseAutoBackup", IsUse ? "1" : "0");
             string daysOfWeek = "";
             daysOfWeek += (DaysOfWeek.Sunday ? "1" : "0");
             daysOfWeek += (DaysOfWeek.Monday ? "1" : "0");
@@ -302,19 +302,19 @@ namespace GARDANIX.Web.Utility
             daysOfWeek += (DaysOfWeek.Thursday ? "1" : "0");
             daysOfWeek += (DaysOfWeek.Friday ? "1" : "0");
             daysOfWeek += (DaysOfWeek.Saturday ? "1" : "0");
-            autoBackupIni.IniWriteValue(AutoBackupSession, "DaysOfWeek", daysOfWeek);
-            autoBackupIni.IniWriteValue(AutoBackupSession, "TimeOfDay", TimeOfDay.ToString(TimeFormat));
-            autoBackupIni.IniWriteValue(AutoBackupSession, "MaxNumberOfKeepBackup", string.Format("{0}", MaxNumberOfKeepBackup));
-            autoBackupIni.IniWriteValue(AutoBackupSession, "BackupFolder", BackupFolder);
-            autoBackupIni.IniWriteValue(AutoBackupSession, "UseDefaultBackupFolder", IsUseDefaultBackupFolder ? "1" : "0");
+            autoBackupIni.IniWriteValue(AutoBackupSection, "DaysOfWeek", daysOfWeek);
+            autoBackupIni.IniWriteValue(AutoBackupSection, "TimeOfDay", TimeOfDay.ToString(TimeFormat));
+            autoBackupIni.IniWriteValue(AutoBackupSection, "MaxNumberOfKeepBackup", string.Format("{0}", MaxNumberOfKeepBackup));
+            autoBackupIni.IniWriteValue(AutoBackupSection, "BackupFolder", BackupFolder);
+            autoBackupIni.IniWriteValue(AutoBackupSection, "UseDefaultBackupFolder", IsUseDefaultBackupFolder ? "1" : "0");
         }
 
-        public void GeneratTimeOfDay()
+        public void GenerateTimeOfDay()
         {
             TimeOfDay = DateTime.ParseExact(TimeOfDayString, TIME_OF_DAY_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        public void GeneratTimeOfDayString()
+        public void GenerateTimeOfDayString()
         {
             TimeOfDayString = TimeOfDay.ToString(TIME_OF_DAY_FORMAT);
         }

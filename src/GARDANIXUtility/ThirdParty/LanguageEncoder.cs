@@ -9,7 +9,7 @@ namespace GARDANIXUtility.ThirdParty
         /// Text from an oven PC whose bytes were read one by one (Latin-1), read again in the ANSI code page of
         /// that PC's language (a culture name such as "zh-CN"); null stays null.
         /// </summary>
-        public static string EncodeLangauge(this string text, string language)
+        public static string EncodeLanguage(this string text, string language)
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(language))
             {

@@ -170,9 +170,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
 					GardanixDBContext gardanixDbContext = new GardanixDBContext(GardanixDBContext.GetLoginDBConnectionString());
 					if (!(isPermission = HttpContext.Current.User.IsInRole(ROLE_TEXT_LIST[SUPERADMIN_LV])))
 					{
-						using (UserSettingManager usetS = new UserSettingManager(gardanixDbContext))
+						using (UserSettingManager userSettingManager = new UserSettingManager(gardanixDbContext))
 						{
-							List<string> roleList = usetS.GetRoleListWithEntryPoint(callerName);
+							List<string> roleList = userSettingManager.GetRoleListWithEntryPoint(callerName);
 
 							for (int i = 0; !isPermission && i < roleList.Count; i++)
 							{
@@ -236,7 +236,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
 					if (!isSuperAdmin)
 					{
-						using (UserSettingManager usetS = new UserSettingManager(gardanixDbContext))
+						using (UserSettingManager userSettingManager = new UserSettingManager(gardanixDbContext))
 						{
 						}
 					}
@@ -415,9 +415,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
 			string userName = base.User.Identity.Name;
 
 			JObject userSetting = null;
-			using (UserSettingManager usetS = new UserSettingManager(GardanixDBContext.GetLoginDBConnectionString()))
+			using (UserSettingManager userSettingManager = new UserSettingManager(GardanixDBContext.GetLoginDBConnectionString()))
 			{
-				Entities.UserSetting targetUserSettingEntity = usetS.GetUserSetting(userName);
+				Entities.UserSetting targetUserSettingEntity = userSettingManager.GetUserSetting(userName);
 				if (!String.IsNullOrEmpty(targetUserSettingEntity.settingData))
 				{
 					userSetting = JObject.Parse(targetUserSettingEntity.settingData);

@@ -37,7 +37,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 using (AutoBackupRestoreModel ardm = new AutoBackupRestoreModel(BackupRestoreModel.GetBackupFolder()))
                 {
                     AutoBackupSetting ab = ardm.GetAutoBackupSetting();
-                    ab.GeneratTimeOfDayString();
+                    ab.GenerateTimeOfDayString();
 
                     // update backup folder for show "(default)" in display if is default folder
                     ab = new AutoBackupSetting(ab);
@@ -84,7 +84,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     // auto backup setting
                     AutoBackupSetting ab = obj.ToObject<AutoBackupSetting>();
 
-                    ab.GeneratTimeOfDay();
+                    ab.GenerateTimeOfDay();
 
                     // if blank set default back up folder
                     if (String.IsNullOrEmpty(ab.BackupFolder))
@@ -102,7 +102,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     if (AutoBackupRestoreModel.CheckFolderAccessable(ab, ref folderAccessError))
                     {
                         ardm.SetAutoBackupSetting(ab);
-                        ardm.StartAutoBackupJob2();
+                        ardm.StartAutoBackupThread();
 
                         returnObject = OK_TEXT;
                     }

@@ -341,13 +341,13 @@ namespace GARDANIX.Web.Controllers.Taltatia {
                     isNeedRestart = CM.CheckAndSetLoginTimeoutConfig(loginTimeout);
                     if (obj["global"]["unit"] != null) {
                         int distanceUnit = Int32.Parse((string)obj["global"]["unit"]["distance"]);
-                        int temperautureUnit = Int32.Parse((string)obj["global"]["unit"]["temperature"]);
+                        int temperatureUnit = Int32.Parse((string)obj["global"]["unit"]["temperature"]);
                         int conveyorSpeedUnit = Int32.Parse((string)obj["global"]["unit"]["conveyorSpeed"]);
                         int weightUnit = Int32.Parse((string)obj["global"]["unit"]["weight"]);
                         //this check to improve for continue apply variable change
-                        if (isUnitSettingChange(distanceUnit, temperautureUnit, conveyorSpeedUnit, weightUnit)) {
+                        if (isUnitSettingChange(distanceUnit, temperatureUnit, conveyorSpeedUnit, weightUnit)) {
                             isNeedRestart = true;
-                            CM.SetMeasureUnits(distanceUnit, temperautureUnit, conveyorSpeedUnit, weightUnit);
+                            CM.SetMeasureUnits(distanceUnit, temperatureUnit, conveyorSpeedUnit, weightUnit);
                             CM.ApplyMeasureUnits();
                         }
                     }
@@ -366,9 +366,9 @@ namespace GARDANIX.Web.Controllers.Taltatia {
             return CreateActionResult();
         }
 
-        private bool isUnitSettingChange(int distanceUnit, int temperautureUnit, int conveyorSpeedUnit, int weightUnit) {
+        private bool isUnitSettingChange(int distanceUnit, int temperatureUnit, int conveyorSpeedUnit, int weightUnit) {
             bool distanceChange = MyStatic.GlobalMeasureUnits.Distance != distanceUnit;
-            bool temperatureChange = MyStatic.GlobalMeasureUnits.Temperature != temperautureUnit;
+            bool temperatureChange = MyStatic.GlobalMeasureUnits.Temperature != temperatureUnit;
             bool conveyorSpeedChange = MyStatic.GlobalMeasureUnits.ConveyorSpeed != conveyorSpeedUnit;
             bool weightChange = MyStatic.GlobalMeasureUnits.Weight != weightUnit;
             return (distanceChange || temperatureChange || conveyorSpeedChange || weightChange);

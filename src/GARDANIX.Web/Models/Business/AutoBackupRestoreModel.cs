@@ -28,7 +28,7 @@ namespace GARDANIX.Web.Models.Business
         public const int DRIVE_SIZE_FOR_OTHER = 50;
         public const int DRIVE_SIZE_FOR_FIRST_BACKUP = 20;
 
-        public void StartAutoBackupJob2()
+        public void StartAutoBackupThread()
         {
             var autoBackupSetting = GetAutoBackupSetting();
             BackupRestoreModel.SetBackupFolder(autoBackupSetting.BackupFolder);
@@ -42,11 +42,11 @@ namespace GARDANIX.Web.Models.Business
             }
             else
             {
-                StopAutoBackupJob2();
+                StopAutoBackupThread();
             }
         }
 
-        public void StopAutoBackupJob2()
+        public void StopAutoBackupThread()
         {
             AutoBackupJob.StopGlobalAutoBackupThread();
         }

@@ -29,7 +29,7 @@ namespace GARDANIX.Web.Models.Business
         private readonly IniFile gardanixHUBSetting = new IniFile(AppDomain.CurrentDomain.BaseDirectory + KICHUB_SETTING_PATH);
         private readonly IniFile languageSetting = new IniFile(AppDomain.CurrentDomain.BaseDirectory + LANGUAGE_PATH);
 
-        private readonly string GloblaSettingFile = AppDomain.CurrentDomain.BaseDirectory + @"/Log/GlobalSetting.kiccfg";
+        private readonly string GlobalSettingFile = AppDomain.CurrentDomain.BaseDirectory + @"/Log/GlobalSetting.kiccfg";
         public ConfigModel()
         {
         }
@@ -290,9 +290,9 @@ namespace GARDANIX.Web.Models.Business
         {
             GlobalSettingData returnGlobalData = null;
 
-            if (System.IO.File.Exists(GloblaSettingFile))
+            if (System.IO.File.Exists(GlobalSettingFile))
             {
-                var objData = System.IO.File.ReadAllText(GloblaSettingFile);
+                var objData = System.IO.File.ReadAllText(GlobalSettingFile);
                 if (!string.IsNullOrEmpty(objData))
                 {
                     returnGlobalData = JsonConvert.DeserializeObject<GlobalSettingData>(objData);
@@ -310,7 +310,7 @@ namespace GARDANIX.Web.Models.Business
         public void SetGlobalSettingData(GlobalSettingData globalSettingData)
         {
             var objData = JsonConvert.SerializeObject(globalSettingData);
-            System.IO.File.WriteAllText(GloblaSettingFile, objData);
+            System.IO.File.WriteAllText(GlobalSettingFile, objData);
         }
 
         public class GlobalSettingData

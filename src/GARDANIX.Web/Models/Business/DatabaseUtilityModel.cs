@@ -53,7 +53,7 @@ namespace GARDANIX.Web.Models.Business
             }
         }
 
-        public void ForceDeleleteDatabase(string databaseName)
+        public void ForceDeleteDatabase(string databaseName)
         {
             KillSQLService();
             System.Threading.Thread.Sleep(1000);

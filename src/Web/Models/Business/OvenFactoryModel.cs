@@ -98,8 +98,8 @@ namespace GARDANIX.Web.Models.Business
 
             public void DoEncodeLanguage(string language)
             {
-                ovenName = ovenName.EncodeLangauge(language);
-                csKICID = csKICID.EncodeLangauge(language);
+                ovenName = ovenName.EncodeLanguage(language);
+                csKICID = csKICID.EncodeLanguage(language);
             }
         }
 
@@ -136,12 +136,12 @@ namespace GARDANIX.Web.Models.Business
 
             public void DoEncodeLanguage(string language)
             {
-                ovenName = ovenName.EncodeLangauge(language);
-                baselineOvenName = baselineOvenName.EncodeLangauge(language);
-                barcode = barcode.EncodeLangauge(language);
-                lotID = lotID.EncodeLangauge(language);
-                productName = productName.EncodeLangauge(language);
-                vpDataName = vpDataName.EncodeLangauge(language);
+                ovenName = ovenName.EncodeLanguage(language);
+                baselineOvenName = baselineOvenName.EncodeLanguage(language);
+                barcode = barcode.EncodeLanguage(language);
+                lotID = lotID.EncodeLanguage(language);
+                productName = productName.EncodeLanguage(language);
+                vpDataName = vpDataName.EncodeLanguage(language);
             }
         }
 
