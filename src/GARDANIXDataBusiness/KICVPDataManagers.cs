@@ -205,7 +205,7 @@ namespace GARDANIXDataBusiness.BusinessLogic
         }
 
         /// <summary>Those of the VP data files given whose baseline profile uses the compensation factor.</summary>
-        public List<string> GetCompesationVPList(IEnumerable<string> vpIDs)
+        public List<string> GetCompensationVPList(IEnumerable<string> vpIDs)
         {
             var ids = vpIDs.Distinct().ToList();
             if (ids.Count == 0)

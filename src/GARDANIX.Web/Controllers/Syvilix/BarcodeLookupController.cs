@@ -12,8 +12,8 @@ namespace GARDANIX.Web.Controllers.Syvilix
     /// <summary>
     /// BarcodeLookup
     /// </summary>
-    [RouteAttribute("api/BarcodeLookup")]
-    [AllowAnonymousAttribute]    
+    [Route("api/BarcodeLookup")]
+    [AllowAnonymous]    
     public class BarcodeLookupController : BaseApiController
     {
         /// <summary>
@@ -37,7 +37,7 @@ namespace GARDANIX.Web.Controllers.Syvilix
                         barcodeLoopReturn.MsgBody = new BarcodeLoopReturnBody()
                         {
                             URL = CreateURLToViewerBoard(rootURL, boardInfo.vpID.ToString(), boardInfo.boardIndex),
-                            Status = "Success"
+                            Status = BarcodeLoopReturnBody.Success
                         };
                         isSuccess = true;
                     }

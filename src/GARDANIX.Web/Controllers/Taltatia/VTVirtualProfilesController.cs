@@ -227,7 +227,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                 tmpDirWithFileName = PathInFolder(tmpFolder, fileName);
 
-                File.WriteAllText(Path.Combine(tmpDirWithFileName), (string)obj["vpData"]);
+                File.WriteAllText(tmpDirWithFileName, (string)obj["vpData"]);
 
                 isPreparedOk = true;
 
@@ -609,11 +609,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
         private void CorrectUIDataForProductionRun(VirtualProfileModel vpModel, string productionRunID, List<EventInfo> eventInfos, ref long maxLastUpdatedTimeTimestamp, ref bool isVPUnloaded)
         {
-            // BEGIN #366
             var runningProductionRunIDList = vpModel.GetRunningProductionRunIDList();
 
             isVPUnloaded = vpModel.RecheckVPUnload(isVPUnloaded, productionRunID, runningProductionRunIDList);
-            // END #366end
 
 
             if ((eventInfos != null) && (eventInfos.Any()))
@@ -861,9 +859,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         [Route("clearProductionRunSPCChartResult")]
         public IHttpActionResult ClearProductionRunSPCChartResult(JObject obj)
         {
-            var apiResponse = ClearProfileData(obj);
-
-            return apiResponse;
+            return ClearProfileData(obj);
         }
 
         private List<SPCChart> SplitSPCChartDataForUI(SPCChart spcChart, int numberOfBoardsPerPage)
@@ -933,7 +929,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         [Route("getVirtualProfileByVPId")]
         [AccessPermissionAttribute("GetVirtualProfile_3")]
 
-        public IHttpActionResult GetVirtualProfile_3(JObject obj)
+        public IHttpActionResult GetVirtualProfileByVPId(JObject obj)
         {
             if (!PrepareBeforeCallWebApi(true))
             {
@@ -971,9 +967,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 {
                     using (var vpModel = new VirtualProfileModel())
                     {
-                        var vpDataMaxVoltageInfo = vpModel.GetVPData(vpId, boardIndex);
+                        var vpData = vpModel.GetVPData(vpId, boardIndex);
                         vpModel.InitUserSetting(User.Identity.Name);
-                        returnObject = vpModel.CreateReturnVPData(vpDataMaxVoltageInfo);
+                        returnObject = vpModel.CreateReturnVPData(vpData);
                     }
                 }
                 catch (GARDANIXException ex)
@@ -1034,8 +1030,8 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     using (var vpModel = new VirtualProfileModel())
                     {
                         var profileID = vpModel.GetVPIDForQA(vpName, productName);
-                        var vpDataMaxVoltageInfo = vpModel.GetVPData(profileID, boardIndex);
-                        returnObject = vpModel.CreateReturnVPData(vpDataMaxVoltageInfo);
+                        var vpData = vpModel.GetVPData(profileID, boardIndex);
+                        returnObject = vpModel.CreateReturnVPData(vpData);
                     }
                 }
                 catch (GARDANIXException ex)

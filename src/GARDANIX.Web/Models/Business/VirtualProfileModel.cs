@@ -46,14 +46,14 @@ namespace GARDANIX.Web.Models.Business
             }
         }
 
-        public List<string> GetCompesationVPList(IEnumerable<string> listOfVPID)
+        public List<string> GetCompensationVPList(IEnumerable<string> listOfVPID)
         {
-            return vpDataManager.GetCompesationVPList(listOfVPID);
+            return vpDataManager.GetCompensationVPList(listOfVPID);
         }
 
         public object SearchVPByBarcode(DataLayer.VTApiRequestObject clientRequest)
         {
-            object rerult = null;
+            object result = null;
             try
             {
                 var totalProfile = 1;
@@ -78,7 +78,7 @@ namespace GARDANIX.Web.Models.Business
                     
                     totalPage = Utility.KICHUBUtility.CalculateTotalPage(totalProfile, Models.Constants.PAGE_SIZE50);
                     pageIndex = Utility.KICHUBUtility.CalculatePageIndex(clientRequest.pagination.pageIndex, totalPage);
-                    rerult = new
+                    result = new
                     {
                         data = lstData,
                         totalProductionRunInfo = productionRunInfoTotalCount,
@@ -95,16 +95,16 @@ namespace GARDANIX.Web.Models.Business
             {
                 throw new GARDANIXDataStructure.GARDANIXException(ex);
             }
-            return rerult;
+            return result;
         }
 
         public GARDANIXDataStructure.BoardInfo SearchVPByExactlyBarcode(string barcode)
         {
-            GARDANIXDataStructure.BoardInfo rerult = null;
+            GARDANIXDataStructure.BoardInfo result = null;
             try
             {
                 var totalProfile = 0;
-                rerult = vpDataManager
+                result = vpDataManager
                                     .Barcodesearch(barcode, 0, Models.Constants.PAGE_SIZE50,
                                     null, false, out totalProfile).FirstOrDefault();
             }
@@ -116,7 +116,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 throw new GARDANIXDataStructure.GARDANIXException(ex);
             }
-            return rerult;
+            return result;
         }
         public object SearchProductionRunGroupByProduct(DataLayer.VTApiRequestObject clientRequest)
         {            
@@ -207,7 +207,7 @@ namespace GARDANIX.Web.Models.Business
         }
         public object SearchProductionRun(DataLayer.VTApiRequestObject clientRequest)
         {
-            object rerult = null;
+            object result = null;
             try
             {
                 int pageSize;
@@ -243,7 +243,7 @@ namespace GARDANIX.Web.Models.Business
                     }
                 }
 
-                rerult = CreateProductionRunSearchResult(productionSearch, clientRequest);
+                result = CreateProductionRunSearchResult(productionSearch, clientRequest);
             }
             catch (GARDANIXDataStructure.GARDANIXException)
             {
@@ -253,7 +253,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 throw new GARDANIXDataStructure.GARDANIXException(ex);
             }
-            return rerult;
+            return result;
         }
         public List<GARDANIXDataStructure.RunMinMaxPWI> GetSummaryRunSearch(string productName, string lotID, string customers, long? minVpDataStartTime, long? maxVpDataStartTime)
         {
@@ -277,7 +277,7 @@ namespace GARDANIX.Web.Models.Business
         }
         private object CreateProductionRunSearchResult(GARDANIXDataStructure.ProductionSearch productionSearch, DataLayer.VTApiRequestObject clientRequest)
         {
-            object rerult = null;
+            object result = null;
             if (productionSearch != null && productionSearch.VPProductionRunHeaderInfos != null)
             {                
                 bool isVPUnloaded = true;
@@ -301,7 +301,7 @@ namespace GARDANIX.Web.Models.Business
                 var totalProfile = productionSearch.TotalProfile;
                 var totalPage = Utility.KICHUBUtility.CalculateTotalPage(totalProfile, Models.Constants.PAGE_SIZE50);
                 var pageIndex = Utility.KICHUBUtility.CalculatePageIndex(clientRequest.pagination.pageIndex, totalPage);
-                rerult = new
+                result = new
                 {
                     data = productionSearch.VPProductionRunHeaderInfos,
                     filter = new
@@ -318,7 +318,7 @@ namespace GARDANIX.Web.Models.Business
                 };
             }
 
-            return rerult;
+            return result;
         }
         public async Task<GARDANIXDataStructure.SPC.ProductionRunSPCInfor> GetProductionRunSPCChart(string productionRunID)
         {
@@ -590,8 +590,7 @@ namespace GARDANIX.Web.Models.Business
         {            
             GARDANIXDataStructure.MainProfileInterface mainProfile = new GARDANIXPredictionCrossPlatform.CPFVPData();
             GARDANIXDataStructure.VPDataHeaderStruct vpDataHeaderStruct = vpDataManager.GetVPDataForProductionRunByVPID(mainProfile, vpID, (long)boardIndex);
-            vpDataHeaderStruct = CreateCalculatedVPData(vpDataHeaderStruct, boardIndex);
-            return vpDataHeaderStruct;
+            return CreateCalculatedVPData(vpDataHeaderStruct, boardIndex);
         }
         private GARDANIXDataStructure.VPDataHeaderStruct CreateCalculatedVPData(GARDANIXDataStructure.VPDataHeaderStruct vpDataHeaderStruct, int boardIndex)
         {
@@ -643,7 +642,7 @@ namespace GARDANIX.Web.Models.Business
             return vpDataManager.GetProductionRunIDBy(vpDataName, productName, computerID, laneID);
         }
 
-        public bool LoadCpkComputeSettingFromIni1()
+        public bool LoadCpkComputeSettingFromIni()
         {
             if (gardanix2000ReadOnlyIni == null)
                 return false;
@@ -678,46 +677,46 @@ namespace GARDANIX.Web.Models.Business
             return isHistoricalSamples;
         }
 
-        public Int64 GetlMinimumNumberOfBoardsToIncludeInCpk()
+        public Int64 GetMinimumNumberOfBoardsToIncludeInCpk()
         {
             if (gardanix2000ReadOnlyIni == null)
                 return -1;
 
-            Int64 fLowerSpecLimit;
+            Int64 minimumNumberOfBoards;
 
             // load setting from gardanix.ini
             string checkValue = gardanix2000ReadOnlyIni.IniReadValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MIN_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK);
 
-            if (!Int64.TryParse(checkValue, out fLowerSpecLimit))
+            if (!Int64.TryParse(checkValue, out minimumNumberOfBoards))
             {
-                fLowerSpecLimit = 20;
+                minimumNumberOfBoards = 20;
             }
-            gardanix2000ReadOnlyIni.IniWriteValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MIN_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK, $"{fLowerSpecLimit}");
-            return fLowerSpecLimit;
+            gardanix2000ReadOnlyIni.IniWriteValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MIN_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK, $"{minimumNumberOfBoards}");
+            return minimumNumberOfBoards;
         }
 
-        public Int64 GetlMaximumNumberOfBoardsToIncludeInCpk()
+        public Int64 GetMaximumNumberOfBoardsToIncludeInCpk()
         {
             if (gardanix2000ReadOnlyIni == null)
                 return -1;
 
-            Int64 fLowerSpecLimit;
+            Int64 maximumNumberOfBoards;
 
             // load setting from gardanix.ini
             string checkValue = gardanix2000ReadOnlyIni.IniReadValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MAX_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK);
 
-            if (!Int64.TryParse(checkValue, out fLowerSpecLimit))
+            if (!Int64.TryParse(checkValue, out maximumNumberOfBoards))
             {
-                fLowerSpecLimit = 30;
+                maximumNumberOfBoards = 30;
             }
-            gardanix2000ReadOnlyIni.IniWriteValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MAX_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK, $"{fLowerSpecLimit}");
-            return fLowerSpecLimit;
+            gardanix2000ReadOnlyIni.IniWriteValue(GARDANIXFileIO.Properties.IOResource.GARDANIX_RPI2, GARDANIXFileIO.Properties.IOResource.MAX_NUMBER_OF_BOARD_TO_INCLUDE_IN_CPK, $"{maximumNumberOfBoards}");
+            return maximumNumberOfBoards;
         }
 
         public List<string> GetRunningProductionRunIDList()
         {
             List<string> productionRunIDList = new List<string>();
-            foreach (var liveOven in GARDANIX.Web.Controllers.Taltatia.VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.Where(o => o.liveOvenStatus == 0 && o.isVPRunning == true))
+            foreach (var liveOven in GARDANIX.Web.Controllers.Taltatia.VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.Where(o => o.liveOvenStatus == KICARMViewerDll.Data.enLiveOvenStatus.RUNNING && o.isVPRunning == true))
             {
                 if(!string.IsNullOrEmpty(liveOven.productionRun.vpDataName))
                 {

@@ -41,8 +41,8 @@ namespace GARDANIX.Web.Models.Business
         /// <returns></returns>
         public Task<PWIOfBoard> GetPWIOfBoard(String productName, String ovenName, DateTime dateTime)
         {
-            var datetime = DBUtility.DateToSecs(dateTime);
-            return gardanixMESRestAPI.GetPWIOfBoard(productName, ovenName, datetime);
+            var timeInSeconds = DBUtility.DateToSecs(dateTime);
+            return gardanixMESRestAPI.GetPWIOfBoard(productName, ovenName, timeInSeconds);
         }
 
         #region "IDisposable"

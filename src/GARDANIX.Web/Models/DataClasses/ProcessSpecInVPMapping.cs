@@ -216,8 +216,7 @@ namespace GARDANIX.Web.Models.DataClasses {
             rootObj["sameSpecForAllTCs"] = true;
             gardanixUnitConvertor.ConvertProcessWindowUnit(rootObj, true);
 
-            var availableList = specEntryList.ToObject<List<SimpleSpecWithName>>();
-            return availableList;
+            return specEntryList.ToObject<List<SimpleSpecWithName>>();
         }
 
         #endregion

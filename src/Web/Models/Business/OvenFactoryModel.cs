@@ -366,9 +366,9 @@ namespace GARDANIX.Web.Models.Business
             long pwiListLength = pwiList.Count;
 
             // Get the setting from INI
-            bool docComputeUsingAllData = LoadCpkComputeSettingFromIni1();
-            int minBoardToIncludeInCpkCompute = (int)GetlMinimumNumberOfBoardsToIncludeInCpk();
-            int maxBoardToIncludeInCpkCompute = (int)GetlMaximumNumberOfBoardsToIncludeInCpk();
+            bool docComputeUsingAllData = LoadCpkComputeSettingFromIni();
+            int minBoardToIncludeInCpkCompute = (int)GetMinimumNumberOfBoardsToIncludeInCpk();
+            int maxBoardToIncludeInCpkCompute = (int)GetMaximumNumberOfBoardsToIncludeInCpk();
 
             // If number of boards is less than minimum number of board to compute required, stop computing
             if (pwiListLength < minBoardToIncludeInCpkCompute)

@@ -249,7 +249,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
             // check to get vp using compensation
             using (var model = new VirtualProfileModel())
             {
-                return model.GetCompesationVPList(new List<string> {vpID}).Any();
+                return model.GetCompensationVPList(new List<string> {vpID}).Any();
             }
         }
 
