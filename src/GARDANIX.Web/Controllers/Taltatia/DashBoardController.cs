@@ -92,11 +92,11 @@ namespace GARDANIX.Web.Controllers.Taltatia
 					{
 						if (RecentProfiles != null)
 						{
-							var client = RecentProfiles.FirstOrDefault(p => p.profileID == profileID);
-							if (client != null)
+							var existingProfile = RecentProfiles.FirstOrDefault(p => p.profileID == profileID);
+							if (existingProfile != null)
 							{
 								isUpdate = true;
-								RecentProfiles.Remove(client);
+								RecentProfiles.Remove(existingProfile);
 							}
 							else
 							{
@@ -135,16 +135,16 @@ namespace GARDANIX.Web.Controllers.Taltatia
 					{
 						using (GARDANIXProfileManagers manager = new GARDANIXProfileManagers())
 						{
-							DashBoardRecentProfile recentPrifile = new DashBoardRecentProfile(new CMainProfileStructure());
-							MainProfileInterface theProfile = recentPrifile.mainProfile;
+							DashBoardRecentProfile dashBoardRecentProfile = new DashBoardRecentProfile(new CMainProfileStructure());
+							MainProfileInterface theProfile = dashBoardRecentProfile.mainProfile;
 							manager.GetMainProfile(profileID, ref theProfile);
-							recentPrifile.profileID = profileID;
+							dashBoardRecentProfile.profileID = profileID;
 							VTCalculation.AutoPrediction(theProfile, false, true, null);
 							using (ProfileModel prof = new ProfileModel())
 							{
 								prof.LimitTheMaxPWIValue(theProfile);
 								obj = prof.ConvertProfileUnit(theProfile,null);
-								RecentProfile recentProfile = new RecentProfile { startTime = theProfile.profileStartTime, mainProfile = obj, profileID = recentPrifile.profileID };
+								RecentProfile recentProfile = new RecentProfile { startTime = theProfile.profileStartTime, mainProfile = obj, profileID = dashBoardRecentProfile.profileID };
 								RecentProfiles.Add(recentProfile);
 								RecentProfiles = RecentProfiles.OrderByDescending(x => x.startTime).ToList();
 								obj = recentProfile;
@@ -232,8 +232,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 		{
 			try
 			{
-				List<KICARMViewerDll.LiveOvenManager.GARDANIXLiveOven> ListOfLiveOven = VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.ToList();
-				returnObject = ListOfLiveOven;
+				returnObject = VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.ToList();
 			}
 			catch (GARDANIXException kex)
 			{

@@ -43,7 +43,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
             try
             {
                 List<DashBoardOvens> resultData = _sPCDataModel.GetOvens();
-                var result = new
+                returnObject = new
                 {
                     LocationList = resultData.Select(x =>
                             new
@@ -61,7 +61,6 @@ namespace GARDANIX.Web.Controllers.Taltatia
                             }),
                     setting = _sPCDataModel.GetEmptySPCSpecSetting(User.Identity.Name)
                 };
-                returnObject = result;
             }
             catch (GARDANIXException kex)
             {
@@ -118,7 +117,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         [HttpPost]
         [DeflateCompression]
         [Route("GetCurenSetting")]
-        public async Task<IHttpActionResult> GetCurenSetting(JObject obj)
+        public async Task<IHttpActionResult> GetCurrentSetting(JObject obj)
         {
             if (!PrepareBeforeCallWebApi())
             {

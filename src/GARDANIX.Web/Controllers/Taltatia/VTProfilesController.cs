@@ -114,11 +114,11 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     StringBuilder spcChartableMessage = new StringBuilder();
                     using (var profileManager = new GARDANIXProfileManagers())
                     {
-                        var pageIndexExtended = (clientRequest.extraOption.forPrint) ? int.MaxValue : 50;
+                        var pageSize = (clientRequest.extraOption.forPrint) ? int.MaxValue : Models.Constants.PAGE_SIZE50;
                         profileSearch = profileManager.SearchProfile(clientRequest.filter.productList, clientRequest.filter.minStartTime, clientRequest.filter.maxStartTime,
                                             clientRequest.filter.minLastModified, clientRequest.filter.maxLastModified, clientRequest.filter.processWindowList,
                                             clientRequest.filter.ovenIDList, null, pwiMin, pwiMax,
-                                            clientRequest.pagination.pageIndex, clientRequest.filter.searchText, clientRequest.pagination.asc, clientRequest.pagination.orderBy, pageIndexExtended, !clientRequest.extraOption.shortResult);
+                                            clientRequest.pagination.pageIndex, clientRequest.filter.searchText, clientRequest.pagination.asc, clientRequest.pagination.orderBy, pageSize, !clientRequest.extraOption.shortResult);
                         if (clientRequest.extraOption.isSupportSPCChart)
                         {
                             using (ProfileModel profileModel = new ProfileModel())
@@ -195,7 +195,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                         pageIndex = KICHUBUtility.CalculatePageIndex(clientRequest.pagination.pageIndex, totalPage);
 
-                        var tuple = new
+                        returnObject = new
                         {
                             One = profileListTemporary,
                             Two = filterData,
@@ -206,8 +206,6 @@ namespace GARDANIX.Web.Controllers.Taltatia
                                 item2 = spcChartableMessage.ToString(),
                             }
                         };
-
-                        returnObject = tuple;
                     }
                 }
                 catch (GARDANIXException rge)
@@ -267,7 +265,6 @@ namespace GARDANIX.Web.Controllers.Taltatia
                                 specForSPCChart.ProductionRunSPC.LastUpdatedTime, 
                                 specForSPCChart.ProductionRunSPC.VPUnloaded
                             );
-                            var abc = JsonConvert.SerializeObject(spcChartData);
                             returnObject = spcChartData;
                         }
                         else
@@ -438,14 +435,13 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
 
 
-            var tuple = new
+            return new
             {
                 TotalProfile = TotalProfile,
                 ProductNameStatistics = ProductNameStatistics,
                 OvenNamesStatistics = OvenNameStatistics,
                 PerDayStatistics = PerDayOfWeekStatistics
             };
-            return tuple;
         }
 
         private object CreateSummaryOfSearch(ProfileSearch profileSearch)
@@ -550,16 +546,16 @@ namespace GARDANIX.Web.Controllers.Taltatia
                             wUI = Stopwatch.StartNew();
                         }
                         #endregion
-                        int errroCode = profileModel.ErrorCode;
+                        int errorCode = profileModel.ErrorCode;
                         String errorMessage = profileModel.ErrorMessage;
                         bool isOkToDisplay = profileModel.IsOkToDisplay;
                         HttpContext httpContext = HttpContext.Current;
-                        string key = errroCode == 0 ? Guid.NewGuid().ToString() : string.Empty;
-                        if (errroCode == 0 && httpContext != null && isOkToDisplay)
+                        string key = errorCode == CPFProfileCalculator.PREDICTION_OK ? Guid.NewGuid().ToString() : string.Empty;
+                        if (errorCode == CPFProfileCalculator.PREDICTION_OK && httpContext != null && isOkToDisplay)
                         {
                             httpContext.Cache.Insert(key, (CMainProfileStructure)profileDesign, null, Cache.NoAbsoluteExpiration, System.TimeSpan.FromMinutes(20));
                         }
-                        returnObject = profileModel.CreateReturnProfilePack(profileDesign, key, errroCode, errorMessage, isOkToDisplay);
+                        returnObject = profileModel.CreateReturnProfilePack(profileDesign, key, errorCode, errorMessage, isOkToDisplay);
                     }
                     #region Count time for speed up
                     if(writePerformanceLog)
@@ -654,7 +650,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
             try
             {
                 var token = obj["token"].ToString();
-                var conveyerSpeed = (string)obj["predictedConveyorSpeed"];
+                var conveyorSpeed = (string)obj["predictedConveyorSpeed"];
                 var zoneSetpointsTop = obj["predictedZoneSetpointsTop"]?.ToObject<float[]>();
                 var zoneSetpointsBottom = obj["predictedZoneSetpointsBottom"]?.ToObject<float[]>();
 
@@ -665,9 +661,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     {
                         float newSpeed = mainProfile.predictedConveyorSpeed;
                         #region 1.Conveyer
-                        if (conveyerSpeed != null)
+                        if (conveyorSpeed != null)
                         {
-                            newSpeed = float.Parse(conveyerSpeed);
+                            newSpeed = float.Parse(conveyorSpeed);
                         }
                         #endregion
                         #region 2.ZoneTemp
@@ -729,7 +725,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     using (ProfileModel profileModel = new ProfileModel())
                     {
                         profileModel.OptimizeProfile(User.Identity.Name, ref mainProfile, navigatorConfiguration);
-                        if (profileModel.ErrorCode == 0)
+                        if (profileModel.ErrorCode == CPFProfileCalculator.PREDICTION_OK)
                         {
                             returnObject = profileModel.CreateReturnProfilePack(mainProfile, token);
                         }
@@ -834,8 +830,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                 if (mainProfile != null)
                 {
-                    var numberOfProductTCs = mainProfile.numberOfProductTCs;
-                    returnObject = _GetValidProcessWindows(numberOfProductTCs);
+                    returnObject = _GetValidProcessWindows(mainProfile.numberOfProductTCs);
                     returnMessage = OK_TEXT;
                 }
                 else
@@ -876,7 +871,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     {
                         var result = profileModel.UpdateTCsUsing(User.Identity.Name, ref mainProfile, tcUsed);
                         var errorCode = profileModel.ErrorCode;
-                        if (errorCode == 0)
+                        if (errorCode == CPFProfileCalculator.PREDICTION_OK)
                         {
                             returnObject = profileModel.CreateReturnProfilePack(result, token);
                         }
@@ -1035,7 +1030,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                             returnObject = ResponseType.IS_DUPLICATE_PROFILE;
                         }
                     }
-                    else if (iReturnValue.OvenCreatedResult == 1)
+                    else if (iReturnValue.OvenCreatedResult == (int)OvenOperationResult.IS_CREATED_SUCCESSFULLY)
                     {
                         returnObject = ResponseType.IS_CREATE_OVEN;
                         VTARMViewerController.UpdateOvenFromDatabase();
@@ -1144,7 +1139,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         }
         private object DeserializeJSONString(string str)
         {
-            return (object)new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(str);
+            return new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(str);
         }
 
         public List<string> _GetValidProcessWindows(int numberOfProductTCs)
@@ -1180,7 +1175,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         [Route("getProfileXML")]
         public HttpResponseMessage GetProfileXML()
         {
-            CMainProfileStructure profile = (CMainProfileStructure)new CMainProfileStructure();
+            CMainProfileStructure profile = new CMainProfileStructure();
             XmlSerializer serializer = new XmlSerializer(profile.GetType());
             string outputString = "";
             using (StringWriter textWriter = new StringWriter())

@@ -274,7 +274,7 @@ namespace GARDANIX.Web.Models.Business
             ErrorCode = CPFProfileCalculator.Calculate(profile);
             ErrorMessage = VTCalculation.GetBadProfileMessage(managedPx, ErrorCode);
             IsOkToDisplay = VTCalculation.ProfileIsOkToDisplay(managedPx, ErrorCode);
-            return ErrorCode == 0;
+            return ErrorCode == CPFProfileCalculator.PREDICTION_OK;
         }
 
         protected String GetUserLanguage(JObject userSetting = null)
@@ -340,7 +340,7 @@ namespace GARDANIX.Web.Models.Business
                                     userSetting = userSettingData
                                 });
 
-                                result = apResult == 0;
+                                result = apResult == CPFProfileCalculator.PREDICTION_OK;
                                 if (!result)
                                 {
                                     ErrorMessage = "AutoPrediction Error: " + apResult;
@@ -688,7 +688,7 @@ namespace GARDANIX.Web.Models.Business
                     boardIndex = boardID
                 };
                 boardID++;
-                processSpecInVPMapping.ConvertSpecOfProfileToSpecOfBoard(managedPx, 0, rightStartTC, board);
+                processSpecInVPMapping.ConvertSpecOfProfileToSpecOfBoard(managedPx, (int)SectionType.ZONES, rightStartTC, board);
                 boardList.Add(board);
             }
         }

@@ -13,7 +13,7 @@ namespace GARDANIX.Web.Models.Business
         #region IsChartable criteria
 
         public bool IsAllPXAreSameTC { get; set; }
-        public bool IsAllIsSameSpec { get; set; }
+        public bool IsAllSameSpec { get; set; }
         public bool IsAllPWNameAreSame { get; set; }
         public bool IsAllSameStatistic { get; set; }
         public bool IsMixedBaseline { get; set; }
@@ -23,14 +23,14 @@ namespace GARDANIX.Web.Models.Business
 
         public string StatisticInfo { get; set; }
         public string Message { get; set; }
-        public bool IsMessageBoxIsOn { get; set; }
+        public bool IsMessageBoxOn { get; set; }
         
         #endregion
 
         public SPCChartableCondition()
         {
             this.IsAllPXAreSameTC = true;
-            this.IsAllIsSameSpec = true;
+            this.IsAllSameSpec = true;
             this.IsAllPWNameAreSame = true;
             this.IsAllSameStatistic = true;
             this.IsMixedBaseline = false;
@@ -53,14 +53,14 @@ namespace GARDANIX.Web.Models.Business
             }
 
             if (rootMainProfile.processWindowSpecs.sameSpecForAllTCs != mainProfile.processWindowSpecs.sameSpecForAllTCs){
-                IsAllIsSameSpec = false;
+                IsAllSameSpec = false;
             }
 
             if (rootMainProfile.processWindowSpecs.processSpecName != mainProfile.processWindowSpecs.processSpecName) {
                 IsAllPWNameAreSame = false;
             }
 
-            if (!CheckStatistic(rootMainProfile, mainProfile, 0, ref csInfo))	{
+            if (!CheckStatistic(rootMainProfile, mainProfile, (int)SectionType.ZONES, ref csInfo))	{
                 IsAllSameStatistic = false;
             }
 
@@ -101,7 +101,7 @@ namespace GARDANIX.Web.Models.Business
 
             if (rootMainProfile.ProcessWindow.sameSpecForAllTCs != mainProfile.ProcessWindow.sameSpecForAllTCs)
             {
-                IsAllIsSameSpec = false;
+                IsAllSameSpec = false;
             }
 
             if (rootMainProfile.ProcessWindow.processSpecName != mainProfile.ProcessWindow.processSpecName)
@@ -109,7 +109,7 @@ namespace GARDANIX.Web.Models.Business
                 IsAllPWNameAreSame = false;
             }
 
-            if (!CheckStatistic(rootMainProfile, mainProfile, 0, ref csInfo))
+            if (!CheckStatistic(rootMainProfile, mainProfile, (int)SectionType.ZONES, ref csInfo))
             {
                 IsAllSameStatistic = false;
             }
@@ -140,39 +140,39 @@ namespace GARDANIX.Web.Models.Business
 
         public bool IsChartable()
         {
-            IsMessageBoxIsOn = false;
+            IsMessageBoxOn = false;
 
             if (!IsAllPXAreSameTC) 
             {
-                IsMessageBoxIsOn = true;
+                IsMessageBoxOn = true;
 
                 return false;
             }
 
-            if (!IsAllIsSameSpec) 
+            if (!IsAllSameSpec) 
             {
-                IsMessageBoxIsOn = true;
+                IsMessageBoxOn = true;
 
                 return false;
             }
 
             if (!IsAllPWNameAreSame) 
             {
-                IsMessageBoxIsOn = true;
+                IsMessageBoxOn = true;
 
                 return false;
             }
 
             if(!IsAllSameStatistic)
             {
-                IsMessageBoxIsOn = true;
+                IsMessageBoxOn = true;
 
                 return false;
             }
 
             if (!IsSameWaveSpecs)
             {
-                IsMessageBoxIsOn = true;
+                IsMessageBoxOn = true;
 
                 return false;
             }
@@ -184,7 +184,7 @@ namespace GARDANIX.Web.Models.Business
 
             if (IsMixedThermalProcessType)
             {
-                IsMessageBoxIsOn = true;
+                IsMessageBoxOn = true;
 
                 return false;
             }

@@ -38,7 +38,7 @@ namespace GARDANIX.Web.Models.Business
             }
 
             userConfig.zonesAllowToChange = setpointsCheck;
-            userConfig.algorithmToUse = (Int32)GARDANIXAutoPredictSetting.NavAutoPredictAlgorithmToUse;
+            userConfig.algorithmToUse = GARDANIXAutoPredictSetting.NavAutoPredictAlgorithmToUse;
             userConfig.allowConveyorSpeedToVary = GARDANIXAutoPredictSetting.NavAutoPredictAllowConveyorSpeedToVary;
             userConfig.minimumConveyorSpeed = GARDANIXAutoPredictSetting.NavAutoPredictMinimumConveyorSpeed;
             userConfig.maximumConveyorSpeed = GARDANIXAutoPredictSetting.NavAutoPredictMaximumConveyorSpeed;
@@ -161,9 +161,9 @@ namespace GARDANIX.Web.Models.Business
         {
             var bConveyorSpeedCheck = false;
             var msg = "";
-            var predicitonError = (PredictionError)errorCode;
+            var predictionError = (PredictionError)errorCode;
 
-            switch (predicitonError)
+            switch (predictionError)
             {
                 case PredictionError.PREDICTION_OK:
                     msg = IDS_HM2_61;

@@ -38,7 +38,7 @@ namespace GARDANIX.Web.Models.JSONCore
             }
         }
         #region methods of ProcessWindowSpecInterface
-        public void IntializeProcessWindow(int NumberOfSection, int NumberOfTC, bool SameSpecForAllTCs)
+        public void InitializeProcessWindow(int NumberOfSection, int NumberOfTC, bool SameSpecForAllTCs)
         {
             throw new NotImplementedException();
         }

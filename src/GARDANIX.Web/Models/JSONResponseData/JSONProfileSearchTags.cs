@@ -9,8 +9,8 @@ namespace GARDANIX.Web.Models.JSONResponseData
 {
     public class JSONProfileSearchTags
     {
-        public static readonly String[] PROFILE_TYPES = { "Standard Profile", "MVP Profile", "MVP Baseline Profile", "MVP VP Profile" };
-        public static readonly String[] PWI_TYPES = { "All", "In Spec", "Out Of Spec" };
+        public static readonly String[] PROFILE_TYPES = { JSONProfileSearchParameters.PROFILE_TYPE_STANDARD, JSONProfileSearchParameters.PROFILE_TYPE_MVP, JSONProfileSearchParameters.PROFILE_TYPE_MVP_Baseline, JSONProfileSearchParameters.PROFILE_TYPE_MVP_VP };
+        public static readonly String[] PWI_TYPES = { JSONProfileSearchParameters.PWI_TYPE_ALL, JSONProfileSearchParameters.PWI_TYPE_IN_SPEC, JSONProfileSearchParameters.PWI_TYPE_OUT_OF_SPEC };
         public List<String> productName { get; set; }
         public List<String> profileType { get; set; }
         public List<String> processWindowName { get; set; }

@@ -524,10 +524,10 @@ namespace GARDANIX.Web.Models.Taltatia
                 JArray predictedProductTemperature = (JArray)profile["predictedProductTemperature"];
                 for (int i = 0; i < predictedProductTemperature.Count; ++i)
                 {
-                    JArray predictedProductTemperature2 = (JArray)predictedProductTemperature[i];
-                    for (int j = 0; j < predictedProductTemperature2.Count; ++j)
+                    JArray tcPredictedTemperatures = (JArray)predictedProductTemperature[i];
+                    for (int j = 0; j < tcPredictedTemperatures.Count; ++j)
                     {
-                        predictedProductTemperature2[j] = this.ConvertStandardTemperature(this.ReadValue<float>(predictedProductTemperature2[j], 0));
+                        tcPredictedTemperatures[j] = this.ConvertStandardTemperature(this.ReadValue<float>(tcPredictedTemperatures[j], 0));
                     }
                 }
             }
@@ -537,10 +537,10 @@ namespace GARDANIX.Web.Models.Taltatia
                 JArray resampledProductTemperature = (JArray)profile["resampledProductTemperature"];
                 for (int i = 0; i < resampledProductTemperature.Count; ++i)
                 {
-                    JArray resampledProductTemperature2 = (JArray)resampledProductTemperature[i];
-                    for (int j = 0; j < resampledProductTemperature2.Count; ++j)
+                    JArray tcResampledTemperatures = (JArray)resampledProductTemperature[i];
+                    for (int j = 0; j < tcResampledTemperatures.Count; ++j)
                     {
-                        resampledProductTemperature2[j] = this.ConvertStandardTemperature(this.ReadValue<float>(resampledProductTemperature2[j], 0));
+                        tcResampledTemperatures[j] = this.ConvertStandardTemperature(this.ReadValue<float>(tcResampledTemperatures[j], 0));
                     }
                 }
             }
@@ -550,10 +550,10 @@ namespace GARDANIX.Web.Models.Taltatia
                 JArray extraTemperatureResampled = (JArray)profile["extraTemperatureResampled"];
                 for (int i = 0; i < 2; ++i)
                 {
-                    JArray extraTemperatureResampled2 = (JArray)extraTemperatureResampled[i];
-                    for (int j = 0; j < extraTemperatureResampled2.Count; ++j)
+                    JArray extraTemperatures = (JArray)extraTemperatureResampled[i];
+                    for (int j = 0; j < extraTemperatures.Count; ++j)
                     {
-                        extraTemperatureResampled2[j] = this.ConvertStandardTemperature(this.ReadValue<float>(extraTemperatureResampled2[j], 0));
+                        extraTemperatures[j] = this.ConvertStandardTemperature(this.ReadValue<float>(extraTemperatures[j], 0));
                     }
                 }
             }
@@ -816,8 +816,8 @@ namespace GARDANIX.Web.Models.Taltatia
             int predictedSpecTypeIndex = specTypeIndex;
             eSpecType spec = (eSpecType)specType;
 
-            int valueFormat = 0;
-            bool isSSlopeSpec = false;
+            int valueFormat = FORMAT_DO_NOTHING;
+            bool isSlopeSpec = false;
 
 
             temperature[1] = this.GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], "ProcessSpecKeyTemperature1");
@@ -918,7 +918,7 @@ namespace GARDANIX.Web.Models.Taltatia
                         sSpecShortEntryName[0] = sGlobalSpecEntryName[0];
                     }
                     
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_PER_SECONDS[(int)this.temperatureUnit]];
                     sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_PER_SECONDS[UNIT_DEG_PER_SEC_INDEX]];
                     break;
@@ -932,16 +932,16 @@ namespace GARDANIX.Web.Models.Taltatia
                     {
                         sSpecEntryName[0] = sGlobalSpecEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Time_X_CELCIUS_to_peak_SW];
                     }
-                    float preHeatTList = 25;
+                    float preheatTemperature = 25;
 
-                    temperature[1] = ConvertStandardTemperature(preHeatTList);
+                    temperature[1] = ConvertStandardTemperature(preheatTemperature);
                     if (profileType == RPI_PROFILE)
                     {
-                        valueFormat = 1;
+                        valueFormat = FORMAT_NORMAL;
                     }
                     else if (profileType == PS_PROFILE)
                     {
-                        valueFormat = 2;
+                        valueFormat = FORMAT_FIXED_LENGTH;
                     }
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_MINUTES]; 
                     break;
@@ -950,7 +950,7 @@ namespace GARDANIX.Web.Models.Taltatia
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Time_within_X_CELCIUS_of_peak];
                     float tempDiff = 5;
                     temperature[1] = ConvertStandardTemperatureRelative(tempDiff);
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eSlopeBetweenTemperature1AndTemperature2:
@@ -963,13 +963,13 @@ namespace GARDANIX.Web.Models.Taltatia
                                         SPEC_ATOM_NAME_DICTIONARY[sSlope_N];
                     sSpecEntryName[1] = string.Format("{0:F1}", temperature[1]);
                     sSpecEntryName[2] = string.Format("{0:F1}", temperature[2]);
-                    isSSlopeSpec = true;
+                    isSlopeSpec = true;
                     temperature[5] = GetTargetValue(processSpecEntryWithUnit);
                     sSpecEntryName[5] = string.Format("{0:F1}", temperature[5]);
                     temperature[6] = GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], 
                                                            "MillisecondsMaximumSlopeIsCalculatedOver");
                     sSpecEntryName[6] = string.Format("{0:F0}", temperature[6]);
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_PER_SECONDS[(int) this.temperatureUnit]];
                     sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_PER_SECONDS[UNIT_DEG_PER_SEC_INDEX]];
                     break;
@@ -988,12 +988,12 @@ namespace GARDANIX.Web.Models.Taltatia
                         specTypeIndex = 4;
                     }
                     sSpecEntryName[0] =  SPEC_ATOM_NAME_DICTIONARY[Preheat_Time];
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS]; 
                     break;
                 case eSpecType.eSoakTime:
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = sSpecShortEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Soak_Time];
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eTotalReflowTime:
@@ -1019,7 +1019,7 @@ namespace GARDANIX.Web.Models.Taltatia
                         sSpecEntryName[0] = sGlobalSpecEntryName[0] = sSpecShortEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Total_Time_Between_PS];
                     }
                      
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS]; 
                     break;
                 case eSpecType.eTotalTimeAbove1PlusFallingTime23:
@@ -1048,17 +1048,17 @@ namespace GARDANIX.Web.Models.Taltatia
                         sSpecEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Total_Time_Above_X_CELCIUS];
                         sSpecEntryName[8] = String.Format("-( {0} )", sSpecShortEntryName[4]);
                     }
-                    valueFormat = 2;
+                    valueFormat = FORMAT_FIXED_LENGTH;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eTimeTemperature1AndTemperature2:
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = sSpecShortEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[All_Reflow_Time];
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eTimeBetweenFalling34:
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = sSpecShortEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Cooling_Time];
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eTimeWithinPeakTemperature:
@@ -1066,7 +1066,7 @@ namespace GARDANIX.Web.Models.Taltatia
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Time_Within_X_CELCIUS];
                     temperature[1] = GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], "withinTemp");
                     temperature[2] = GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], "theoreticalMaxPeak");
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eFatTemperature:
@@ -1074,21 +1074,21 @@ namespace GARDANIX.Web.Models.Taltatia
                     temperature[1] = GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], "lowTime");
                     temperature[2] = GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], "highTime");
                     sSpecEntryName[3] = sGlobalSpecEntryName[3] = sSpecShortEntryName[3] = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SHORT_SECONDS];
-                    valueFormat = 2;
+                    valueFormat = FORMAT_FIXED_LENGTH;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG[(int) this.temperatureUnit]]; 
                     break;
                 case eSpecType.eTargetTvsTTime:
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = sSpecShortEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Area_Under_The_Curve];
                     temperature[1] = GetStatisticInfoValue((JArray)processSpecEntryWithUnit["statisticInformationTable"], "ProcessSpecKeyTemperature1");
                     sSpecEntryName[3] = sGlobalSpecEntryName[3] = sSpecShortEntryName[3] = UNIT_TEXT_DICTIONARY[UNIT_DEGREE[(int)temperatureUnit]];
-                    valueFormat = 2;
+                    valueFormat = FORMAT_FIXED_LENGTH;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_SHORT[(int) this.temperatureUnit]] + "*" + UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                     break;
                 case eSpecType.eRampAnyTwoTimes:
                     sSpecShortEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Ramp_Start_to_peak];
                     sSpecEntryName[0] = sGlobalSpecEntryName[0] = SPEC_ATOM_NAME_DICTIONARY[Ramp_X_CELCIUS_to_peak];
 
-                    valueFormat = 2;
+                    valueFormat = FORMAT_FIXED_LENGTH;
                     sStatisticUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_PER_SECONDS[(int) this.temperatureUnit]];
                     sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_DEG_PER_SECONDS[UNIT_DEG_PER_SEC_INDEX]];
                     break;
@@ -1100,7 +1100,7 @@ namespace GARDANIX.Web.Models.Taltatia
                         sSpecEntryName[5] = sGlobalSpecEntryName[5] = MEASUREMENT_TYPE_DICTIONARY[MeasurementTypeText[(int)temperature[5]]];
                     }
 
-                    valueFormat = 1;
+                    valueFormat = FORMAT_NORMAL;
                     sStatisticUnit = sPWIUnit = UNIT_TEXT_DICTIONARY[UNIT_TYPE_SECONDS];
                    
                     break;
@@ -1122,20 +1122,20 @@ namespace GARDANIX.Web.Models.Taltatia
                     break;
             }
 
-            if (valueFormat != 0)
+            if (valueFormat != FORMAT_DO_NOTHING)
             {
-                if (valueFormat == 1)
+                if (valueFormat == FORMAT_NORMAL)
                 {
                     sGlobalSpecEntryName[1] = string.Format("{0:F0}", temperature[1]);
                     sGlobalSpecEntryName[2] = string.Format("{0:F0}", temperature[2]);
                 }
-                else if (valueFormat == 2)
+                else if (valueFormat == FORMAT_FIXED_LENGTH)
                 {
                     sGlobalSpecEntryName[1] = ToFixedLengthString(temperature[1], 3);
                     sGlobalSpecEntryName[2] = ToFixedLengthString(temperature[2], 3);
                 }
             }
-            if (!isSSlopeSpec)
+            if (!isSlopeSpec)
             {
                 sSpecEntryName[1] = sGlobalSpecEntryName[1];
                 sSpecEntryName[2] = sGlobalSpecEntryName[2];
@@ -1207,11 +1207,6 @@ namespace GARDANIX.Web.Models.Taltatia
                 processSpecEntryWithUnit["specEntryNameForPrint"] = printName.Replace(".", EXTRA_TEXT_DICTIONARY[DecimalSeparator]);
                 processSpecEntryWithUnit["specFullDetail"] = fullDescription.Replace(".", EXTRA_TEXT_DICTIONARY[DecimalSeparator]);
                 processSpecEntryWithUnit["specUnit"] = sPWIUnit;
-
-                string strFullCheck = shortName
-                                      + printName
-                                      + entryName
-                                      + fullDescription;
             }
             catch (Exception ex)
             {
