@@ -167,7 +167,7 @@ namespace MigrationData.Migration
         }
 
         /// <summary>Whether this VP data file (its run on this lane and its start board index) is stored (IsDuplicatedProfile, with its run).</summary>
-        public InsertdbReturnValue CheclExitsVPData(VPDataHeaderInfo vp, int laneID)
+        public InsertdbReturnValue CheckExistVPData(VPDataHeaderInfo vp, int laneID)
         {
             var result = new InsertdbReturnValue();
             using (var db = new KICHUBDbContext())
@@ -185,7 +185,7 @@ namespace MigrationData.Migration
         }
 
         /// <summary>Whether this profile (same product, oven lane, name and start time) is stored (IsDuplicatedProfile, with its id).</summary>
-        public InsertdbReturnValue CheclExitsProfileData(ProfileHeaderInfo profile, int laneID)
+        public InsertdbReturnValue CheckExistProfileData(ProfileHeaderInfo profile, int laneID)
         {
             var result = new InsertdbReturnValue();
             using (var db = new KICHUBDbContext())

@@ -77,18 +77,18 @@ namespace GARDANIX.Web.Tests
             profile.productName = "Upload board";
             profile.profileName = "upload.kic";
             var header = new ProfileHeaderInfo { ovenName = "Upload oven", productName = "Upload board", profileName = "upload.kic", startTime = 1650000000 };
-            Assert.False(BaseApiController.migrateManager.CheclExitsProfileData(header, 0).IsDuplicatedProfile);
+            Assert.False(BaseApiController.migrateManager.CheckExistProfileData(header, 0).IsDuplicatedProfile);
 
             InsertdbReturnValue stored;
             using (var manager = new MigrateDataManager())
             {
                 stored = manager.MigrateProfileData(new AutoUploadData { FileData = Binary(profile), ComputerInfor = new ComputerInfor { ComputerID = "pcU" }, UserInfo = new UserInformation() });
             }
-            var found = BaseApiController.migrateManager.CheclExitsProfileData(header, 0);
+            var found = BaseApiController.migrateManager.CheckExistProfileData(header, 0);
             Assert.True(found.IsDuplicatedProfile);
             Assert.Equal(stored.ProfileHeaderId, found.ProfileHeaderId);
             header.startTime++;
-            Assert.False(BaseApiController.migrateManager.CheclExitsProfileData(header, 0).IsDuplicatedProfile);
+            Assert.False(BaseApiController.migrateManager.CheckExistProfileData(header, 0).IsDuplicatedProfile);
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace GARDANIX.Web.Tests
         }
 
         /// <summary>A packet handled as the setLDOData action does.</summary>
-        private string Send(string pcID, string ovenName, long vpStartTime, string barcode, out bool isSilverChanged)
+        private string Send(string pcID, string ovenName, long vpStartTime, string barcode, out bool isCurrentFileChanged)
         {
             using (var ldoModel = new LDOModel(GardanixContext.GetLoginDBConnectionString()))
             {
@@ -38,7 +38,7 @@ namespace GARDANIX.Web.Tests
                 var oldLdoSetting = currentLDOSettingList.FirstOrDefault(s => s.PCID == pcID && s.LaneID == 0 && s.OvenName == ovenName) ?? new LDOSetting();
                 var header = new LiveOutputDataHeaderInfo { ProductName = "Board A", VPStartTime = vpStartTime, ColumnNames = new List<string> { "Peak", "TAL" } };
                 var data = barcode == null ? null : new LiveOutputDataInfo { BoardTime = new DateTime(2026, 3, 4, 5, 6, 7), Barcode = barcode, Values = new List<float> { 245.5f, 61 } };
-                return ldoModel.ProcessLDOData(oldLdoSetting, header, data, pcID, 0, ovenName, out isSilverChanged);
+                return ldoModel.ProcessLDOData(oldLdoSetting, header, data, pcID, 0, ovenName, out isCurrentFileChanged);
             }
         }
 
@@ -55,14 +55,14 @@ namespace GARDANIX.Web.Tests
         {
             await SaveSetting("pc-all", "Oven 1", Setting(LDOSetting.CREATE_FILE_MODE_ALL_BOARD, LDOModel.FILE_FORMAT_CSV, 0,
                 "{\"prefix\":\"LDO\",\"isHaveProductName\":true,\"isHaveOvenName\":true,\"isHaveDateTime\":true,\"suffix\":\"-out\"}"));
-            bool isSilverChanged;
+            bool isCurrentFileChanged;
 
-            Assert.Equal("", Send("pc-all", "Oven 1", 100, null, out isSilverChanged));
-            Assert.False(isSilverChanged);
-            Assert.Equal("", Send("pc-all", "Oven 1", 100, "SN-1", out isSilverChanged));
-            Assert.True(isSilverChanged);
-            Assert.Equal("", Send("pc-all", "Oven 1", 100, "SN,2", out isSilverChanged));
-            Assert.False(isSilverChanged);
+            Assert.Equal("", Send("pc-all", "Oven 1", 100, null, out isCurrentFileChanged));
+            Assert.False(isCurrentFileChanged);
+            Assert.Equal("", Send("pc-all", "Oven 1", 100, "SN-1", out isCurrentFileChanged));
+            Assert.True(isCurrentFileChanged);
+            Assert.Equal("", Send("pc-all", "Oven 1", 100, "SN,2", out isCurrentFileChanged));
+            Assert.False(isCurrentFileChanged);
 
             var file = Assert.Single(Directory.GetFiles(outputFolder));
             Assert.Matches(@"^LDO_Board A_Oven 1_\d{14}-out\.csv$", Path.GetFileName(file));
@@ -75,12 +75,12 @@ namespace GARDANIX.Web.Tests
         {
             await SaveSetting("pc-one", "Oven 2", Setting(LDOSetting.CREATE_FILE_MODE_ONE_BOARD, LDOModel.FILE_FORMAT_TXT, 0,
                 "{\"prefix\":\"Line/3\",\"isHaveProductName\":false,\"isHaveOvenName\":true,\"isHaveDateTime\":false,\"suffix\":\"\"}"));
-            bool isSilverChanged;
+            bool isCurrentFileChanged;
 
-            Assert.Equal("", Send("pc-one", "Oven 2", 100, "SN-1", out isSilverChanged));
-            Assert.Equal("", Send("pc-one", "Oven 2", 100, "SN-2", out isSilverChanged));
+            Assert.Equal("", Send("pc-one", "Oven 2", 100, "SN-1", out isCurrentFileChanged));
+            Assert.Equal("", Send("pc-one", "Oven 2", 100, "SN-2", out isCurrentFileChanged));
 
-            Assert.True(isSilverChanged);
+            Assert.True(isCurrentFileChanged);
             Assert.Equal(new[] { "Line_3_Oven 2.txt", "Line_3_Oven 2_1.txt" }, Directory.GetFiles(outputFolder).Select(Path.GetFileName).OrderBy(f => f));
             Assert.Equal(new[] { "Time\tBarcode\tPeak\tTAL", "2026-03-04 05:06:07\tSN-2\t245.5\t61" }, File.ReadAllLines(Path.Combine(outputFolder, "Line_3_Oven 2_1.txt")));
         }
@@ -89,15 +89,15 @@ namespace GARDANIX.Web.Tests
         public async Task ANewRunOrTheSizeLimitStartsANewFile()
         {
             await SaveSetting("pc-size", "Oven 3", Setting(LDOSetting.CREATE_FILE_MODE_ALL_BOARD, LDOModel.FILE_FORMAT_CSV, 60, "{\"prefix\":\"LDO\"}"));
-            bool isSilverChanged;
+            bool isCurrentFileChanged;
 
-            Send("pc-size", "Oven 3", 100, "SN-1", out isSilverChanged);
-            Send("pc-size", "Oven 3", 100, "SN-2", out isSilverChanged);
-            Assert.False(isSilverChanged);
-            Send("pc-size", "Oven 3", 100, "SN-3", out isSilverChanged);
-            Assert.True(isSilverChanged);
-            Send("pc-size", "Oven 3", 200, "SN-4", out isSilverChanged);
-            Assert.True(isSilverChanged);
+            Send("pc-size", "Oven 3", 100, "SN-1", out isCurrentFileChanged);
+            Send("pc-size", "Oven 3", 100, "SN-2", out isCurrentFileChanged);
+            Assert.False(isCurrentFileChanged);
+            Send("pc-size", "Oven 3", 100, "SN-3", out isCurrentFileChanged);
+            Assert.True(isCurrentFileChanged);
+            Send("pc-size", "Oven 3", 200, "SN-4", out isCurrentFileChanged);
+            Assert.True(isCurrentFileChanged);
 
             Assert.Equal(new[] { 3, 2, 2 }, new[] { "LDO.csv", "LDO_1.csv", "LDO_2.csv" }.Select(f => File.ReadAllLines(Path.Combine(outputFolder, f)).Length));
         }
@@ -105,8 +105,8 @@ namespace GARDANIX.Web.Tests
         [Fact]
         public void PacketOfAnOvenWithoutSettingIsRefused()
         {
-            bool isSilverChanged;
-            Assert.Equal("LDO_NO_SETTING", Send("pc-none", "Oven 4", 100, "SN-1", out isSilverChanged));
+            bool isCurrentFileChanged;
+            Assert.Equal("LDO_NO_SETTING", Send("pc-none", "Oven 4", 100, "SN-1", out isCurrentFileChanged));
             Assert.Empty(currentLDOSettingList);
             Assert.False(Directory.Exists(outputFolder));
         }

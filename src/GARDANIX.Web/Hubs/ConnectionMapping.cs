@@ -74,8 +74,7 @@ namespace GARDANIX.Web.Hubs
         {
             lock (_connections)
             {
-               var _item = _connections.FirstOrDefault(x => x.Value.Contains(connectionId));
-               return _item.Key;
+               return _connections.FirstOrDefault(x => x.Value.Contains(connectionId)).Key;
             }
         }
 

@@ -190,7 +190,7 @@ namespace GARDANIX.Web.Hubs
         /// Send recent profile list (2 items) to client via SignalR
         /// </summary>
         [Authorize]
-        public static void SentRecentProfile()
+        public static void SendRecentProfileList()
         {
             // Must be run on another Thread, beside Database thread
             // Run call back function here to get nothing to show user
@@ -207,12 +207,12 @@ namespace GARDANIX.Web.Hubs
                 catch (GARDANIXException ex)
                 {
                     if (_isWriteLog)
-                    LogFile.WriteLog("SentRecentProfile ALL: " + ex.Message, _LogFile);
+                    LogFile.WriteLog("SendRecentProfileList ALL: " + ex.Message, _LogFile);
                 }
                 catch (Exception ex)
                 {
                     if (_isWriteLog)
-                    LogFile.WriteLog("SentRecentProfile ALL: " + ex.Message, _LogFile);
+                    LogFile.WriteLog("SendRecentProfileList ALL: " + ex.Message, _LogFile);
                 }
             });
             _t.Start();

@@ -49,8 +49,8 @@ namespace GARDANIX.Web.Hubs
         {
             try
             {
-                string oveId = Connections.GetKeyByConnectionId(Context.ConnectionId);
-                Connections.Remove(oveId, Context.ConnectionId);
+                string ovenIDForDisplay = Connections.GetKeyByConnectionId(Context.ConnectionId);
+                Connections.Remove(ovenIDForDisplay, Context.ConnectionId);
                 return base.OnDisconnected(stopCalled);
             }
             catch (GARDANIXException kex)
@@ -92,7 +92,7 @@ namespace GARDANIX.Web.Hubs
                     if (Connections.ContainsKey(ovenIDForDisplay))
                     {
                         var liveOven = new { result = VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.FirstOrDefault(ov => ov.ovenIDForDisplay == ovenIDForDisplay) };
-                        SenDataToGroup(ovenIDForDisplay, OvenSingleLiveType.DATA_OVEN, liveOven);
+                        SendDataToGroup(ovenIDForDisplay, OvenSingleLiveType.DATA_OVEN, liveOven);
                     }
                 }
                 catch (GARDANIXException kex)
@@ -120,7 +120,7 @@ namespace GARDANIX.Web.Hubs
                             liveOvenData = manager.GetSingleLiveDataDetail(productionRunID);
                         }
                         var data = new { live = liveOvenData };
-                        SenDataToGroup(ovenIDForDisplay, OvenSingleLiveType.DETAIL_OVEN, data);
+                        SendDataToGroup(ovenIDForDisplay, OvenSingleLiveType.DETAIL_OVEN, data);
                     }
                 }
                 catch (GARDANIXException kex)
@@ -134,7 +134,7 @@ namespace GARDANIX.Web.Hubs
             }).Start();
         }
 
-        private static void SenDataToGroup(string group, OvenSingleLiveType type, object data)
+        private static void SendDataToGroup(string group, OvenSingleLiveType type, object data)
         {
             IHubContext myHubContext = GlobalHost.ConnectionManager.GetHubContext<OvensHub>();
             var connections = Connections.GetConnections(group);
@@ -144,7 +144,7 @@ namespace GARDANIX.Web.Hubs
             }
         }
 
-        private void SenAllData(string ovenIDForDisplay)
+        private void SendAllData(string ovenIDForDisplay)
         {
             new Task(() =>
             {
@@ -162,17 +162,17 @@ namespace GARDANIX.Web.Hubs
                     var data = new { live = liveOven, detail = liveOvenData ?? new SingleOvenLiveData() { BoardInfos = new List<BoardInfo>(), ProductionRunID = Guid.Empty, EventInfos = new List<EventInfo>() } };
                     if (liveOven == null)
                     {
-                        GARDANIXFileIO.Log.LogFile.WriteLog("SenAllData - oven is null: " + ovenIDForDisplay, LogFile);
+                        GARDANIXFileIO.Log.LogFile.WriteLog("SendAllData - oven is null: " + ovenIDForDisplay, LogFile);
                     }
                     Clients.Client(Context.ConnectionId).OnMessage(OvenSingleLiveType.DATA_ALL, data);
                 }
                 catch (GARDANIXException kex)
                 {
-                    GARDANIXFileIO.Log.LogFile.WriteLog("Error SenAllData - kex: " + kex.Message, LogFile);
+                    GARDANIXFileIO.Log.LogFile.WriteLog("Error SendAllData - kex: " + kex.Message, LogFile);
                 }
                 catch (Exception ex)
                 {
-                    GARDANIXFileIO.Log.LogFile.WriteLog("Error SenAllData: " + ex.Message, LogFile);
+                    GARDANIXFileIO.Log.LogFile.WriteLog("Error SendAllData: " + ex.Message, LogFile);
                 }
             }).Start();
         }

@@ -1,3 +1,4 @@
+using GARDANIX.Web.Models.Taltatia;
 using KICARMViewerDll.LiveOvenManager;
 using System.Collections.Generic;
 
@@ -13,13 +14,13 @@ namespace GARDANIX.Web.Utility
 
             switch (unitIndex)
             {
-                case 0:
+                case (int)DistanceUnits.DISTANCE_INCHES:
                     key = "UNIT_INCHES";
                     break;
-                case 1:
+                case (int)DistanceUnits.DISTANCE_CM:
                     key = "UNIT_CM";
                     break;
-                case 2:
+                case (int)DistanceUnits.DISTANCE_MM:
                     key = "UNIT_MM";
                     break;
             }
@@ -54,8 +55,8 @@ namespace GARDANIX.Web.Utility
                             break;
                         case "IDS_LOST_BOARD_FAILURE":
                             var unit3 = getDistanceUnitText(textDictionary, (int)liveOven.pfArg[1]);
-                            var lenth = System.Math.Round((double)liveOven.pfArg[0]);
-                            message = string.Format(message, lenth, unit3);
+                            var distance = System.Math.Round((double)liveOven.pfArg[0]);
+                            message = string.Format(message, distance, unit3);
                             break;
                         case "IDS_VP_ALARM":
                         case "IDS_VP_WARNING_5":

@@ -44,10 +44,7 @@ namespace GARDANIX.Web.Controllers.MES
 
         protected DateTime ConvertStringToDateTime(string dateTimeString)
         {
-            DateTime beforeDate = DateTime.ParseExact(dateTimeString, DATETIME_FORMAT, CultureInfo.InvariantCulture);
-            beforeDate = beforeDate.ToUniversalTime();
-
-            return beforeDate;
+            return DateTime.ParseExact(dateTimeString, DATETIME_FORMAT, CultureInfo.InvariantCulture).ToUniversalTime();
         }
     }
 }

@@ -72,7 +72,7 @@ namespace GARDANIX.Web.Controllers.MES
         private string CreateDateTime(System.DateTime time)
         {
             //Datetime should be 'Year + Month + Day + Hour + Minute + Second + Millisecond + Time zone offset'. 
-            return string.Format(time.ToString("yyyyMMddHHmmssfffzzz"));
+            return time.ToString(MESBaseApiController.DATETIME_FORMAT);
         }
     }
 
@@ -84,7 +84,7 @@ namespace GARDANIX.Web.Controllers.MES
 
         public MsgBody()
         {
-            Status = "Fail";
+            Status = MESBaseApiController.Status_Fail;
         }
     }
 }

@@ -10,9 +10,9 @@ namespace GARDANIX.Web.Controllers.MES
 {
     [AllowAnonymous]
     [Route("api/ProcessWindow")]
-    public class ProcecessWindowController : MESBaseApiController
+    public class ProcessWindowController : MESBaseApiController
     {
-        public ProcecessWindowController()
+        public ProcessWindowController()
         {
             MessageName = "CALRELOR.ReflowInspection.SendProcessWindow";
         }
@@ -56,11 +56,11 @@ namespace GARDANIX.Web.Controllers.MES
             JToken processWindowToken = JObject.FromObject(predictedProfile)["profile"]["processWindowSpecs"].DeepClone();
 
             //Edit Data
-            ((JToken)processWindowToken["pwNameIsUsedForEachTC"].Parent).Remove();
-            ((JToken)processWindowToken["beltOrRail"].Parent).Remove();
-            ((JToken)processWindowToken["numberOfProcessSpecInputValues"].Parent).Remove();
-            ((JToken)processWindowToken["baseOvenRecipe"].Parent).Remove();
-            ((JToken)processWindowToken["distanceToCalculateExitTemperature"].Parent).Remove();
+            processWindowToken["pwNameIsUsedForEachTC"].Parent.Remove();
+            processWindowToken["beltOrRail"].Parent.Remove();
+            processWindowToken["numberOfProcessSpecInputValues"].Parent.Remove();
+            processWindowToken["baseOvenRecipe"].Parent.Remove();
+            processWindowToken["distanceToCalculateExitTemperature"].Parent.Remove();
 
             ((JArray)processWindowToken["processSpecTCForSections"]).RemoveAt(1);
             processWindowToken["numberOfSections"] = 1;
@@ -95,7 +95,7 @@ namespace GARDANIX.Web.Controllers.MES
                         continue;
                     }
 
-                    ((JToken)processSpecEntrys[currentIndex]["checkedFlag"].Parent).Remove();
+                    processSpecEntrys[currentIndex]["checkedFlag"].Parent.Remove();
                     currentIndex++;
                 }
             }

@@ -109,7 +109,7 @@ namespace GARDANIX.Web.Controllers.MES
                         continue;
                     }
 
-                    ((JToken)processSpecEntrys[currentIndex]["checkedFlag"].Parent).Remove();
+                    processSpecEntrys[currentIndex]["checkedFlag"].Parent.Remove();
                     currentIndex++;
                 }
             }

@@ -142,8 +142,7 @@ namespace GARDANIX.Web.Controllers.MES
             
             if (liveOven.isVPRunning)
             {
-                int newStatus = (int)liveOven.status;
-                this.Status = (VPProcessStatusType)newStatus;
+                this.Status = (VPProcessStatusType)liveOven.status;
             } else
             {
                 this.Status = VPProcessStatusType.VPNotEnabled;

@@ -35,7 +35,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
         }
 
         private static object _liveOvenLock = new Object();
-        private OvenFactoryModel StaticOvenFactoryModel = new OvenFactoryModel(VTARMViewerController.liveOvenManager);
+        private OvenFactoryModel ovenFactoryModel = new OvenFactoryModel(VTARMViewerController.liveOvenManager);
 
 
         [AllowAnonymousAttribute]
@@ -269,8 +269,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
 
                                     if (uploadData.IsVPdata == false && returnValue.IsDuplicatedNotUpdate == false)
                                     {
-                                        var tempRes = ((ResponseType)requestResult.ReturnObject);
-                                        DashboardHub.SendRecentProfile(returnValue.ProfileHeaderId, returnValue.StartTime, tempRes);
+                                        DashboardHub.SendRecentProfile(returnValue.ProfileHeaderId, returnValue.StartTime, (ResponseType)requestResult.ReturnObject);
                                     }
 
                                     if (uploadData.IsVPRunning == true && !string.IsNullOrEmpty(returnValue.OvenIDForDisplay))
@@ -351,7 +350,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 {
                     KICARMViewerDll.LiveOvenManager.GARDANIXLiveOven pcOven;
                     bool isPCSyncUp;
-                    bool resultUpdate = StaticOvenFactoryModel.UpdateBoardInfo(obj, out pcOven, out isPCSyncUp);
+                    bool resultUpdate = ovenFactoryModel.UpdateBoardInfo(obj, out pcOven, out isPCSyncUp);
 
                     if (resultUpdate == true)
                     {

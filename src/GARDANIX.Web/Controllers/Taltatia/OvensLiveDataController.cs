@@ -91,7 +91,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                         {
                             if (OvensLiveData[ovenIDForDisplay].BoardInfos != null && OvensLiveData[ovenIDForDisplay].BoardInfos.Count > 0)
                             {
-                                tempMaxBoardIndex = (int)OvensLiveData[ovenIDForDisplay].BoardInfos.Max(bo => bo.boardIndex);
+                                tempMaxBoardIndex = OvensLiveData[ovenIDForDisplay].BoardInfos.Max(bo => bo.boardIndex);
                                 if (OvensLiveData[ovenIDForDisplay].BoardInfos.Count < tempMaxBoardIndex)
                                 {
                                     tempMaxBoardIndex = 0;
@@ -182,9 +182,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
             try
             {
                 string ovenIDForDisplay = obj["ovenIDForDisplay"].ToString();
-                var allOvenInfo = VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.FirstOrDefault(ov => ov.ovenIDForDisplay == ovenIDForDisplay);
+                var liveOven = VTARMViewerController.liveOvenManager.GARDANIXLiveOvenList.FirstOrDefault(ov => ov.ovenIDForDisplay == ovenIDForDisplay);
                 SingleOvenLiveData liveData = null;
-                if (allOvenInfo != null && allOvenInfo.isVPRunning) // is VP running
+                if (liveOven != null && liveOven.isVPRunning) // is VP running
                 {
                     liveData = GetLiveData(ovenIDForDisplay);
                 }
@@ -219,9 +219,9 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     productionRunID = liveData.ProductionRunID;
 
                 }
-                var returnOvenInfoType = new
+                returnObject = new
                 {
-                    OvenInfo = allOvenInfo,
+                    OvenInfo = liveOven,
                     LiveData = new
                     {
                         ReturnBoardInfos = returnBoardInfos,
@@ -229,7 +229,6 @@ namespace GARDANIX.Web.Controllers.Taltatia
                         ProductionRunID = productionRunID
                     }
                 };
-                returnObject = returnOvenInfoType;
             }
             catch (GARDANIXException kex)
             {

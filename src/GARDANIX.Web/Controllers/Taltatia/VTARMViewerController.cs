@@ -88,7 +88,6 @@ namespace GARDANIX.Web.Controllers.Taltatia
             string ovenName = String.Empty;
             string ovenID = String.Empty;
             string pcID = String.Empty;
-            object resultData = null;
 
             try
             {
@@ -103,9 +102,8 @@ namespace GARDANIX.Web.Controllers.Taltatia
                     long dayEndSecs = DBUtility.DateToSecs(endTime);
 
                     ofm.GARDANIX2000ReadOnlyIni = BaseApiController.gardanix2000ReadOnlyIni;
-                    resultData = ofm.CreateOvenCpkAndStateTimestamp(ovenID, dayStartSecs, dayEndSecs);
+                    returnObject = ofm.CreateOvenCpkAndStateTimestamp(ovenID, dayStartSecs, dayEndSecs);
                 }
-                returnObject = resultData;
             }
             catch (GARDANIXException kex)
             {

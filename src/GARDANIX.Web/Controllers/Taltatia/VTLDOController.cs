@@ -66,8 +66,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
             {
                 using(LDOModel ldoModel = new LDOModel(GardanixContext.GetLoginDBConnectionString()))
                 {
-                    var ovenList = ldoModel.GetAllOfOven();
-                    returnObject = new { ovens = ovenList };
+                    returnObject = new { ovens = ldoModel.GetAllOfOven() };
                 }
             }
             catch (Exception e)
@@ -321,13 +320,13 @@ namespace GARDANIX.Web.Controllers.Taltatia
                         ldoModel.LDOLock = _sysLock;
                         ldoModel.CurrentLDOSettingList = CurrentLDOSettingList;
 
-                        bool isSilverChanged;
+                        bool isCurrentFileChanged;
                         lock (_sysLock)
                         {
                           LDOSetting oldLdoSetting = CurrentLDOSettingList.FirstOrDefault(s => s.PCID == pcID && s.LaneID == laneID && s.OvenName == ovenName);
                           if (oldLdoSetting == null)
                               oldLdoSetting = new LDOSetting(); // create fake empty
-                          string result = ldoModel.ProcessLDOData(oldLdoSetting, liveOutputDataHeaderInfo, liveOutputDataInfo, pcID, laneID, ovenName, out isSilverChanged);
+                          string result = ldoModel.ProcessLDOData(oldLdoSetting, liveOutputDataHeaderInfo, liveOutputDataInfo, pcID, laneID, ovenName, out isCurrentFileChanged);
                           if (!String.IsNullOrEmpty(result))
                           {
                               returnMessage = CreateError(result);
@@ -336,7 +335,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                           {
                               // only save when 
                               // Setting Data, or detect silver metal change
-                              if (liveOutputDataInfo == null || isSilverChanged)
+                              if (liveOutputDataInfo == null || isCurrentFileChanged)
                               {
                                   SaveCurrentLDOSetting();
                               }

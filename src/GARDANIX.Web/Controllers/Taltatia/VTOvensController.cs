@@ -40,20 +40,20 @@ namespace GARDANIX.Web.Controllers.Taltatia {
                 if (obj["filter"]["models"] != null) {
                     models.AddRange(obj["filter"]["models"].Children().Select(model => (string) model["text"]));
                 }
-                var listOvensCount = _searchOvens(ovens, makes, models, searchText);
+                var ovenList = _searchOvens(ovens, makes, models, searchText);
                 List<string> tempOvens = null;
                 List<string> tempMakes = null;
                 List<string> tempModels = null;
                 _getOvenFilters(ref tempOvens, ref tempMakes, ref tempModels);
                 returnObject = new {
-                    listOvens = listOvensCount,
+                    listOvens = ovenList,
                     filterList = new {
                         ovens = tempOvens.Select(c => new {text = c}),
                         makes = tempMakes.Select(c => new {text = c}),
                         models = tempModels.Select(c => new {text = c})
                     },
                     filterCount =  new {
-                        listOvens = listOvensCount.Count()
+                        listOvens = ovenList.Count()
                     }
                 };
             }
@@ -96,22 +96,22 @@ namespace GARDANIX.Web.Controllers.Taltatia {
 
         public List<OvenModel> _searchOvens(List<string> ovensName, List<string> ovensMake, List<string> ovensModel, string searchText) {
             returnMessage = DEFAULT_ERROR_TEXT;
-            List<OvenModel> m1 = null;
+            List<OvenModel> ovens = null;
             try {
                 var allCols = typeof(OvenModel).GetProperties();
                 var validCols = new[] { "Name", "Make", "Model", "HeatedZones", "CoolingZones" };
-                m1 = m1.Where(x => allCols
+                ovens = ovens.Where(x => allCols
                         .Any(p => validCols.Contains(p.Name) && p.GetValue(x, null) != null && p.GetValue(x, null).ToString().IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
             }
             catch (GARDANIXDataStructure.GARDANIXException gardanix) {
-                m1 = null;
+                ovens = null;
                 returnMessage = CreateError(gardanix);
             }
             catch (Exception ex) {
-                m1 = null;
+                ovens = null;
                 returnMessage = CreateError(ex, MethodBase.GetCurrentMethod());
             }
-            return m1;
+            return ovens;
         }
 
         #region Area OvenManagement
@@ -119,14 +119,13 @@ namespace GARDANIX.Web.Controllers.Taltatia {
         [HttpPost]
         [DeflateCompression]
         [Route("GetAllOvels")]
-        public IHttpActionResult GetAllOvels() {
+        public IHttpActionResult GetAllOvens() {
             if (!PrepareBeforeCallWebApi(true)) {
                 return CreateActionResult();
             }
             using (GARDANIXOvenMachineManager manager = new GARDANIXOvenMachineManager()) {
-                var listObj = manager.GetOvenDataManagements();
                 returnObject = new {
-                    listData = listObj
+                    listData = manager.GetOvenDataManagements()
                 };
             }
             return CreateActionResult();
@@ -149,7 +148,7 @@ namespace GARDANIX.Web.Controllers.Taltatia {
                         manager.DeleteDatasOfOvens(listOvenIds);
                     }
                     VTARMViewerController.UpdateOvenFromDatabase();
-                    GARDANIX.Web.Hubs.DashboardHub.SentRecentProfile();
+                    GARDANIX.Web.Hubs.DashboardHub.SendRecentProfileList();
                     returnObject = OK_TEXT;
                 } else {
                     returnMessage = "PARA_IS_NULL";

@@ -65,8 +65,7 @@ namespace GARDANIX.Web.Controllers.Taltatia
                 var data = _searchProcessWindowSystems(processWindowNames, solderPasteNames, searchText);
                 if (data != null)
                 {
-                    List<string> solderPasteNamesTemp = solderPasteManager.LsSolderPasteName;
-                    returnObject = new { data = data, filter = new { solderPastes = solderPasteNamesTemp.Select(c => new { value = c }), }, total = data.Count(), };
+                    returnObject = new { data = data, filter = new { solderPastes = solderPasteManager.LsSolderPasteName.Select(c => new { value = c }), }, total = data.Count(), };
                 }
             }
             catch (GARDANIXException kx)

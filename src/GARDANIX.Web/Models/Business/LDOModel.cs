@@ -104,11 +104,11 @@ namespace GARDANIX.Web.Models.Business
         /// <summary>
         /// Writes the board of a packet to the output file of the oven's setting, a new file when the run, the board
         /// (one board per file) or the size limit asks for one, and keeps the oven's current file in <see cref="CurrentLDOSettingList"/>.
-        /// Returns an error code, or "" when done; isSilverChanged tells that the current file changed.
+        /// Returns an error code, or "" when done; isCurrentFileChanged tells that the current file changed.
         /// </summary>
-        public string ProcessLDOData(LDOSetting oldLdoSetting, LiveOutputDataHeaderInfo liveOutputDataHeaderInfo, LiveOutputDataInfo liveOutputDataInfo, string pcID, int laneID, string ovenName, out bool isSilverChanged)
+        public string ProcessLDOData(LDOSetting oldLdoSetting, LiveOutputDataHeaderInfo liveOutputDataHeaderInfo, LiveOutputDataInfo liveOutputDataInfo, string pcID, int laneID, string ovenName, out bool isCurrentFileChanged)
         {
-            isSilverChanged = false;
+            isCurrentFileChanged = false;
             LDOSettingForOven ldoSettingForOven = GetLDOSetting(pcID, laneID, ovenName);
             string settingData = String.IsNullOrEmpty(ldoSettingForOven.settingData) ? ldoSettingForOven.globalSettingData : ldoSettingForOven.settingData;
             if (String.IsNullOrEmpty(settingData))
@@ -138,7 +138,7 @@ namespace GARDANIX.Web.Models.Business
                     }
                     Directory.CreateDirectory(outputFolder);
                     ldoSetting.CurrentFileName = CreateOutputFile(ldoSetting, liveOutputDataHeaderInfo, outputFolder);
-                    isSilverChanged = true;
+                    isCurrentFileChanged = true;
                 }
                 List<string> fields = new List<string> { liveOutputDataInfo.BoardTime.ToString(BOARD_TIME_FORMAT, CultureInfo.InvariantCulture), liveOutputDataInfo.Barcode ?? "" };
                 fields.AddRange((liveOutputDataInfo.Values ?? new List<float>()).Select(v => v.ToString(CultureInfo.InvariantCulture)));

@@ -117,7 +117,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 VPDataHeaderInfo mainProfile = KICHUBUtility.ByteArrayToObject(data.FileData) as VPDataHeaderInfo;
 
-                insertRes = _migrateManager.CheclExitsVPData(mainProfile, data.LaneID);
+                insertRes = _migrateManager.CheckExistVPData(mainProfile, data.LaneID);
 
             }
             catch (GARDANIXException)
@@ -138,7 +138,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 ProfileHeaderInfo mainProfile = KICHUBUtility.ByteArrayToObject(data.FileData) as ProfileHeaderInfo;
 
-                insertRes = _migrateManager.CheclExitsProfileData(mainProfile, data.LaneID);
+                insertRes = _migrateManager.CheckExistProfileData(mainProfile, data.LaneID);
 
             }
             catch (GARDANIXException)

@@ -24,7 +24,7 @@ namespace GARDANIX.Web.Models.Business
         public const int DATATYPE_OVEN_GO_OFFLINE = 1;
         public const int DATATYPE_BOARD_INFO = 2;
 
-        public const float NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK = -1000000;
+        public const float NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK = ARMDefine.NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK;
 
         private LiveOvenManager.LiveOvenManager liveOvenManager = new LiveOvenManager.LiveOvenManager();
 
@@ -129,7 +129,7 @@ namespace GARDANIX.Web.Models.Business
             public string vpDataName { get; set; }
             public TmpBoardInfo()
             {
-                alarmID = 0;
+                alarmID = (int)eOvenAlarm.NO_ALARM;
                 cpk = ARMDefine.NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK;
                 minPWI = maxPWI = pwi = ARMDefine.NO_PWI_RECORDED;
             }
@@ -238,7 +238,7 @@ namespace GARDANIX.Web.Models.Business
         {
             Stopwatch stopWatchDB = null;
             Stopwatch stopWatchCalCpk = null;
-            Stopwatch stopWatccCalStat = null;
+            Stopwatch stopWatchCalStat = null;
             bool isWriteLog = PerformanceLog.IsWriteLog;
             if (isWriteLog)
             {
@@ -263,7 +263,7 @@ namespace GARDANIX.Web.Models.Business
 
             if (isWriteLog)
             {
-                stopWatccCalStat = Stopwatch.StartNew();
+                stopWatchCalStat = Stopwatch.StartNew();
                 stopWatchCalCpk.Stop();
             }
 
@@ -273,9 +273,9 @@ namespace GARDANIX.Web.Models.Business
 
             if (isWriteLog)
             {
-                stopWatccCalStat.Stop();
+                stopWatchCalStat.Stop();
                 LogManager.WritePerformanceLog(string.Format("OvenName: {3}\r\nDB:{0} CalCpk:{1} CalStatus:{2}",
-                                               stopWatchDB.ElapsedMilliseconds, stopWatchCalCpk.ElapsedMilliseconds, stopWatccCalStat.ElapsedMilliseconds,
+                                               stopWatchDB.ElapsedMilliseconds, stopWatchCalCpk.ElapsedMilliseconds, stopWatchCalStat.ElapsedMilliseconds,
                                                ovenIDForDisplay));
             }
             return new { cpk = cpkChunk, totalNumberOfValidBoards = dashBoardStateQueryResult.CPKList.Count, numberOfValidBoards = numberOfValidBoards, ovenStateTimer = ovenStateTimer };
@@ -355,7 +355,7 @@ namespace GARDANIX.Web.Models.Business
         public float CalculateCpk(List<double> pwiList, out int numberOfValidBoards)
         {
 
-            float result = (float)NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK;
+            float result = NOT_ENOUGH_BOARDS_TO_CALCULATE_CPK;
             numberOfValidBoards = 0;
 
             if (pwiList == null)
@@ -408,7 +408,7 @@ namespace GARDANIX.Web.Models.Business
             double Cpk = 0;
             Cpk = totalPWI / pwiListLength;
 
-            pwiSquare = (double)totalPWI * totalPWI;
+            pwiSquare = totalPWI * totalPWI;
             double interPriorSquareRoot = Math.Sqrt(((totalPWI2 * pwiListLength) - pwiSquare) / (pwiListLength * pwiListLength));
 
             Cpk = Math.Abs(Cpk);
@@ -437,7 +437,7 @@ namespace GARDANIX.Web.Models.Business
             public long redTime = 0;
 
             [Newtonsoft.Json.JsonIgnore]
-            public CrystalBallStatus cystalBallStatus = new CrystalBallStatus();
+            public CrystalBallStatus crystalBallStatus = new CrystalBallStatus();
         }
 
         public class CrystalBallStatus
@@ -549,7 +549,7 @@ namespace GARDANIX.Web.Models.Business
             {
                 foreach (VPProductionRunHeaderInfo productionRun in productionRunList)
                 {// Clear and calculate  start wihth "gray time"
-                    ovenStateTimer.cystalBallStatus.Clear();
+                    ovenStateTimer.crystalBallStatus.Clear();
                     CalculateOvenStateTimestamp(productionRun, beginTimestamp, endTimestamp, ref ovenStateTimer);
                 }
 
@@ -573,7 +573,7 @@ namespace GARDANIX.Web.Models.Business
             eventList.Add(eventUnknownEnd);
 
             eventList[0].currentTime = Math.Max(eventList[0].currentTime, beginTimestamp);
-            ovenStateTimer.cystalBallStatus.UpdateStatus(eventList[0].eventType, eventList[0].eventText);
+            ovenStateTimer.crystalBallStatus.UpdateStatus(eventList[0].eventType, eventList[0].eventText);
             for (int index = 1; index < eventList.Count; index++)
             {
                 eventList[index].currentTime = Math.Max(eventList[index].currentTime, beginTimestamp);
@@ -622,31 +622,31 @@ namespace GARDANIX.Web.Models.Business
             long timeStamp = Math.Max(0, event2.currentTime - event1.currentTime);
             VPAlarm.eAlarmState es = VPAlarm.FindEventColorForSummary(event1.eventType);
 
-            if (ovenStatusTimer.cystalBallStatus.IsAlarm())
+            if (ovenStatusTimer.crystalBallStatus.IsAlarm())
                 ovenStatusTimer.redTime += timeStamp;
-            else if (ovenStatusTimer.cystalBallStatus.IsWarning())
+            else if (ovenStatusTimer.crystalBallStatus.IsWarning())
                 ovenStatusTimer.yellowTime += timeStamp;
-            else if (ovenStatusTimer.cystalBallStatus.IsNormal())
+            else if (ovenStatusTimer.crystalBallStatus.IsNormal())
                 ovenStatusTimer.greenTime += timeStamp;
             else
                 ovenStatusTimer.grayTime += timeStamp;
-            ovenStatusTimer.cystalBallStatus.UpdateStatus(event2.eventType, event2.eventText);
+            ovenStatusTimer.crystalBallStatus.UpdateStatus(event2.eventType, event2.eventText);
         }
 
         public List<OvenComputer> OvenComputerList { get; set; }
 
-        public void RegisterOvenComputer(string comptureID)
+        public void RegisterOvenComputer(string computerID)
         {
             lock (OvenComputerList)
             {
-                if (!OvenComputerList.Any((o) => { return o.ComputerID == comptureID; }))
+                if (!OvenComputerList.Any((o) => { return o.ComputerID == computerID; }))
                 {
-                    OvenComputerList.Add(new OvenComputer { ComputerID = comptureID, IssuedUtc = DateTime.UtcNow });
+                    OvenComputerList.Add(new OvenComputer { ComputerID = computerID, IssuedUtc = DateTime.UtcNow });
                 }
             }
         }
 
-        public void RemoveOvenCompture(string computerID)
+        public void RemoveOvenComputer(string computerID)
         {
             lock (OvenComputerList)
             {

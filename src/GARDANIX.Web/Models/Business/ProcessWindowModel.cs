@@ -8,7 +8,6 @@ using GARDANIXFileIO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GARDANIX.Web.Models.DataClasses;
-// using GARDANIX.Web.Models.GARDANIXUtility; (no such namespace: it would capture GARDANIXUtility.X in GARDANIX.Web.Models.*)
 using GARDANIX.Web.Models.Taltatia;
 using GARDANIX.Web.DataLayer;
 using GARDANIX.Web.Utility;
@@ -21,7 +20,7 @@ namespace GARDANIX.Web.Models.Business
         private JObject userSettingData;
         #region PrivateVariables
 
-        readonly GARDANIXProcessWindowManagers _dbGARDANIXProcessWidnowManager;
+        readonly GARDANIXProcessWindowManagers _dbGARDANIXProcessWindowManager;
 
         #endregion
 
@@ -31,7 +30,7 @@ namespace GARDANIX.Web.Models.Business
         {
             try
             {
-                _dbGARDANIXProcessWidnowManager = new GARDANIXProcessWindowManagers();
+                _dbGARDANIXProcessWindowManager = new GARDANIXProcessWindowManagers();
             }
             catch (GARDANIXException)
             {
@@ -63,7 +62,7 @@ namespace GARDANIX.Web.Models.Business
             ProcessWindowSpecInterface processWindowSpec = new CPFProcessWindowSpec();
             try
             {
-                _dbGARDANIXProcessWidnowManager.GetProcessWindowSystemStructure(ref processWindowSpec, processName);
+                _dbGARDANIXProcessWindowManager.GetProcessWindowSystemStructure(ref processWindowSpec, processName);
             }
             catch (GARDANIXException)
             {
@@ -81,11 +80,11 @@ namespace GARDANIX.Web.Models.Business
 
         public bool PutProcessWindowSpecToProfileFromJSON(ref ProcessWindowSpecInterface processWindowSpec, JSONCore.JSONProcessWindowSpec jsonProcessWindowSpec)
         {
-            int numberOfSecs = jsonProcessWindowSpec.processSpecTCForSections.Count;
+            int numberOfSections = jsonProcessWindowSpec.processSpecTCForSections.Count;
             int numberOfTCs = jsonProcessWindowSpec.numberOfProductTCs;
             bool result = false;
         
-            if (numberOfSecs == processWindowSpec.processSpecTCForSections.Count && numberOfTCs == processWindowSpec.numberOfProductTCs)
+            if (numberOfSections == processWindowSpec.processSpecTCForSections.Count && numberOfTCs == processWindowSpec.numberOfProductTCs)
             {
                 processWindowSpec.baseOvenRecipe = jsonProcessWindowSpec.baseOvenRecipe;
                 processWindowSpec.beltOrRail = jsonProcessWindowSpec.beltOrRail;
@@ -100,15 +99,15 @@ namespace GARDANIX.Web.Models.Business
 
                 if (processWindowSpec is CPFProcessWindowSpec)
                 {
-                    for (int i = 0; i < numberOfSecs; i++)
+                    for (int i = 0; i < numberOfSections; i++)
                     {
                         for (int j = 0; j < numberOfTCs; j++)
                         {
                             CPFProcessSpecTC processSpecTC = (CPFProcessSpecTC)processWindowSpec.processSpecTCForSections[i][j];
-                            JSONCore.JSONProcessSpecTC OldJsonProcessSpecTC = jsonProcessWindowSpec.processSpecTCForSections[i][j];
+                            JSONCore.JSONProcessSpecTC jsonProcessSpecTC = jsonProcessWindowSpec.processSpecTCForSections[i][j];
 
-                            processSpecTC.checkedFlag = OldJsonProcessSpecTC.checkedFlag;
-                            processSpecTC.label = OldJsonProcessSpecTC.label;
+                            processSpecTC.checkedFlag = jsonProcessSpecTC.checkedFlag;
+                            processSpecTC.label = jsonProcessSpecTC.label;
 
                             var specArr = processSpecTC.GetProcessSpecEntryArray();
                             foreach (var t in specArr)
@@ -116,7 +115,7 @@ namespace GARDANIX.Web.Models.Business
                                 processSpecTC.Remove_A_Spec_Entry(t.specType, t.specTypeIndex);
                             }
 
-                            foreach (JSONCore.JSONProcessSpecEntry t in OldJsonProcessSpecTC.processSpecEntrys)
+                            foreach (JSONCore.JSONProcessSpecEntry t in jsonProcessSpecTC.processSpecEntrys)
                             {
                                 ProcessSpecEntryInterface processEntry = processSpecTC.Add_A_Spec_Entry(t.specType, t.specTypeIndex);
                                 processEntry.checkedFlag = t.checkedFlag;
@@ -181,8 +180,7 @@ namespace GARDANIX.Web.Models.Business
                 String language = profileModel.GetUserLanguageByUserName(userName);
                 using (var converter = new GARDANIXUnitConvertor(language))
                 {
-                    var processSpecInVPMapping = new ProcessSpecInVPMapping();
-                    return processSpecInVPMapping.GetAvailableSpecList(converter);
+                    return new ProcessSpecInVPMapping().GetAvailableSpecList(converter);
                 }
             }
         }
@@ -193,7 +191,7 @@ namespace GARDANIX.Web.Models.Business
 
         public void Dispose()
         {
-            _dbGARDANIXProcessWidnowManager.Dispose();
+            _dbGARDANIXProcessWindowManager.Dispose();
             GC.Collect();
         }
 

@@ -209,7 +209,7 @@ namespace GARDANIX.Web.Models.Business
 
         public override void Dispose()
         {
-            ((IDisposable)gardanixMESRestAPI).Dispose();
+            gardanixMESRestAPI.Dispose();
             base.Dispose();
         }
     }

@@ -25,7 +25,7 @@ namespace GARDANIX.Web.Models.Taltatia
                 _LsSolderPasteName = value;
             }
         }
-        private Dictionary<string, List<string>> _ProcessWindowTemplateDicionary;
+        private Dictionary<string, List<string>> _ProcessWindowTemplateDictionary;
 
 
         public SolderPaste(string path)
@@ -44,15 +44,15 @@ namespace GARDANIX.Web.Models.Taltatia
             _SolderPasteReader = new SolderPasteReader(SolderPastePath);
             LsSolderPasteName = new List<string>();
 
-            _ProcessWindowTemplateDicionary = new Dictionary<string, List<string>>();
+            _ProcessWindowTemplateDictionary = new Dictionary<string, List<string>>();
             
             _SolderPasteReader.MakeSolderPasteNameList(ref _LsSolderPasteName, null);
             
             foreach(var solderPasteName in LsSolderPasteName)
             {
-                var lsSolderPasteColmunName = new List<string>();
-                _SolderPasteReader.MakeSolderPasteColumnsList(solderPasteName, ref lsSolderPasteColmunName, null);
-                _ProcessWindowTemplateDicionary.Add(solderPasteName, lsSolderPasteColmunName);
+                var lsSolderPasteColumnName = new List<string>();
+                _SolderPasteReader.MakeSolderPasteColumnsList(solderPasteName, ref lsSolderPasteColumnName, null);
+                _ProcessWindowTemplateDictionary.Add(solderPasteName, lsSolderPasteColumnName);
             }
 
             return this;
@@ -65,7 +65,7 @@ namespace GARDANIX.Web.Models.Taltatia
             if (_SolderPasteReader != null && processWindowTemplate != null)
             {
                 processWindowTemplate.solderPasteSpecName = solderPasteName;
-                var lsColumnNames = _ProcessWindowTemplateDicionary[solderPasteName];
+                var lsColumnNames = _ProcessWindowTemplateDictionary[solderPasteName];
                 _SolderPasteReader.LoadProcessSpecLimitsFromSolderPasteSpec(ref processWindowTemplate, lsColumnNames);
                 return true;
             }

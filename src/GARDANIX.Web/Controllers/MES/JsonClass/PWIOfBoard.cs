@@ -32,8 +32,7 @@ namespace GARDANIX.Web.Controllers.MES.JsonClass
             Barcode = dbPWIOfBoard.Barcode;
             PWI = dbPWIOfBoard.PWI;
 
-            System.DateTime time = DBUtility.SecondToDate(dbPWIOfBoard.TimeBoardEnteredOven);
-            TimeBoardEnteredOven = time.ToString("yyyyMMddHHmmssfffzzz");
+            TimeBoardEnteredOven = DBUtility.SecondToDate(dbPWIOfBoard.TimeBoardEnteredOven).ToString(MESBaseApiController.DATETIME_FORMAT);
         }
     }
 
