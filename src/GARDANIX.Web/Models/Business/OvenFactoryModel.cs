@@ -635,18 +635,18 @@ namespace GARDANIX.Web.Models.Business
 
         public List<OvenComputer> OvenComputerList { get; set; }
 
-        public void RegisterOvenComputer(string computerID)
+        public void RegisterOvenComputer(string comptureID)
         {
             lock (OvenComputerList)
             {
-                if (!OvenComputerList.Any((o) => { return o.ComputerID == computerID; }))
+                if (!OvenComputerList.Any((o) => { return o.ComputerID == comptureID; }))
                 {
-                    OvenComputerList.Add(new OvenComputer { ComputerID = computerID, IssuedUtc = DateTime.UtcNow });
+                    OvenComputerList.Add(new OvenComputer { ComputerID = comptureID, IssuedUtc = DateTime.UtcNow });
                 }
             }
         }
 
-        public void RemoveOvenComputer(string computerID)
+        public void RemoveOvenCompture(string computerID)
         {
             lock (OvenComputerList)
             {
